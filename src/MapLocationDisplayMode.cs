@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Display states for a map location.
+/// </summary>
+public enum MapLocationDisplayMode {
+    INACTIVE,
+    ACTIVE,
+    FLASHING
+}
