@@ -106,7 +106,7 @@ public class CreatorController : ModuleControllerBase
 	private void ShowUserManagement()
 	{
 		// With no saved users the screen prompts to create one instead of offering a choice.
-		UserManagementMode mode = _dm.GetUserNames().Count > 0 ? UserManagementMode.CREATOR : UserManagementMode.PROMPT_WITH_NO_USERS;
+		UserManagementMode mode = _dm.GetUserNames().Count > 0 ? UserManagementMode.LOAD_REQUIRED : UserManagementMode.SAVE_REQUIRED;
 		_umc = HUDController.Instance.ShowUserManagement(mode);
 		_umc.newUserCreated += OnNewUserCreated;
 		_umc.userSelected += OnUserSelected;

@@ -162,9 +162,9 @@ public class HUDController : MonoBehaviour
 
 	public void ShowActiveZoombiniName(Zoombini z)
 	{
-		// Names are shown only in default puzzle mode and while the HUD is active; a null zombini
+		// Names are shown only in journey mode and while the HUD is active; a null zombini
 		// does nothing.
-		if(z != null && DataManager.Instance.CurrentPuzzleMode == PuzzleMode.DEFAULT && this.gameObject.activeInHierarchy)
+		if(z != null && DataManager.Instance.CurrentPuzzleMode == PuzzleMode.JOURNEY && this.gameObject.activeInHierarchy)
 		{
 			string puzzleName = DataManager.Instance.names.GetNameByIndex(z.name_id);
 

@@ -841,8 +841,8 @@ public class MainController : MonoBehaviour {
 		}
 
 		//send event to Data Arcade
-		FunAtomic.DataArcadeSDK.DataArcade dataArcade = FunAtomic.DataArcadeSDK.Internal.Singleton<FunAtomic.DataArcadeSDK.DataArcade>.Instance;
-		// Without an SDK instance, the event is dropped.
+		DASession dataArcade = DASession.Instance;
+		// Without a session, the event is dropped.
 		if(dataArcade != null) {
 			dataArcade.LogData(data, null, null);
 		}

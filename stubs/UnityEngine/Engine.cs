@@ -23,8 +23,8 @@ namespace UnityEngine {
 		private static readonly Dictionary<string, Action> _sceneBuilders = new Dictionary<string, Action>();
 		private static readonly Dictionary<string, Func<GameObject>> _prefabBuilders = new Dictionary<string, Func<GameObject>>();
 		private static readonly Dictionary<string, GameObject> _prefabs = new Dictionary<string, GameObject>();
-		private static readonly List<Component> _deferred = new List<Component>();
-		private static int _deferDepth;
+		// One list per Build or Instantiate in progress: its objects wake when it ends, as the engine wakes a loaded scene or a new copy.
+		private static readonly Stack<List<Component>> _deferred = new Stack<List<Component>>();
 		private static int _assetDepth;
 
 		internal const string DontDestroyScene = "DontDestroyOnLoad";
@@ -39,11 +39,18 @@ namespace UnityEngine {
 
 		/// <summary>Forgets every object, scene and prefab, and resets time and input: a fresh start.</summary>
 		public static void Reset() {
+			// What the last run left behind counts as destroyed, as after the program quits.
+			foreach(GameObject go in _objects.Concat(_prefabs.Values)) {
+				foreach(Transform t in go.transform.SelfAndDescendants()) {
+					t.gameObject.destroyed = true;
+					foreach(Component c in t.gameObject.components) c.destroyed = true;
+				}
+			}
 			_objects.Clear(); _states.Clear(); _coroutines.Clear(); _toDestroy.Clear(); _destroyLater.Clear();
 			_pendingLoads.Clear(); _sceneBuilders.Clear(); _prefabBuilders.Clear(); _prefabs.Clear(); _deferred.Clear();
-			_deferDepth = 0; _assetDepth = 0; ActiveSceneName = ""; _loadingScene = null;
+			_assetDepth = 0; ActiveSceneName = ""; _loadingScene = null;
 			Errors.Clear(); LoadedScenes.Clear(); SceneLoaded = null;
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reload();
+			Time.Reset(); Input.Reset(); PlayerPrefs.Reload(); Handheld.PlayedMovies.Clear();
 			UnityEngine.EventSystems.EventSystem.current = null;
 		}
 
@@ -93,9 +100,10 @@ namespace UnityEngine {
 
 		/// <summary>Builds objects as a scene load would: Awake runs once the builder has set every field.</summary>
 		public static void Build(Action builder) {
-			_deferDepth++;
-			try { builder(); } finally { _deferDepth--; }
-			if(_deferDepth == 0) FlushDeferred();
+			_deferred.Push(new List<Component>());
+			List<Component> made;
+			try { builder(); } finally { made = _deferred.Pop(); }
+			foreach(Component c in made) Wake(c);
 		}
 
 		/// <summary>Builds a prefab: an asset that is not in any scene and wakes only when instantiated.</summary>
@@ -130,16 +138,8 @@ namespace UnityEngine {
 
 		internal static void ComponentAdded(Component c) {
 			if(c.gameObject.isAsset) return;
-			if(_deferDepth > 0) { _deferred.Add(c); return; }
+			if(_deferred.Count > 0) { _deferred.Peek().Add(c); return; }
 			Wake(c);
-		}
-
-		private static void FlushDeferred() {
-			while(_deferred.Count > 0) {
-				Component c = _deferred[0];
-				_deferred.RemoveAt(0);
-				Wake(c);
-			}
 		}
 
 		private static void Wake(Component c) {
@@ -165,7 +165,7 @@ namespace UnityEngine {
 			foreach(Transform t in go.transform.SelfAndDescendants()) {
 				if(t.gameObject.activeInHierarchy != after) continue;
 				foreach(Component c in t.gameObject.components.ToArray()) {
-					if(after) { if(_deferDepth > 0) _deferred.Add(c); else Wake(c); } else Sleep(c);
+					if(after) { if(_deferred.Count > 0) _deferred.Peek().Add(c); else Wake(c); } else Sleep(c);
 				}
 			}
 		}
@@ -257,16 +257,14 @@ namespace UnityEngine {
 		internal static GameObject Clone(GameObject original, Transform parent) {
 			var map = new Dictionary<object, object>();
 			var copies = new List<Component>();
-			_deferDepth++;
-			GameObject copy;
-			try {
+			GameObject copy = null;
+			Build(() => {
 				copy = CloneTree(original, map, copies);
 				copy.name = original.name + "(Clone)";
 				foreach(Component c in copies) Remap(c, map);
 				copy.transform.SetParent(parent, false);
-				if(parent == null) copy.scene = ActiveSceneName;
-			} finally { _deferDepth--; }
-			if(_deferDepth == 0) FlushDeferred();
+				if(parent == null) copy.scene = _loadingScene ?? ActiveSceneName;
+			});
 			return copy;
 		}
 
@@ -316,7 +314,9 @@ namespace UnityEngine {
 				foreach(FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					object value = f.GetValue(c);
 					if(value == null) continue;
-					if(value is Object o) {
+					if(value is Events.UnityEventBase ev) {
+						f.SetValue(c, ev.CloneFor(t => map.TryGetValue(t, out object m) ? m : t));
+					} else if(value is Object o) {
 						if(map.TryGetValue(o, out object mapped)) f.SetValue(c, mapped);
 					} else if(value is Array arr && typeof(Object).IsAssignableFrom(arr.GetType().GetElementType())) {
 						Array copy = (Array)arr.Clone();

@@ -9,10 +9,19 @@ namespace UnityEngine.Events {
 
 	public abstract class UnityEventBase {
 		public abstract void RemoveAllListeners();
+
+		/// <summary>A copy for a cloned object: listeners on objects of the original point at their clones.</summary>
+		internal UnityEventBase CloneFor(Func<object, object> map) {
+			UnityEventBase copy = (UnityEventBase)MemberwiseClone();
+			copy.CopyListeners(d => d.Target == null ? d : Delegate.CreateDelegate(d.GetType(), map(d.Target), d.Method));
+			return copy;
+		}
+		internal abstract void CopyListeners(Func<Delegate, Delegate> remap);
 	}
 
 	public class UnityEvent : UnityEventBase {
-		private readonly List<UnityAction> _listeners = new List<UnityAction>();
+		private List<UnityAction> _listeners = new List<UnityAction>();
+		internal override void CopyListeners(Func<Delegate, Delegate> remap) { _listeners = _listeners.ConvertAll(a => (UnityAction)remap(a)); }
 		public void AddListener(UnityAction call) { _listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
 		public override void RemoveAllListeners() { _listeners.Clear(); }
@@ -20,7 +29,8 @@ namespace UnityEngine.Events {
 	}
 
 	public class UnityEvent<T0> : UnityEventBase {
-		private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+		private List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+		internal override void CopyListeners(Func<Delegate, Delegate> remap) { _listeners = _listeners.ConvertAll(a => (UnityAction<T0>)remap(a)); }
 		public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
 		public override void RemoveAllListeners() { _listeners.Clear(); }

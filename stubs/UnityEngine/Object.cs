@@ -102,6 +102,10 @@ namespace UnityEngine {
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type) {
+			// As the engine does, a component comes with the ones it requires.
+			foreach(RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true)) {
+				if(GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
+			}
 			Component c = (Component)Activator.CreateInstance(type);
 			c.Attach(this);
 			components.Add(c);

@@ -103,5 +103,7 @@ namespace UnityEngine.UI {
 		public virtual void OnPointerClick(PointerEventData eventData) { Select(); ActivateInputField(); }
 	}
 
-	public class VerticalLayoutGroup : Behaviour { }
+	public class VerticalLayoutGroup : Behaviour {
+		public float spacing { get; set; }
+	}
 }

@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+
+namespace Player {
+
+	/// <summary>
+	/// Starts the game: splash, main scene, HUD, then the intro (first run) or Zoombini Isle. Prints
+	/// the scenes loaded and the movies played. Saves go to the folder that PERSISTENT_DATA_PATH
+	/// names. Optional argument: the seconds of play to run (default 20).
+	/// </summary>
+	public static class Program {
+
+		public static int Main(string[] args) {
+			float seconds = args.Length > 0 ? float.Parse(args[0]) : 20f;
+			Console.WriteLine("Saves in " + Application.persistentDataPath);
+			Host.Start();
+			Engine.SceneLoaded += name => Console.WriteLine("[scene] " + name);
+			int movies = 0;
+			for(float t = 0; t < seconds; t += 1f / 30f) {
+				Engine.Step();
+				for(; movies < Handheld.PlayedMovies.Count; movies++) Console.WriteLine("[movie] " + Handheld.PlayedMovies[movies]);
+			}
+			if(MainController.Instance != null && MainController.Instance.ActiveModule is CreatorController) {
+				Console.WriteLine("Zoombini Isle is showing" + (DataManager.Instance.CurrentUserData == null ? " the player selection; saved games:" : "."));
+				foreach(string name in DataManager.Instance.GetUserNames()) Console.WriteLine("  " + name);
+			}
+			return Engine.Errors.Count == 0 ? 0 : 1;
+		}
+	}
+}
