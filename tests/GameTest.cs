@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Player;
 using UnityEngine;
+using UnityEngine.UI;
+using System.Collections.Generic;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,6 +26,50 @@ public abstract class GameTest : IDisposable {
 	protected static CreatorController StartToZoombiniIsle() {
 		Host.Start();
 		return Host.WaitForArea<CreatorController>();
+	}
+
+	/// <summary>Types the name in the new-game panel and presses Start, as a player does.</summary>
+	protected static void CreatePlayer(string name) {
+		ChooseGamePanel choose = Object.FindObjectOfType<ChooseGamePanel>();
+		if(choose != null) {
+			choose.OnNewGameButton();
+		}
+		NewGamePanel panel = Object.FindObjectOfType<NewGamePanel>();
+		((InputField)Wire.Get(panel, "_inputField")).text = name;
+		panel.OnStart();
+		Engine.Step();
+	}
+
+	/// <summary>
+	/// Starts the program, creates a player and loads the area: in journey mode with a party of
+	/// partySize on the path that holds the area, at the path level given; in practice mode at the
+	/// practice level given.
+	/// </summary>
+	protected static T StartArea<T>(Module area, int level = 0, PuzzleMode mode = PuzzleMode.JOURNEY, int partySize = 16) where T : ModuleControllerBase {
+		StartToZoombiniIsle();
+		CreatePlayer("Tester");
+		DataManager dm = DataManager.Instance;
+		UserData user = dm.CurrentUserData;
+		if(mode == PuzzleMode.PRACTICE) {
+			dm.CurrentPuzzleMode = PuzzleMode.PRACTICE;
+			dm.CurrentPuzzleLevel = level;
+		} else {
+			dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(partySize));
+			MapPaths.MapPath path = dm.mapPaths.paths.First(p => p.puzzles.Contains(area));
+			user.currentParty = user.creatorParty.Clone();
+			user.creatorParty = new TravelParty();
+			user.currentPath = path.id;
+			user.currentIndexInPath = path.puzzles.IndexOf(area);
+			while(user.pathLevels.GetLevelForPath(path.id) != level) user.pathLevels.CheatIncrementPathLevel(path.id);
+			dm.SaveCurrentUserData();
+		}
+		MainController.Instance.LoadModule(area);
+		return Host.WaitForArea<T>();
+	}
+
+	/// <summary>The events that the game logged since the start, of the given type.</summary>
+	protected static List<ZMBLogData> LoggedEvents(ZMBLogEventType type) {
+		return Host.Logged.Where(d => d.eventType == type).ToList();
 	}
 
 	/// <summary>Fails on any exception the game's code threw during the frames run so far.</summary>

@@ -67,6 +67,8 @@ namespace Player {
 			GameObject root = new GameObject("HUD");
 			// The panels wake before the HUD, which hides them in its Awake.
 			UserManagementController users = Wire.Add<UserManagementController>(root, "User Management");
+			NewGamePanel newGame = (NewGamePanel)Wire.Get(users, "_newGamePanel");
+			((InputField)Wire.Get(newGame, "_inputField")).onValueChanged.AddListener(newGame.OnValueChange);
 			Wire.Add<HUDController>(root, "HUDController", hud => {
 				Wire.Set(hud, "_userManagement", users);
 				var groups = new List<HUDButtonGroup>();
