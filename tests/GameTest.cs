@@ -30,11 +30,11 @@ public abstract class GameTest : IDisposable {
 
 	/// <summary>Types the name in the new-game panel and presses Start, as a player does.</summary>
 	protected static void CreatePlayer(string name) {
-		ChooseGamePanel choose = Object.FindObjectOfType<ChooseGamePanel>();
+		ChooseGamePanel choose = UnityEngine.Object.FindObjectOfType<ChooseGamePanel>();
 		if(choose != null) {
 			choose.OnNewGameButton();
 		}
-		NewGamePanel panel = Object.FindObjectOfType<NewGamePanel>();
+		NewGamePanel panel = UnityEngine.Object.FindObjectOfType<NewGamePanel>();
 		((InputField)Wire.Get(panel, "_inputField")).text = name;
 		panel.OnStart();
 		Engine.Step();
