@@ -16,6 +16,11 @@ namespace Player {
 				toggle.onValueChanged.AddListener(name.OnValueChanged);
 				return toggle.gameObject;
 			});
+			Engine.RegisterPrefab("Main/ZoombiniController", () => {
+				ZoombiniController zc = Wire.Add<ZoombiniController>(null, "ZoombiniController");
+				zc.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(80f, 100f);
+				return zc.gameObject;
+			});
 			Engine.RegisterPrefab("HUD/Wait Screen", () => {
 				GameObject window = new GameObject("Wait Screen");
 				Wire.Add<Text>(window, "Text");
