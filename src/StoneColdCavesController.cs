@@ -148,7 +148,7 @@ public class StoneColdCavesController : ModuleControllerBase
             // from the bounds, so dragging is limited to the collider's area.
             Rect dragRect =
                 new Rect(
-                    origin: new Vector2(
+                    position: new Vector2(
                         x: dragBounds.center.x - dragBounds.extents.x,
                         y: dragBounds.center.y - dragBounds.extents.y),
                     size: new Vector2(
@@ -511,7 +511,7 @@ public class StoneColdCavesController : ModuleControllerBase
                                                             ZMBLogData animEndLog = new ZMBLogData(ZMBLogEventType.ANIMATION_END);
                                                             animEndLog.eventData["objectID"] = zc.Data.ToDataArcadeString();
                                                             animEndLog.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
-                                                            animEndLog.eventData["location"] = ((int)ZMBLogLocation.EXIT_PATHWAY_FINAL).ToString();
+                                                            animEndLog.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_EXIT_AREA).ToString();
                                                             MainController.Instance.DataArcadeLog(animEndLog);
                                                         };
                         cdt._destinationGroup.AddToNextAvailable(zc);
@@ -1045,7 +1045,7 @@ public class StoneColdCavesController : ModuleControllerBase
 
         // Replay, or a quit before all passed without a collapse, logs as a quit with everyone
         // left behind.
-        if(DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.REPLAY || (!_caveCollapsed && escapedCount > 0))
+        if(DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE || (!_caveCollapsed && escapedCount > 0))
         {
             // If in replay mode, we don't log any individual Zoombini leaver behavior
             // If some Zoombinis, but not all, left
@@ -1093,7 +1093,7 @@ public class StoneColdCavesController : ModuleControllerBase
         acceptLog.eventData["objectID"] = zc.Data.ToDataArcadeString();
         acceptLog.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
         acceptLog.eventData["previousLocation"] = ((int)prevLoc).ToString();
-        acceptLog.eventData["location"] = ((int)ZMBLogLocation.EXIT_PATHWAY_FINAL).ToString();
+        acceptLog.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_EXIT_AREA).ToString();
         acceptLog.eventData["cohortID"] = zc.Data.GetCohortID();
         acceptLog.eventData["objectID2"] = GetTrollID(ctc);
         MainController.Instance.DataArcadeLog(acceptLog);
@@ -1105,7 +1105,7 @@ public class StoneColdCavesController : ModuleControllerBase
         rejectedLog.eventData["objectID"] = zc.Data.ToDataArcadeString();
         rejectedLog.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
         rejectedLog.eventData["previousLocation"] = ((int)prevLoc).ToString();
-        rejectedLog.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_HOLDING_AREA).ToString();
+        rejectedLog.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
         rejectedLog.eventData["reason"] = ctc.GateKeeper.GetMismatchString(zc.Data);
         rejectedLog.eventData["cohortID"] = zc.Data.GetCohortID();
         rejectedLog.eventData["objectID2"] = GetTrollID(ctc);
@@ -1127,7 +1127,7 @@ public class StoneColdCavesController : ModuleControllerBase
         trollLog.eventData["objectID"] = zc.Data.ToDataArcadeString();
         trollLog.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
         trollLog.eventData["previousLocation"] = ((int)prevLoc).ToString();
-        trollLog.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_HOLDING_AREA).ToString();
+        trollLog.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
         trollLog.eventData["cohortID"] = zc.Data.GetCohortID();
         trollLog.eventData["objectID2"] = GetTrollID(ctc);
         return trollLog;
@@ -1218,7 +1218,7 @@ public class StoneColdCavesController : ModuleControllerBase
         ZMBLogData liftObjectLog = new ZMBLogData(ZMBLogEventType.LIFT_OBJECT);
         liftObjectLog.eventData["objectID"] = zc.Data.ToDataArcadeString();
         liftObjectLog.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
-        liftObjectLog.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_HOLDING_AREA).ToString();
+        liftObjectLog.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
         liftObjectLog.eventData["cohortID"] = zc.Data.GetCohortID();
         Vector2 preciseLocation = zc.GetPreciseLocation();
         liftObjectLog.eventData["Zoombini_X"] = preciseLocation.x.ToString();
@@ -1232,8 +1232,8 @@ public class StoneColdCavesController : ModuleControllerBase
         ZMBLogData dropObjectLog = new ZMBLogData(ZMBLogEventType.DROP_OBJECT);
         dropObjectLog.eventData["objectID"] = zc.Data.ToDataArcadeString();
         dropObjectLog.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
-        dropObjectLog.eventData["previousLocation"] = ((int)ZMBLogLocation.ZOOMBINI_HOLDING_AREA).ToString();
-        dropObjectLog.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_HOLDING_AREA).ToString();
+        dropObjectLog.eventData["previousLocation"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
+        dropObjectLog.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
         dropObjectLog.eventData["cohortID"] = zc.Data.GetCohortID();
         Vector2 preciseLocation = zc.GetPreciseLocation();
         dropObjectLog.eventData["Zoombini_X"] = preciseLocation.x.ToString();
