@@ -61,6 +61,7 @@ namespace Player {
 			Wire.Add<MusicController>(root, "Music");
 			Wire.Add<AmbientSoundController>(root, "Ambient Sound");
 			new GameObject("Panel - Data Arcade").transform.SetParent(canvas.transform, false);
+			Wire.Add<LogOutput>(canvas, "DebugLogCanvas");
 		}
 
 		private static void BuildHUD() {
