@@ -68,10 +68,7 @@ public static class StoneColdCavesScene {
 		return region;
 	}
 
-	/// <summary>
-	/// A path start: the first troll throws a Zoombini it turns back to the start, the second to the
-	/// path's reject point.
-	/// </summary>
+	/// <summary>A path start: the first troll throws a Zoombini back to the start, the second to the path's reject point.</summary>
 	private static CavesDropTargetController Path(StoneColdCavesController c, string name, CaveTrollAnimationController first,
 		CaveTrollAnimationController second, string cave, string secondRejectPath) {
 		return Wire.Add<CavesDropTargetController>(c.gameObject, name, t => {

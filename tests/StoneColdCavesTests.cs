@@ -31,17 +31,19 @@ public class StoneColdCavesTests : GameTest {
 		return Field<DestinationGroup>(c, "_introGroup").Occupants.Cast<ZoombiniController>().ToList();
 	}
 
+	private static Gatekeeper Gate(StoneColdCavesController c, string path, bool first) {
+		CavesDropTargetController target = Field<CavesDropTargetController>(c, path);
+		return (first ? target._firstTroll : target._secondTroll).GetComponent<CaveTrollController>().GateKeeper;
+	}
+
 	/// <summary>Whether both trolls of the path let the Zoombini through.</summary>
 	private static bool Takes(StoneColdCavesController c, string path, ZoombiniController zc) {
-		CavesDropTargetController target = Field<CavesDropTargetController>(c, path);
-		return target._firstTroll.GetComponent<CaveTrollController>().GateKeeper.CheckZoombini(zc.Data)
-			&& target._secondTroll.GetComponent<CaveTrollController>().GateKeeper.CheckZoombini(zc.Data);
+		return Gate(c, path, true).CheckZoombini(zc.Data) && Gate(c, path, false).CheckZoombini(zc.Data);
 	}
 
 	/// <summary>Drops the Zoombini on the path once it takes a drop, and runs until it is through or back.</summary>
 	private static void Send(StoneColdCavesController c, ZoombiniController zc, string path) {
-		DropTargetController target = Field<DropTargetController>(c, path);
-		Host.RunUntil(() => target.DropEnabled && zc.Draggable && !Walking(zc), 30f, "the path to take a drop");
+		Host.RunUntil(() => zc.Draggable && !Walking(zc) && Field<DropTargetController>(c, path).DropEnabled, 30f, "the path to take a drop");
 		StoneColdCavesScene.Drag(zc, StoneColdCavesScene.PathStarts[path]);
 		Host.RunUntil(() => zc.Draggable && !Walking(zc) || Field<bool>(c, "_caveCollapsed"), 30f, "the Zoombini to get through or back");
 	}
@@ -89,17 +91,15 @@ public class StoneColdCavesTests : GameTest {
 
 		// Turned back by the first troll: back to its place at the start.
 		ZoombiniController first = zoombinis[0];
-		string byFirst = Paths.First(p => !Field<CavesDropTargetController>(c, p)._firstTroll.GetComponent<CaveTrollController>().GateKeeper.CheckZoombini(first.Data));
-		Send(c, first, byFirst);
+		Send(c, first, Paths.First(p => !Gate(c, p, true).CheckZoombini(first.Data)));
 		Assert.Equal(Field<DestinationGroup>(c, "_introGroup").GetSlotPosition(first.LastSlot).x, first.transform.position.x);
-		// Let through by the first, turned back by the second: to the path's reject point.
+		// Let through by the first, turned back by the second: to the path's reject point (within 41).
 		ZoombiniController second = zoombinis[1];
-		string bySecond = Paths.First(p => !Takes(c, p, second) && Field<CavesDropTargetController>(c, p)._firstTroll.GetComponent<CaveTrollController>().GateKeeper.CheckZoombini(second.Data));
-		Send(c, second, bySecond);
-		Vector3 rejectPoint = (bySecond == "_leftUpperPathDropTarget" ? c._upperLeftRejectPoint : bySecond == "_leftLowerPathDropTarget" ? c._lowerLeftRejectPoint
-			: bySecond == "_rightUpperPathDropTarget" ? c._upperRightRejectPoint : c._lowerRightRejectPoint).position;
-		Assert.InRange(second.transform.position.x, rejectPoint.x - 41f, rejectPoint.x + 41f);
-		Assert.InRange(second.transform.position.y, rejectPoint.y - 41f, rejectPoint.y + 41f);
+		string path = Paths.First(p => Gate(c, p, true).CheckZoombini(second.Data) && !Takes(c, p, second));
+		Send(c, second, path);
+		Vector3 start = StoneColdCavesScene.PathStarts[path];
+		Assert.InRange(second.transform.position.x * Mathf.Sign(start.x), 659f, 741f);
+		Assert.InRange(second.transform.position.y * Mathf.Sign(start.y), 259f, 341f);
 
 		Assert.Equal(2, Field<int>(c, "_attempts"));
 		Assert.Equal(0, Field<int>(c, "_zoombinisPassed"));
