@@ -16,12 +16,22 @@ namespace Player {
 				toggle.onValueChanged.AddListener(name.OnValueChanged);
 				return toggle.gameObject;
 			});
+			Engine.RegisterPrefab("Main/ZoombiniController", () => {
+				ZoombiniController zc = Wire.Add<ZoombiniController>(null, "ZoombiniController");
+				zc.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(80f, 100f);
+				return zc.gameObject;
+			});
 			Engine.RegisterPrefab("HUD/Wait Screen", () => {
 				GameObject window = new GameObject("Wait Screen");
 				Wire.Add<Text>(window, "Text");
 				Wire.Add<Image>(window, "Spinning Icon");
 				return window;
 			});
+			foreach(Zoombiniville_Direction d in Enum.GetValues(typeof(Zoombiniville_Direction))) {
+				string name = "Zoombiniville_" + d + "_BG";
+				Engine.RegisterPrefab("Zoombiniville/" + name, () => new GameObject(name));
+			}
+			Engine.RegisterPrefab("Zoombiniville/EndGameBanner", () => Wire.Add<EndGameBanner>(null, "EndGameBanner").gameObject);
 		}
 
 		private static GameObject ChooseGamePanel() {

@@ -1,0 +1,91 @@
+using System.Linq;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ZoombinivilleTests : GameTest {
+
+	private static DataManager Dm { get { return DataManager.Instance; } }
+	private static ZoombinivilleState Village { get { return Dm.CurrentUserData.zoombinivilleState; } }
+
+	/// <summary>
+	/// A party of partySize finishes the last puzzle of the last path at the path's current level:
+	/// the road to the village plays, and the village loads.
+	/// </summary>
+	private static ZoombinivilleController ArriveFromLastPath(int partySize) {
+		UserData user = Dm.CurrentUserData;
+		Dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(partySize));
+		user.currentParty = user.creatorParty.Clone();
+		user.creatorParty = new TravelParty();
+		MapPaths.MapPath path = Dm.mapPaths.paths.Last();
+		user.currentPath = path.id;
+		user.currentIndexInPath = path.puzzles.Count - 1;
+		Dm.PuzzleDone();
+		Host.RunUntil(() => !MainController.Instance.ModuleIsLoading, what: "the road");
+		Assert.Equal("RoadToZoombiniville", Engine.LoadedScenes.Last());
+		// The road, as the interstitial between puzzles does, steps on along the path and goes on.
+		Assert.Equal(Module.Zoombiniville, Dm.GetNextPuzzleOnPath());
+		Dm.MapInterstitialDone();
+		return Host.WaitForArea<ZoombinivilleController>();
+	}
+
+	private static ZoombinivilleDirectionalView[] Views(ZoombinivilleController zc) {
+		return (ZoombinivilleDirectionalView[])Wire.Get(zc, "_views");
+	}
+
+	private static ZoombinivilleDirectionalView Shown(ZoombinivilleController zc) {
+		return Views(zc).Single(v => v.gameObject.activeSelf);
+	}
+
+	private static T[] Parts<T>(ZoombinivilleDirectionalView view, string field) {
+		return (T[])Wire.Get(view, field);
+	}
+
+	/// <summary>Restarts the program and picks the player from the list, as a player does.</summary>
+	private static void RestartAs(string name) {
+		StartToZoombiniIsle();
+		NameToggle toggle = Object.FindObjectsOfType<NameToggle>().Single(t => t.GetName() == name);
+		toggle.GetComponent<Toggle>().isOn = true;
+		Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
+		Engine.Step();
+	}
+
+	[Fact]
+	public void APerfectPartyArrivesTheViewsTurnItsBuildingShowsItsPlaqueAndTheVillageOutlastsARestart() {
+		StartToZoombiniIsle();
+		CreatePlayer("Tester");
+		ZoombinivilleController zc = ArriveFromLastPath(16);
+
+		Assert.Equal(16, Village.CountOccupants());
+		Assert.Equal(1, Village.BuildingAwardCount);
+		Assert.Equal(16, Views(zc).Sum(v => ((DestinationGroup)Wire.Get(v, "_destinationGroup")).Occupants.Count));
+		// The view with the new building is shown first.
+		Assert.Equal(Zoombiniville_Direction.NORTH, Shown(zc).Direction);
+		ZoombinivilleBuildingController building = Parts<ZoombinivilleBuildingController>(Shown(zc), "_buildings")[0];
+		Assert.True(building.gameObject.activeSelf);
+
+		((Button)Wire.Get(zc, "_rightButton")).onClick.Invoke();
+		Assert.Equal(Zoombiniville_Direction.EAST, Shown(zc).Direction);
+		((Button)Wire.Get(zc, "_leftButton")).onClick.Invoke();
+		((Button)Wire.Get(zc, "_leftButton")).onClick.Invoke();
+		Assert.Equal(Zoombiniville_Direction.WEST, Shown(zc).Direction);
+		((Button)Wire.Get(zc, "_rightButton")).onClick.Invoke();
+
+		building.SendMessage("OnMouseUpAsButton");
+		PlaqueController plaque = (PlaqueController)Wire.Get(zc, "_plaque");
+		Assert.True(plaque.gameObject.activeSelf);
+		Assert.Equal("This clock tower was built in honor of", ((Text)Wire.Get(plaque, "_inspectionText")).text);
+		Assert.Equal("the brave sixteen who crossed the Lion's Lair Path", ((Text)Wire.Get(plaque, "_levelText")).text);
+		Assert.Equal("Earned at Level 1", ((Text)Wire.Get(plaque, "_dateText")).text);
+		Engine.Step(1f);
+
+		RestartAs("Tester");
+		MainController.Instance.LoadModule(Module.Zoombiniville);
+		zc = Host.WaitForArea<ZoombinivilleController>();
+		Assert.Equal(16, Village.CountOccupants());
+		Assert.Equal(1, Village.BuildingAwardCount);
+		Assert.True(Parts<ZoombinivilleBuildingController>(Views(zc)[0], "_buildings")[0].gameObject.activeSelf);
+		AssertNoErrors();
+	}
+}
