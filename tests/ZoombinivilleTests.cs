@@ -88,4 +88,64 @@ public class ZoombinivilleTests : GameTest {
 		Assert.True(Parts<ZoombinivilleBuildingController>(Views(zc)[0], "_buildings")[0].gameObject.activeSelf);
 		AssertNoErrors();
 	}
+
+	[Fact]
+	public void OnlyAFullPartyEarnsABuildingOncePerPathAndLevelAndTheSecondPartyBringsAHouse() {
+		StartToZoombiniIsle();
+		CreatePlayer("Tester");
+		int path = Dm.mapPaths.paths.Last().id;
+		ArriveFromLastPath(15);
+		Assert.Equal(0, Village.BuildingAwardCount);
+		Assert.Equal(0, Dm.CurrentUserData.pathLevels.GetLevelForPath(path));
+
+		ZoombinivilleController zc = ArriveFromLastPath(16);
+		Assert.Equal(1, Village.BuildingAwardCount);
+		Assert.Equal(1, Dm.CurrentUserData.pathLevels.GetLevelForPath(path));
+		// 31 of 625 live there: one house in 23, in the view the first arrival's name picks.
+		int[] order = (int[])Wire.Get(zc, "_houseAwardOrder");
+		Zoombini first = Dm.GetZoombiniByID(Village.GetFirstZoombiniArrived());
+		BuildingBase[] houses = Views(zc).SelectMany(v => Parts<BuildingBase>(v, "_houses")).ToArray();
+		Assert.Equal(new[] { Parts<BuildingBase>(Views(zc)[order[first.name_id % order.Length]], "_houses")[0] }, houses.Where(h => h.gameObject.activeSelf));
+		// Only the newest party stands in the views.
+		Assert.Equal(16, ZoombinivilleController.ZoombiniControllers.Count);
+
+		while(Dm.CurrentUserData.pathLevels.GetLevelForPath(path) < 3) Dm.CurrentUserData.pathLevels.CheatIncrementPathLevel(path);
+		ArriveFromLastPath(16);
+		ArriveFromLastPath(16);
+		Assert.Equal(2, Village.BuildingAwardCount);
+		Assert.Equal(3, Village.GetAwardForBuilding(2).for_level);
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void AFullVillageShowsTheBannerOnceWithBigFireworksAndPlaquesWaitUntilItCloses() {
+		StartToZoombiniIsle();
+		CreatePlayer("Tester");
+		Dm.MAX_ZOOMBINIS = 16;
+		ZoombinivilleController zc = ArriveFromLastPath(16);
+
+		EndGameBanner banner = Object.FindObjectOfType<EndGameBanner>();
+		Assert.Equal("Congratulations!", ((Text)Wire.Get(banner, "_line1")).text);
+		Assert.Equal(FireworksSize.BIG, Wire.Get(zc, "_fireworksSize"));
+		Assert.True(((FireworksAnimationController)Wire.Get(zc, "_fireworks")).gameObject.activeSelf);
+		PlaqueController plaque = (PlaqueController)Wire.Get(zc, "_plaque");
+		ZoombinivilleBuildingController building = Parts<ZoombinivilleBuildingController>(Views(zc)[0], "_buildings")[0];
+		building.SendMessage("OnMouseUpAsButton");
+		Assert.False(plaque.gameObject.activeSelf);
+		Assert.True(ZoombinivilleController.ZoombiniControllers.All(z => !z.Draggable));
+
+		banner.OnClose();
+		Engine.Step();
+		Assert.Null(Object.FindObjectOfType<EndGameBanner>());
+		Assert.True(ZoombinivilleController.ZoombiniControllers.All(z => z.Draggable));
+		building.SendMessage("OnMouseUpAsButton");
+		Assert.True(plaque.gameObject.activeSelf);
+
+		RestartAs("Tester");
+		Dm.MAX_ZOOMBINIS = 16;
+		MainController.Instance.LoadModule(Module.Zoombiniville);
+		Host.WaitForArea<ZoombinivilleController>();
+		Assert.Null(Object.FindObjectOfType<EndGameBanner>());
+		AssertNoErrors();
+	}
 }
