@@ -75,14 +75,34 @@ namespace Player {
 				foreach(HUD_TYPE type in Enum.GetValues(typeof(HUD_TYPE))) {
 					groups.Add(Wire.Add<HUDButtonGroup>(hud.gameObject, "Buttons " + type, g => {
 						g.type = type;
-						foreach(string b in new[] { "_helpButton", "_mapButton", "_arrowButton", "_skipButton" })
-							Wire.Set(g, b, Wire.Add<Button>(g.gameObject, b.TrimStart('_')).gameObject);
+						var clicks = new Dictionary<string, UnityEngine.Events.UnityAction> {
+							{ "_helpButton", hud.OnHelp }, { "_mapButton", hud.OnMap }, { "_arrowButton", hud.OnArrow }, { "_skipButton", hud.OnSkip } };
+						foreach(var b in clicks)
+							Wire.Set(g, b.Key, Wire.Add<Button>(g.gameObject, b.Key.TrimStart('_'), button => button.onClick.AddListener(b.Value)).gameObject);
 					}));
 				}
 				Wire.Set(hud, "_buttonGroups", groups);
-				Wire.Set(hud, "_dialogBox", Wire.Add<DialogBoxController>(hud.gameObject, "Dialog", d => Wire.Set(d, "_buttons", Buttons(d.gameObject, 3))));
-				Wire.Set(hud, "_helpBox", Wire.Add<HelpBoxController>(hud.gameObject, "Help", d => Wire.Set(d, "_buttons", Buttons(d.gameObject, 3))));
+				Wire.Set(hud, "_dialogBox", Wire.Add<DialogBoxController>(hud.gameObject, "Dialog", d => Wire.Set(d, "_buttons", DialogButtons(d))));
+				Wire.Set(hud, "_helpBox", Wire.Add<HelpBoxController>(hud.gameObject, "Help", d => Wire.Set(d, "_buttons", DialogButtons(d))));
+				Wire.Set(hud, "_activeZoombiniName", Wire.Add<Image>(hud.gameObject, "Zoombini Name", i => Wire.Add<Text>(i.gameObject, "Text")));
+				Wire.Set(hud, "_closedCaptioning", Wire.Add<ClosedCaptioningController>(hud.gameObject, "Closed Captioning", c => c.gameObject.AddComponent<Canvas>().sortingOrder = 10));
+				Wire.Set(hud, "_achievementPopup", Wire.Add<AchievementPopup>(hud.gameObject, "Achievement Popup", a => Wire.Component<SingleAchievementController>(a.gameObject)));
 			});
+		}
+
+		/// <summary>
+		/// A box's three buttons: a click selects the button, and the box's OnButtonClicked gets the
+		/// event with the selected object, as the buttons' event triggers pass it.
+		/// </summary>
+		private static List<Button> DialogButtons(DialogBoxController box) {
+			List<Button> buttons = Buttons(box.gameObject, 3);
+			foreach(Button b in buttons) {
+				b.onClick.AddListener(() => {
+					EventSystem.current.SetSelectedGameObject(b.gameObject);
+					box.OnButtonClicked(new BaseEventData(EventSystem.current) { selectedObject = EventSystem.current.currentSelectedGameObject });
+				});
+			}
+			return buttons;
 		}
 
 		/// <summary>n buttons under parent, each with a Text label.</summary>
