@@ -59,6 +59,10 @@ public class ZoombinivilleTests : GameTest {
 
 		Assert.Equal(16, Village.CountOccupants());
 		Assert.Equal(1, Village.BuildingAwardCount);
+		// The perfect run opens the path's next level, and the HUD says so.
+		AchievementPopup popup = (AchievementPopup)Wire.Get(HUDController.Instance, "_achievementPopup");
+		Assert.True(popup.IsOnscreen);
+		Assert.Equal("Lion's Lair Path: Level 2", ((Text)Wire.Get(popup.GetComponent<SingleAchievementController>(), "_nameField")).text);
 		Assert.Equal(16, Views(zc).Sum(v => ((DestinationGroup)Wire.Get(v, "_destinationGroup")).Occupants.Count));
 		// The view with the new building is shown first.
 		Assert.Equal(Zoombiniville_Direction.NORTH, Shown(zc).Direction);

@@ -86,7 +86,10 @@ namespace Player {
 				Wire.Set(hud, "_helpBox", Wire.Add<HelpBoxController>(hud.gameObject, "Help", d => Wire.Set(d, "_buttons", DialogButtons(d))));
 				Wire.Set(hud, "_activeZoombiniName", Wire.Add<Image>(hud.gameObject, "Zoombini Name", i => Wire.Add<Text>(i.gameObject, "Text")));
 				Wire.Set(hud, "_closedCaptioning", Wire.Add<ClosedCaptioningController>(hud.gameObject, "Closed Captioning", c => c.gameObject.AddComponent<Canvas>().sortingOrder = 10));
-				Wire.Set(hud, "_achievementPopup", Wire.Add<AchievementPopup>(hud.gameObject, "Achievement Popup", a => Wire.Component<SingleAchievementController>(a.gameObject)));
+				Wire.Set(hud, "_achievementPopup", Wire.Add<AchievementPopup>(hud.gameObject, "Achievement Popup", a => {
+					Wire.Component<SingleAchievementController>(a.gameObject);
+					a.gameObject.SetActive(false);
+				}));
 			});
 		}
 
