@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class CliffSceneController : ModuleControllerBase
 {
-    private const Module _nextModule = Module.AllergicCliffIntro;
+    private const Module _nextModule = Module.AllergicCliffs;
     private const int _pathIndex = 0;
 	DataManager _dm;
 

@@ -17,7 +17,13 @@ namespace Player {
 				return toggle.gameObject;
 			});
 			Engine.RegisterPrefab("Main/ZoombiniController", () => {
-				ZoombiniController zc = Wire.Add<ZoombiniController>(null, "ZoombiniController");
+				// The body's clip (its animations by label, a look part per trait value) on a
+				// child of its own, drawn by a renderer that the sorting calls set.
+				ZoombiniController zc = Wire.Add<ZoombiniController>(null, "ZoombiniController", z => {
+					EntityAnimationController clip = Wire.Add<EntityAnimationController>(z.gameObject, "Animation");
+					clip.gameObject.AddComponent<Renderer>();
+					Wire.Set(z, "_animation", clip);
+				});
 				zc.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(80f, 100f);
 				return zc.gameObject;
 			});
@@ -30,8 +36,20 @@ namespace Player {
 		}
 
 		private static GameObject ChooseGamePanel() {
-			ChooseGamePanel panel = Wire.Add<ChooseGamePanel>(null, "Panel - Choose Game");
-			((GameObject)Wire.Get(panel, "_listOfNames")).AddComponent<ToggleGroup>();
+			ChooseGamePanel panel = Wire.Add<ChooseGamePanel>(null, "Panel - Choose Game", p => {
+				GameObject list = new GameObject("List Of Names");
+				list.transform.SetParent(p.transform, false);
+				list.transform.localPosition = new Vector3(0f, 100f, 0f);
+				list.AddComponent<ToggleGroup>();
+				Wire.Set(p, "_listOfNames", list);
+				Button start = Scenes.PanelButton(p, "_startButton", "_startButtonText", p.OnStartButton, 0f);
+				Scenes.PanelButton(p, "_deleteButton", "_deleteButtonText", p.OnDeleteButton, -40f);
+				Scenes.PanelButton(p, "_cancelButton", "_cancelButtonText", p.OnCancelButton, -80f);
+				Scenes.PanelButton(p, "_newGameButton", "_newGameButtonText", p.OnNewGameButton, -120f);
+				Scenes.PanelButton(p, "_practiceButton", "_practiceText", p.OnPracticeButton, -160f);
+				Scenes.PanelButton(p, null, "_watchIntroText", p.OnViewIntroButton, -200f);
+				p.gameObject.AddComponent<UIFocusHandler>().m_defaultButton = start;
+			});
 			return panel.gameObject;
 		}
 	}

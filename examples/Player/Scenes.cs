@@ -66,9 +66,7 @@ namespace Player {
 		private static void BuildHUD() {
 			GameObject root = new GameObject("HUD");
 			// The panels wake before the HUD, which hides them in its Awake.
-			UserManagementController users = Wire.Add<UserManagementController>(root, "User Management");
-			NewGamePanel newGame = (NewGamePanel)Wire.Get(users, "_newGamePanel");
-			((InputField)Wire.Get(newGame, "_inputField")).onValueChanged.AddListener(newGame.OnValueChange);
+			UserManagementController users = Wire.Add<UserManagementController>(root, "User Management", u => Wire.Set(u, "_newGamePanel", NewGamePanel(u.gameObject)));
 			Wire.Add<HUDController>(root, "HUDController", hud => {
 				Wire.Set(hud, "_userManagement", users);
 				var groups = new List<HUDButtonGroup>();
@@ -83,6 +81,44 @@ namespace Player {
 				Wire.Set(hud, "_dialogBox", Wire.Add<DialogBoxController>(hud.gameObject, "Dialog", d => Wire.Set(d, "_buttons", Buttons(d.gameObject, 3))));
 				Wire.Set(hud, "_helpBox", Wire.Add<HelpBoxController>(hud.gameObject, "Help", d => Wire.Set(d, "_buttons", Buttons(d.gameObject, 3))));
 			});
+		}
+
+		/// <summary>
+		/// The new-game panel: field and buttons wired to its handlers, top to bottom (tab order);
+		/// its focus handler focuses the field and Enter presses Start.
+		/// </summary>
+		private static NewGamePanel NewGamePanel(GameObject parent) {
+			return Wire.Add<NewGamePanel>(parent, "Panel - New Game", p => {
+				InputField field = Wire.Add<InputField>(p.gameObject, "InputField");
+				field.transform.localPosition = new Vector3(0f, 100f, 0f);
+				field.onValueChanged.AddListener(p.OnValueChange);
+				field.onEndEdit.AddListener(p.OnEndEdit);
+				Wire.Set(p, "_inputField", field);
+				Button start = PanelButton(p, "_startButton", "_startButtonText", p.OnStart, 0f);
+				PanelButton(p, "_cancelButton", "_cancelButtonText", p.OnCancel, -40f);
+				PanelButton(p, "_deleteButton", "_deleteButtonText", null, -80f);
+				PanelButton(p, null, "_watchIntroText", p.OnViewIntroButton, -120f);
+				GameObject expanded = new GameObject("Expanded User UI");
+				expanded.transform.SetParent(p.transform, false);
+				Wire.Set(p, "_expandedUserUI", expanded);
+				PanelButton(p, "_practiceButton", "_practiceButtonText", p.OnPracticeButton, -160f).transform.SetParent(expanded.transform, true);
+				UIFocusHandler focus = p.gameObject.AddComponent<UIFocusHandler>();
+				focus.m_defaultInputField = field;
+				focus.m_defaultButton = start;
+			});
+		}
+
+		/// <summary>
+		/// A button of a panel at height y, clicking the handler (if any), set in the panel's
+		/// buttonField (if any) with its Text label in labelField.
+		/// </summary>
+		public static Button PanelButton(Component panel, string buttonField, string labelField, UnityEngine.Events.UnityAction onClick, float y) {
+			Button button = Wire.Add<Button>(panel.gameObject, (buttonField ?? labelField).TrimStart('_'));
+			button.transform.localPosition = new Vector3(0f, y, 0f);
+			if(onClick != null) button.onClick.AddListener(onClick);
+			if(buttonField != null) Wire.Set(panel, buttonField, button);
+			Wire.Set(panel, labelField, Wire.Add<Text>(button.gameObject, "Text"));
+			return button;
 		}
 
 		/// <summary>n buttons under parent, each with a Text label.</summary>
