@@ -23,7 +23,8 @@ public class CreatedZoombinis : ISaveable {
 	public List<int> AddNewZoombinis(List<Zoombini> zoombinis) {
 		List<int> ids = new List<int>();
 		foreach(Zoombini zoombini in zoombinis) {
-			ids.Add(AddNewZoombini(zoombini));
+			// One kept already (saved waiting on the island) keeps its id.
+			ids.Add(zoombini.id > -1 ? zoombini.id : AddNewZoombini(zoombini));
 		}
 		return ids;
 	}
