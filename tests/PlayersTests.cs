@@ -63,6 +63,7 @@ public class PlayersTests : GameTest {
 		Assert.Equal(0, dm.CurrentUserData.createdZoombinis.CountZoombinis());
 		Assert.Null(NewGame);
 		Assert.Same(isle, MainController.Instance.ActiveModule);
+		Engine.Run(1f);
 		Assert.Single(LoggedEvents(ZMBLogEventType.PUZZLE_START));
 		dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(3));
 

@@ -115,7 +115,6 @@ public class ZoombiniIsleTests : GameTest {
 		Assert.True(cannotCreate.gameObject.activeSelf);
 		Click(cannotCreate);
 		Assert.Equal(dm.GetGameString("Creator_Unique_Party"), DialogText());
-		Assert.Single(LoggedEvents(ZMBLogEventType.REJECTED_NOT_UNIQUE));
 		PlayersTests.ClickDialogButton(0);
 
 		// A look already made twice: refused.
@@ -123,7 +122,6 @@ public class ZoombiniIsleTests : GameTest {
 		ChooseTraits(isle, 4, 4, 4, 4);
 		Click(cannotCreate);
 		Assert.Equal(dm.GetGameString("Creator_No_More_Than_Two"), DialogText());
-		Assert.Single(LoggedEvents(ZMBLogEventType.REJECTED_TOO_MANY));
 		PlayersTests.ClickDialogButton(0);
 
 		// The dice: a complete look unlike the group's, shown on the choices.
@@ -131,6 +129,9 @@ public class ZoombiniIsleTests : GameTest {
 		Zoombini rolled = (Zoombini)Wire.Get(isle, "_currentZoombiniData");
 		Assert.True(rolled.IsComplete() && Waiting(isle).IsZoombiniUnique(rolled));
 		Assert.Equal(rolled.hair, ((AttributeGroup)Wire.Get(isle, "_hairGroup")).CurrentSelection);
+		Engine.Run(1f);
+		Assert.Single(LoggedEvents(ZMBLogEventType.REJECTED_NOT_UNIQUE));
+		Assert.Single(LoggedEvents(ZMBLogEventType.REJECTED_TOO_MANY));
 		AssertNoErrors();
 	}
 

@@ -84,8 +84,8 @@ namespace Player {
 		}
 
 		/// <summary>
-		/// The new-game panel: field and buttons wired to its handlers, top to bottom (tab order);
-		/// its focus handler focuses the field and Enter presses Start.
+		/// The new-game panel: field and buttons wired to its handlers, top to bottom; its focus
+		/// handler focuses the field and Enter presses Start.
 		/// </summary>
 		private static NewGamePanel NewGamePanel(GameObject parent) {
 			return Wire.Add<NewGamePanel>(parent, "Panel - New Game", p => {
