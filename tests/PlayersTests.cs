@@ -39,8 +39,7 @@ public class PlayersTests : GameTest {
 	/// <summary>Clicks a button of the HUD's dialog box.</summary>
 	internal static void ClickDialogButton(int index) {
 		DialogBoxController dialog = Object.FindObjectOfType<DialogBoxController>();
-		GameObject button = ((List<Button>)Wire.Get(dialog, "_buttons"))[index].gameObject;
-		dialog.OnButtonClicked(new BaseEventData(EventSystem.current) { selectedObject = button });
+		((List<Button>)Wire.Get(dialog, "_buttons"))[index].OnPointerClick(new PointerEventData(EventSystem.current));
 		Engine.Step();
 	}
 
