@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
+using DataArcade;
 
 namespace Player {
 
@@ -17,15 +18,49 @@ namespace Player {
 		/// <summary>Builders of the areas' scenes, by module; a test adds the one it plays.</summary>
 		public static readonly Dictionary<Module, Action<GameObject>> Areas = new Dictionary<Module, Action<GameObject>>();
 
-		/// <summary>Every event that MainController sent to the Data Arcade, in order.</summary>
-		public static readonly List<ZMBLogData> Logged = new List<ZMBLogData>();
+		/// <summary>The test account that Start logs in with.</summary>
+		public const string User = "tester", Password = "secret";
 
-		/// <summary>Forgets every object, registers the builders, and loads the splash scene.</summary>
+		/// <summary>The stand-in Data Arcade server that Start runs on a free port.</summary>
+		public static DataArcadeServer Server { get; private set; }
+
+		/// <summary>Every event that the Data Arcade server received since Start, in order.</summary>
+		public static List<ZMBLogData> Logged {
+			get { return Server == null ? new List<ZMBLogData>() : Server.Events.Select(ToLogData).ToList(); }
+		}
+
+		private static ZMBLogData ToLogData(Dictionary<string, string> fields) {
+			var data = new ZMBLogData((ZMBLogEventType)int.Parse(fields["EventType"]));
+			data.level = fields["Level"];
+			data.puzzleTime = double.Parse(fields["PuzzleTime"], System.Globalization.CultureInfo.InvariantCulture);
+			foreach(var pair in fields.Where(p => !new[] { "EventType", "Level", "PuzzleTime", "GameKey", "Platform" }.Contains(p.Key))) data.eventData[pair.Key] = pair.Value;
+			return data;
+		}
+
+		/// <summary>
+		/// Forgets every object, starts a fresh Data Arcade server with the test account and points the
+		/// main scene at it, registers the builders, loads the splash scene and runs it until the login
+		/// form shows, then logs in through the form.
+		/// </summary>
 		public static void Start() {
 			Engine.Reset();
-			Logged.Clear();
+			if(Server != null) Server.Stop();
+			Server = new DataArcadeServer(DataArcadeServer.DefaultGameId, DataArcadeServer.DefaultKey, new Dictionary<string, string> { { User, Password } });
+			Server.Start();
+			Environment.SetEnvironmentVariable("DATA_ARCADE_URL", Server.Url);
 			Scenes.Register();
 			SceneManager.LoadScene(Scenes.Splash);
+			RunUntil(() => { DAUILogin form = UnityEngine.Object.FindObjectOfType<DAUILogin>(); return form != null && Wire.Get(form, "s") != null; }, 10f, "the login form");
+			LogIn(User, Password);
+			RunUntil(() => DASession.Instance.IsLoggedIn, 10f, "the login");
+		}
+
+		/// <summary>Types the name and password into the login form and presses its button.</summary>
+		public static void LogIn(string user, string password) {
+			DAUILogin login = UnityEngine.Object.FindObjectOfType<DAUILogin>();
+			((InputField)Wire.Get(login, "_usernameField")).text = user;
+			((InputField)Wire.Get(login, "_passwordField")).text = password;
+			((Button)Wire.Get(login, "_loginButton")).onClick.Invoke();
 		}
 
 		/// <summary>Runs frames until the condition holds; fails if it doesn't within the time.</summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using DataArcade;
 
 namespace Player {
 
@@ -60,7 +61,40 @@ namespace Player {
 			Wire.Add<MainController>(root, "MainController", mc => Wire.Set(mc, "_loadingScreen", loading));
 			Wire.Add<MusicController>(root, "Music");
 			Wire.Add<AmbientSoundController>(root, "Ambient Sound");
-			new GameObject("Panel - Data Arcade").transform.SetParent(canvas.transform, false);
+			GameObject dataArcade = new GameObject("Panel - Data Arcade");
+			dataArcade.transform.SetParent(canvas.transform, false);
+			BuildDataArcade(root, dataArcade);
+		}
+
+		/// <summary>The address of the Data Arcade API: the DATA_ARCADE_URL setting, else the stand-in server's default port here.</summary>
+		public static string DataArcadeUrl {
+			get { return Environment.GetEnvironmentVariable("DATA_ARCADE_URL") ?? "http://127.0.0.1:" + DataArcadeServer.DefaultPort + "/"; }
+		}
+
+		/// <summary>The session, its widget (logout, error panel) and login form, and the monitor that starts them.</summary>
+		private static void BuildDataArcade(GameObject root, GameObject panel) {
+			DAUIWidget widget = Wire.Add<DAUIWidget>(panel, "Widget");
+			DAUILogin login = Wire.Add<DAUILogin>(panel, "Login", l => Wire.Set(l, "_loginPanel", l.gameObject));
+			Button loginButton = (Button)Wire.Get(login, "_loginButton"), retry = (Button)Wire.Get(widget, "_retryButton"), abort = (Button)Wire.Get(widget, "_abortButton");
+			loginButton.onClick.AddListener(login.OnLoginClick);
+			retry.onClick.AddListener(widget.ErrorRetry);
+			abort.onClick.AddListener(widget.ErrorAbort);
+			Wire.Add<Text>(retry.gameObject, "Text");
+			Wire.Add<Text>(abort.gameObject, "Text");
+			Wire.Add<Button>((GameObject)Wire.Get(widget, "_logoutWidget"), "Logout").onClick.AddListener(widget.OnButtonClick);
+			DASession session = Wire.Add<DASession>(root, "Data Arcade", s => {
+				Wire.Set(s, "_game_id", DataArcadeServer.DefaultGameId);
+				Wire.Set(s, "_private_key", DataArcadeServer.DefaultKey);
+				Wire.Set(s, "_API_path", DataArcadeUrl);
+				Wire.Set(s, "_dataArcadeWidget", widget);
+			});
+			Wire.Component<DataArcadeMonitor>(session.gameObject, m => {
+				Wire.Set(m, "_session", session);
+				Wire.Set(m, "_login", login);
+				Wire.Set(m, "_widget", widget);
+				Wire.Set(m, "_loginButton", loginButton);
+				Wire.Set(m, "_retryButton", retry);
+			});
 		}
 
 		private static void BuildHUD() {
