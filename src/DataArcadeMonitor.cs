@@ -61,8 +61,10 @@ public class DataArcadeMonitor : MonoBehaviour {
 	}
 
 	private void OnLoginClick() {
-		_loggingIn = true;
-		Notify("OnDataArcadeLoginStart");
+		if(!_loggingIn) {
+			_loggingIn = true;
+			Notify("OnDataArcadeLoginStart");
+		}
 	}
 
 	private void OnLoginSuccess() {
@@ -88,8 +90,10 @@ public class DataArcadeMonitor : MonoBehaviour {
 	}
 
 	private void OnRetryClick() {
-		_retrying = true;
-		Notify("OnDataArcadeRetryStart");
+		if(!_retrying) {
+			_retrying = true;
+			Notify("OnDataArcadeRetryStart");
+		}
 	}
 
 	private void EndRetry() {

@@ -1,6 +1,6 @@
 // Stand-in for the game engine's WWW and WWWForm: real HTTP requests made with HttpClient. A
-// coroutine that yields a WWW resumes once the response (or the error) has arrived; the frame that
-// checks it waits for the answer, so a request made in one frame is answered by the next.
+// coroutine that yields a WWW resumes once the response (or the error) has arrived; a later frame
+// that checks it waits for the answer, so a request made in one frame is answered by the next.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -18,13 +18,14 @@ namespace UnityEngine {
 	public class WWW : CustomYieldInstruction {
 		private static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		private readonly Task _request;
+		private readonly int _frame = Time.frameCount;
 
 		public string url { get; private set; }
 		public string text { get; private set; } = "";
 		public string error { get; private set; }
 		public Dictionary<string, string> responseHeaders { get; private set; }
 		public bool isDone { get { return _request.IsCompleted; } }
-		public override bool keepWaiting { get { return !_request.Wait(_client.Timeout); } }
+		public override bool keepWaiting { get { return Time.frameCount == _frame ? !isDone : !_request.Wait(_client.Timeout); } }
 
 		public WWW(string url) : this(url, (WWWForm)null) { }
 		public WWW(string url, WWWForm form) {
