@@ -38,21 +38,35 @@ namespace Player {
 		}
 
 		/// <summary>
-		/// Forgets every object, starts a fresh Data Arcade server with the test account and points the
-		/// main scene at it, registers the builders, loads the splash scene and runs it until the login
-		/// form shows, then logs in through the form.
+		/// Starts a fresh Data Arcade server with the test account, points the main scene at it,
+		/// launches the program and logs in through the login form.
 		/// </summary>
 		public static void Start() {
-			Engine.Reset();
 			if(Server != null) Server.Stop();
 			Server = new DataArcadeServer(DataArcadeServer.DefaultGameId, DataArcadeServer.DefaultKey, new Dictionary<string, string> { { User, Password } });
 			Server.Start();
 			Environment.SetEnvironmentVariable("DATA_ARCADE_URL", Server.Url);
-			Scenes.Register();
-			SceneManager.LoadScene(Scenes.Splash);
-			RunUntil(() => { DAUILogin form = UnityEngine.Object.FindObjectOfType<DAUILogin>(); return form != null && Wire.Get(form, "s") != null; }, 10f, "the login form");
+			Launch();
+			WaitForLogin();
 			LogIn(User, Password);
 			RunUntil(() => DASession.Instance.IsLoggedIn, 10f, "the login");
+		}
+
+		/// <summary>Forgets every object, registers the builders, and loads the splash scene.</summary>
+		public static void Launch() {
+			Engine.Reset();
+			Scenes.Register();
+			SceneManager.LoadScene(Scenes.Splash);
+		}
+
+		/// <summary>Whether the session has shown its login form.</summary>
+		public static bool LoginShown {
+			get { DAUILogin form = UnityEngine.Object.FindObjectOfType<DAUILogin>(); return form != null && Wire.Get(form, "s") != null; }
+		}
+
+		/// <summary>Runs frames until the session has shown its login form.</summary>
+		public static void WaitForLogin(float seconds = 10f) {
+			RunUntil(() => LoginShown, seconds, "the login form");
 		}
 
 		/// <summary>Types the name and password into the login form and presses its button.</summary>

@@ -6,18 +6,26 @@ namespace Player {
 	/// <summary>
 	/// Starts the game: splash, main scene, HUD, then the intro (first run) or Zoombini Isle. Prints
 	/// the scenes loaded and the movies played. Saves go to the folder that PERSISTENT_DATA_PATH
-	/// names. Optional argument: the seconds of play to run (default 20).
+	/// names. Optional argument: the seconds of play to run (default 20). When the Data Arcade
+	/// server answers, the login form shows; DATA_ARCADE_USER and DATA_ARCADE_PASSWORD log in there.
 	/// </summary>
 	public static class Program {
 
 		public static int Main(string[] args) {
 			float seconds = args.Length > 0 ? float.Parse(args[0]) : 20f;
 			Console.WriteLine("Saves in " + Application.persistentDataPath);
-			Host.Start();
+			Console.WriteLine("Data Arcade at " + Scenes.DataArcadeUrl);
+			Host.Launch();
 			Engine.SceneLoaded += name => Console.WriteLine("[scene] " + name);
 			int movies = 0;
+			string user = Environment.GetEnvironmentVariable("DATA_ARCADE_USER");
 			for(float t = 0; t < seconds; t += 1f / 30f) {
 				Engine.Step();
+				if(user != null && Host.LoginShown) {
+					Console.WriteLine("[login] " + user);
+					Host.LogIn(user, Environment.GetEnvironmentVariable("DATA_ARCADE_PASSWORD") ?? "");
+					user = null;
+				}
 				for(; movies < Handheld.PlayedMovies.Count; movies++) Console.WriteLine("[movie] " + Handheld.PlayedMovies[movies]);
 			}
 			if(MainController.Instance != null && MainController.Instance.ActiveModule is CreatorController) {

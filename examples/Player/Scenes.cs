@@ -66,7 +66,8 @@ namespace Player {
 			BuildDataArcade(root, dataArcade);
 		}
 
-		/// <summary>The address of the Data Arcade API: the DATA_ARCADE_URL setting, else the stand-in server's default port here.</summary>
+		/// <summary>The address of the Data Arcade API: the DATA_ARCADE_URL setting, else the stand-in server's default port here.
+		/// The game id and key are the DATA_ARCADE_GAME_ID and DATA_ARCADE_KEY settings, which the server reads too.</summary>
 		public static string DataArcadeUrl {
 			get { return Environment.GetEnvironmentVariable("DATA_ARCADE_URL") ?? "http://127.0.0.1:" + DataArcadeServer.DefaultPort + "/"; }
 		}
@@ -83,8 +84,8 @@ namespace Player {
 			Wire.Add<Text>(abort.gameObject, "Text");
 			Wire.Add<Button>((GameObject)Wire.Get(widget, "_logoutWidget"), "Logout").onClick.AddListener(widget.OnButtonClick);
 			DASession session = Wire.Add<DASession>(root, "Data Arcade", s => {
-				Wire.Set(s, "_game_id", DataArcadeServer.DefaultGameId);
-				Wire.Set(s, "_private_key", DataArcadeServer.DefaultKey);
+				Wire.Set(s, "_game_id", int.Parse(Environment.GetEnvironmentVariable("DATA_ARCADE_GAME_ID") ?? DataArcadeServer.DefaultGameId.ToString()));
+				Wire.Set(s, "_private_key", Environment.GetEnvironmentVariable("DATA_ARCADE_KEY") ?? DataArcadeServer.DefaultKey);
 				Wire.Set(s, "_API_path", DataArcadeUrl);
 				Wire.Set(s, "_dataArcadeWidget", widget);
 			});
