@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -27,6 +28,22 @@ namespace Player {
 				Wire.Add<Image>(window, "Spinning Icon");
 				return window;
 			});
+			foreach(MapPaths.MapPath path in Resources.Load<MapPaths>("Main/MapPaths").paths) {
+				MapPaths.MapPath p = path;
+				Engine.RegisterPrefab("MapInterstitial/" + Areas.InterstitialSetName(p.id), () => InterstitialSet(p));
+			}
+		}
+
+		/// <summary>A path's map: a location per puzzle and, last, the oracle at its end camp; one image per path level each.</summary>
+		private static GameObject InterstitialSet(MapPaths.MapPath path) {
+			InterstitialSet set = Wire.Add<InterstitialSet>(null, "Set " + path.displayName);
+			foreach(Module module in path.puzzles.Concat(new[] { path.end })) {
+				set.locations.Add(Wire.Add<InterstitialLocationController>(set.gameObject, module.ToString(), l => {
+					Wire.Set(l, "_correspondingModule", module);
+					Wire.Set(l, "_pathImages", Enumerable.Range(0, 4).Select(i => Wire.Add<SpriteRenderer>(l.gameObject, "Level " + i).gameObject.AddComponent<SpriteFader>().gameObject).ToList());
+				}));
+			}
+			return set.gameObject;
 		}
 
 		private static GameObject ChooseGamePanel() {

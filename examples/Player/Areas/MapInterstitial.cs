@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Player {
+
+	public static partial class Areas {
+
+		/// <summary>The name of a path's interstitial set, the prefab "MapInterstitial/&lt;name&gt;".</summary>
+		public static string InterstitialSetName(int pathId) { return "Path" + pathId; }
+
+		/// <summary>
+		/// The map between puzzles: one prefab set per path (by path id) and sixteen spots the
+		/// party walks to.
+		/// </summary>
+		[Area(Module.MapInterstitial)]
+		private static void MapInterstitial(GameObject root) {
+			Wire.Add<MapInterstitialController>(root, "MapInterstitialController", mi => {
+				MapPaths paths = Resources.Load<MapPaths>("Main/MapPaths");
+				Wire.Set(mi, "_prefabSetNames", paths.paths.Select(p => InterstitialSetName(p.id)).ToList());
+				Wire.Set(mi, "_destinationGroup", Group(mi.gameObject, 16));
+			});
+		}
+
+		/// <summary>
+		/// The road after the last puzzle of the path to Zoombiniville. No controller of its own in
+		/// src: the interstitial's controller moves the party on to the path's end.
+		/// </summary>
+		[Area(Module.RoadToZoombiniville)]
+		private static void RoadToZoombiniville(GameObject root) {
+			MapInterstitial(root);
+		}
+
+		/// <summary>A destination group with n slots, each at a marker of its own; marker readies each marker (e.g. as a drop target).</summary>
+		public static DestinationGroup Group(GameObject parent, int n, Action<GameObject, int> marker = null) {
+			return Wire.Add<DestinationGroup>(parent, "Destination Group", g => {
+				var slots = (List<DestinationGroup.Slot>)Wire.Get(g, "_slots");
+				for(int i = 0; i < n; i++) {
+					GameObject m = new GameObject("Slot " + i);
+					m.transform.SetParent(g.transform, false);
+					m.transform.localPosition = new Vector3(i * 60f, 0f, 0f);
+					marker?.Invoke(m, i);
+					slots.Add(new DestinationGroup.Slot { marker = m, customSortOrder = i });
+				}
+			});
+		}
+	}
+}

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.Linq;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Stands in for a puzzle's own controller (other issues): the area is loaded and active.</summary>
+public class StandInPuzzle : ModuleControllerBase {
+	private void Start() { CheckForMainScene(); }
+}
+
+/// <summary>Tests of a party travelling along the paths: helpers shared with the camps' tests.</summary>
+public abstract class PathTest : GameTest {
+
+	protected static DataManager Dm { get { return DataManager.Instance; } }
+	protected static UserData User { get { return DataManager.Instance.CurrentUserData; } }
+	protected static string CurrentScene { get { return Engine.LoadedScenes.Last(); } }
+
+	/// <summary>Every puzzle's scene holds a stand-in puzzle controller.</summary>
+	protected static void StandInPuzzles() {
+		foreach(Module m in Resources.Load<MapPaths>("Main/MapPaths").paths.SelectMany(p => p.puzzles)) {
+			Host.Areas[m] = root => Wire.Add<StandInPuzzle>(root, "Puzzle");
+		}
+	}
+
+	/// <summary>Quits, starts the program again and picks the saved game, as a player does.</summary>
+	protected static void ContinueGame(string name) {
+		Application.Quit();
+		StartToZoombiniIsle();
+		Object.FindObjectsOfType<NameToggle>().First(t => t.GetName() == name).GetComponent<Toggle>().isOn = true;
+		Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
+	}
+
+	/// <summary>Runs frames until the area's scene is the one loaded and ready.</summary>
+	protected static T WaitForScene<T>(string scene) where T : ModuleControllerBase {
+		Host.RunUntil(() => CurrentScene == scene, 60f, scene);
+		return Host.WaitForArea<T>();
+	}
+}
+
+public class JourneyTests : PathTest {
+
+	private static string[] ShownLocations(MapInterstitialController map) {
+		return map.GetComponentInChildren<InterstitialSet>().locations.Where(l => l.gameObject.activeSelf).Select(l => l.CorrespondingModule.ToString()).ToArray();
+	}
+
+	[Fact]
+	public void APartyCrossesThePathPuzzleByPuzzleOverTheMapIntoTheCampAndKeepsItsPlaceOverARestart() {
+		StandInPuzzles();
+		StartArea<StandInPuzzle>(Module.AllergicCliffs);
+		Dm.SetSFX(false);
+
+		MainController.Instance.OnSkipButton();
+		MapInterstitialController map = WaitForScene<MapInterstitialController>("MapInterstitial");
+		Assert.Equal(new[] { "AllergicCliffs", "StoneColdCaves" }, ShownLocations(map));
+		Engine.Run(0.2f);
+		map.OnClick();
+		WaitForScene<StandInPuzzle>("StoneColdCaves");
+
+		List<int> lost = User.currentParty.IDs.Take(3).ToList();
+		Dm.PuzzleDone(lost);
+		WaitForScene<MapInterstitialController>("MapInterstitial");
+		WaitForScene<StandInPuzzle>("PizzaPass");
+		Assert.Equal(13, User.currentParty.CountParty());
+		Assert.Equal(lost, User.creatorParty.IDs);
+
+		ContinueGame("Tester");
+		WaitForScene<StandInPuzzle>("PizzaPass");
+		MainController.Instance.OnSkipButton();
+		WaitForScene<MapInterstitialController>("MapInterstitial");
+		RestStopController camp = WaitForScene<RestStopController>("ShelterRock");
+		Assert.Equal(13, User.shelterRockParty.CountParty());
+		Assert.Equal(0, User.currentParty.CountParty());
+		AssertNoErrors();
+	}
+}
