@@ -74,4 +74,47 @@ public class JourneyTests : PathTest {
 		Assert.Equal(0, User.currentParty.CountParty());
 		AssertNoErrors();
 	}
+
+	[Theory]
+	[InlineData(Module.AllergicCliffs, Module.ZoombiniIsle)]
+	[InlineData(Module.Ferryboat, Module.ShelterRock)]
+	[InlineData(Module.LionsLair, Module.ShadeTree)]
+	public void LostZoombinisGoBackToTheCampTheirPathSetOffFrom(Module puzzle, Module camp) {
+		StandInPuzzles();
+		StartArea<StandInPuzzle>(puzzle);
+		List<int> lost = User.currentParty.IDs.Skip(5).Take(4).ToList();
+
+		Dm.PuzzleDone(lost);
+
+		Assert.Equal(12, User.currentParty.CountParty());
+		Assert.Equal(lost, Dm.GetZoombinisForNonPuzzle(camp, false, out int arrivals, out var events).Select(z => z.id));
+		WaitForScene<MapInterstitialController>("MapInterstitial");
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void AfterThePathsLastPuzzleTheRoadLeadsToItsEndWhenTheNarrationEnds() {
+		StandInPuzzles();
+		StartArea<StandInPuzzle>(Module.BubblewonderAbyss);
+
+		MainController.Instance.OnSkipButton();
+
+		MapInterstitialController road = WaitForScene<MapInterstitialController>("RoadToZoombiniville");
+		Assert.Equal(new[] { "BubblewonderAbyss", "Zoombiniville" }, ShownLocations(road));
+		Host.RunUntil(() => CurrentScene == "Zoombiniville", 5f, "Zoombiniville");
+		Assert.Equal(3, User.currentIndexInPath);
+		Assert.Equal(Module.Zoombiniville, Dm.GetStartupModuleForCurrentUser());
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void InPracticeAFinishedPuzzleReturnsToTheMap() {
+		StandInPuzzles();
+		StartArea<StandInPuzzle>(Module.Toads, 1, PuzzleMode.PRACTICE);
+
+		Dm.PuzzleDone();
+
+		Host.RunUntil(() => CurrentScene == "Map", 5f, "Map");
+		AssertNoErrors();
+	}
 }
