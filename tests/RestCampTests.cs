@@ -27,6 +27,8 @@ public class RestCampTests : PathTest {
 		zc.SendMessage("OnMouseUp");
 	}
 
+	private static bool PopupShown { get { return Field<AchievementPopup>(HUDController.Instance, "_achievementPopup").IsOnscreen; } }
+
 	private static CubbySpotMarker Cubby(RestStopController camp, int col, int row) {
 		return camp.GetComponentsInChildren<CubbySpotMarker>().First(m => m.col == col && m.row == row);
 	}
@@ -68,6 +70,60 @@ public class RestCampTests : PathTest {
 		WaitForScene<StandInPuzzle>("Ferryboat");
 		Assert.Contains(waiting[0], User.currentParty.IDs);
 		Assert.Equal(0, User.shelterRockParty.CountParty());
+		AssertNoErrors();
+	}
+
+	[Theory]
+	[InlineData(Module.PizzaPass, "ShelterRock", 0, 16, 1)]
+	[InlineData(Module.StoneRise, "ShadeTree", 1, 16, 1)]
+	[InlineData(Module.PizzaPass, "ShelterRock", 0, 15, 0)]
+	public void OnlyAFullPartyArrivingRaisesThePathLevelWithItsAchievementAndOpensTheArrows(Module lastPuzzle, string camp, int path, int partySize, int level) {
+		RestStopController rs = ArriveAtCamp(lastPuzzle, camp, partySize);
+
+		Assert.Equal(level, User.pathLevels.GetLevelForPath(path));
+		Assert.Equal(level > 0, User.earnedAchievements.IsAchievementEarned("PATH_" + path + "_LEVEL_1"));
+		Assert.Equal(level > 0, PopupShown);
+		Assert.Equal(level == 0, User.pathLevels.GetPathCompleted(path));
+		Assert.Equal(partySize == 16, Field<Button>(rs, "_upperPath").interactable);
+		AssertNoErrors();
+	}
+
+	[Theory]
+	[InlineData(Module.PizzaPass, "ShelterRock", "_lowerPath", "Fleens")]
+	[InlineData(Module.StoneRise, "ShadeTree", "_upperPath", "LionsLair")]
+	public void EachArrowSendsTheGroundPartyDownItsPath(Module lastPuzzle, string camp, string arrow, string firstPuzzle) {
+		RestStopController rs = ArriveAtCamp(lastPuzzle, camp);
+		List<int> party = Field<DestinationGroup>(rs, "_groundDestinationGroup").GetIdsForAll();
+
+		Field<Button>(rs, arrow).onClick.Invoke();
+
+		WaitForScene<StandInPuzzle>(firstPuzzle);
+		Assert.Equal(party, User.currentParty.IDs);
+		AssertNoErrors();
+	}
+
+	[Theory]
+	[InlineData(Module.PizzaPass, "ShelterRock", "SHELTER_ROCK_EASTER_EGGS")]
+	[InlineData(Module.StoneRise, "ShadeTree", "SHADE_TREE_EASTER_EGGS")]
+	public void EachKindOfEasterEggAnswersAClickAndFindingThemAllEarnsTheCampsAchievement(Module lastPuzzle, string camp, string achievement) {
+		RestStopController rs = ArriveAtCamp(lastPuzzle, camp, 15);
+		EasterEggBase[] eggs = Field<EasterEggBase[]>(rs, "_easterEggs");
+		SpriteRenderer sky = Field<GameObject>(rs, "_cloudBackground").GetComponent<SpriteRenderer>();
+		List<GameObject> lanterns = Field<List<GameObject>>(eggs[1], "_elements");
+
+		eggs[0].SendMessage("OnMouseUpAsButton");
+		Assert.Equal("Below", sky.sortingLayerName);
+		Assert.False(rs.scrollingAllowed);
+		eggs[1].SendMessage("OnMouseUpAsButton");
+		Assert.Equal(new[] { false, true }, lanterns.Select(l => l.activeSelf));
+		eggs[2].SendMessage("OnMouseUpAsButton");
+		Assert.False(User.earnedAchievements.IsAchievementEarned(achievement));
+		Engine.Run(1f);
+
+		Assert.Equal("Default", sky.sortingLayerName);
+		Assert.True(rs.scrollingAllowed);
+		Assert.True(User.earnedAchievements.IsAchievementEarned(achievement));
+		Assert.True(PopupShown);
 		AssertNoErrors();
 	}
 }
