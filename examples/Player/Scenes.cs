@@ -83,6 +83,10 @@ namespace Player {
 				Wire.Set(hud, "_buttonGroups", groups);
 				Wire.Set(hud, "_dialogBox", Wire.Add<DialogBoxController>(hud.gameObject, "Dialog", d => Wire.Set(d, "_buttons", Buttons(d.gameObject, 3))));
 				Wire.Set(hud, "_helpBox", Wire.Add<HelpBoxController>(hud.gameObject, "Help", d => Wire.Set(d, "_buttons", Buttons(d.gameObject, 3))));
+				Wire.Set(hud, "_achievementPopup", Wire.Add<AchievementPopup>(hud.gameObject, "Achievement Popup", a => {
+					Wire.Component<SingleAchievementController>(a.gameObject);
+					a.gameObject.SetActive(false);
+				}));
 			});
 		}
 
