@@ -69,7 +69,7 @@ public class JourneyTests : PathTest {
 		WaitForScene<StandInPuzzle>("PizzaPass");
 		MainController.Instance.OnSkipButton();
 		WaitForScene<MapInterstitialController>("MapInterstitial");
-		RestStopController camp = WaitForScene<RestStopController>("ShelterRock");
+		WaitForScene<RestStopController>("ShelterRock");
 		Assert.Equal(13, User.shelterRockParty.CountParty());
 		Assert.Equal(0, User.currentParty.CountParty());
 		AssertNoErrors();
