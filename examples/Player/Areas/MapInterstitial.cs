@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -30,20 +28,6 @@ namespace Player {
 		[Area(Module.RoadToZoombiniville)]
 		private static void RoadToZoombiniville(GameObject root) {
 			MapInterstitial(root);
-		}
-
-		/// <summary>A destination group with n slots, each at a marker of its own; marker readies each marker (e.g. as a drop target).</summary>
-		public static DestinationGroup Group(GameObject parent, int n, Action<GameObject, int> marker = null) {
-			return Wire.Add<DestinationGroup>(parent, "Destination Group", g => {
-				var slots = (List<DestinationGroup.Slot>)Wire.Get(g, "_slots");
-				for(int i = 0; i < n; i++) {
-					GameObject m = new GameObject("Slot " + i);
-					m.transform.SetParent(g.transform, false);
-					m.transform.localPosition = new Vector3(i * 60f, 0f, 0f);
-					marker?.Invoke(m, i);
-					slots.Add(new DestinationGroup.Slot { marker = m, customSortOrder = i });
-				}
-			});
 		}
 	}
 }
