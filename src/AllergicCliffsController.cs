@@ -818,7 +818,7 @@ public class AllergicCliffsController : ModuleControllerBase
         // in ExitPuzzle.
         int zmbsLeftBehind = _zoombiniCount - _zoombinisCrossed;
         // User quit via map button or in exploration mode
-        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.EXPLORATION ||
+        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE ||
             (!_bridgeCollapsed && zmbsLeftBehind > 0))
         {
             // log exit event
