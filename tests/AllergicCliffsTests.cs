@@ -35,8 +35,10 @@ public class AllergicCliffsTests : GameTest {
 		Host.RunUntil(() => Engine.LoadedScenes.Last() != "AllergicCliffs" && !MainController.Instance.ModuleIsLoading, 30f, "the area to end");
 	}
 
-	private static string ExitReason() {
-		return (string)LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Single().eventData["reason"];
+	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
+		string level = ZMBLogData.GenerateLevelString(Module.AllergicCliffs, DataManager.Instance.CurrentPuzzleLevel);
+		return LoggedEvents(type).Where(d => d.level == level).ToList();
 	}
 
 	[Fact]
@@ -55,11 +57,11 @@ public class AllergicCliffsTests : GameTest {
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
 		Assert.Equal("MapInterstitial", Engine.LoadedScenes.Last());
-		ZMBLogData start = LoggedEvents(ZMBLogEventType.PUZZLE_START).Single();
+		ZMBLogData start = Logged(ZMBLogEventType.PUZZLE_START).Single();
 		Assert.Equal("16", start.eventData["numZoombinisEntering"]);
 		Assert.Equal(".", start.eventData["Data2"]);
-		Assert.Equal(16, LoggedEvents(ZMBLogEventType.OBJECT_MOVE_ACCEPTED).Count);
-		Assert.Equal(ZMBLogExitReason.SUCCESSFULLY_MOVED_ALL.ToString(), ExitReason());
+		Assert.Equal(16, Logged(ZMBLogEventType.OBJECT_MOVE_ACCEPTED).Count);
+		Assert.Equal(ZMBLogExitReason.SUCCESSFULLY_MOVED_ALL.ToString(), Logged(ZMBLogEventType.PUZZLE_EXIT).Single().eventData["reason"]);
 		AssertNoErrors();
 	}
 
@@ -84,11 +86,12 @@ public class AllergicCliffsTests : GameTest {
 		Assert.Equal(line.Take(2).Select(zc => zc.Data.id).OrderBy(i => i), DataManager.Instance.CurrentUserData.currentParty.IDs.OrderBy(i => i));
 		// The path starts at Zoombini Isle: the lost go back to its party.
 		Assert.Equal(lost.OrderBy(i => i), DataManager.Instance.CurrentUserData.creatorParty.IDs.OrderBy(i => i));
-		List<ZMBLogData> rejected = LoggedEvents(ZMBLogEventType.OBJECT_MOVE_REJECTED);
+		List<ZMBLogData> rejected = Logged(ZMBLogEventType.OBJECT_MOVE_REJECTED);
 		Assert.Equal(6, rejected.Count);
 		Assert.StartsWith("Mismatch_", (string)rejected[0].eventData["reason"]);
-		Assert.Equal(ZMBLogExitReason.RAN_OUT_OF_TURNS_MOVED_SOME.ToString(), ExitReason());
-		Assert.Equal("14", LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Single().eventData["leftBehindCount"]);
+		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
+		Assert.Equal(ZMBLogExitReason.RAN_OUT_OF_TURNS_MOVED_SOME.ToString(), exit.eventData["reason"]);
+		Assert.Equal("14", exit.eventData["leftBehindCount"]);
 		AssertNoErrors();
 	}
 
