@@ -27,6 +27,11 @@ namespace Player {
 				Wire.Add<Image>(window, "Spinning Icon");
 				return window;
 			});
+			foreach(Zoombiniville_Direction d in Enum.GetValues(typeof(Zoombiniville_Direction))) {
+				string name = "Zoombiniville_" + d + "_BG";
+				Engine.RegisterPrefab("Zoombiniville/" + name, () => new GameObject(name));
+			}
+			Engine.RegisterPrefab("Zoombiniville/EndGameBanner", () => Wire.Add<EndGameBanner>(null, "EndGameBanner").gameObject);
 		}
 
 		private static GameObject ChooseGamePanel() {
