@@ -31,6 +31,12 @@ public class StoneColdCavesTests : GameTest {
 		return Field<DestinationGroup>(c, "_introGroup").Occupants.Cast<ZoombiniController>().ToList();
 	}
 
+	/// <summary>The events of this area's level that the game logged.</summary>
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
+		string level = ZMBLogData.GenerateLevelString(Module.StoneColdCaves, DataManager.Instance.CurrentPuzzleLevel);
+		return LoggedEvents(type).Where(d => d.level == level).ToList();
+	}
+
 	private static Gatekeeper Gate(StoneColdCavesController c, string path, bool first) {
 		CavesDropTargetController target = Field<CavesDropTargetController>(c, path);
 		return (first ? target._firstTroll : target._secondTroll).GetComponent<CaveTrollController>().GateKeeper;
@@ -67,12 +73,12 @@ public class StoneColdCavesTests : GameTest {
 		LeaveByArrow();
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
-		ZMBLogData start = LoggedEvents(ZMBLogEventType.PUZZLE_START).Single();
+		ZMBLogData start = Logged(ZMBLogEventType.PUZZLE_START).Single();
 		Assert.Equal("16", start.eventData["numZoombinisEntering"].ToString());
 		Assert.Matches("^TROLL[14]_[A-Z]+_[1-5]$", start.eventData["Data1"].ToString());
 		Assert.Matches("^TROLL[23]_ALL$", start.eventData["Data2"].ToString());
-		Assert.Equal(16, LoggedEvents(ZMBLogEventType.DROP_OBJECT).Count);
-		ZMBLogData exit = LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Single();
+		Assert.Equal(16, Logged(ZMBLogEventType.DROP_OBJECT).Count);
+		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
 		Assert.Equal("SUCCESSFULLY_MOVED_ALL", exit.eventData["reason"].ToString());
 		Assert.Equal("0", exit.eventData["leftBehindCount"].ToString());
 		AssertNoErrors();
@@ -104,7 +110,7 @@ public class StoneColdCavesTests : GameTest {
 		Assert.Equal(2, Field<int>(c, "_attempts"));
 		Assert.Equal(0, Field<int>(c, "_zoombinisPassed"));
 		Assert.Equal(16, Waiting(c).Count);
-		List<ZMBLogData> rejected = LoggedEvents(ZMBLogEventType.OBJECT_MOVE_REJECTED);
+		List<ZMBLogData> rejected = Logged(ZMBLogEventType.OBJECT_MOVE_REJECTED);
 		Assert.Equal(2, rejected.Count);
 		Assert.Matches("^Mismatch_[A-Z]+_ONLY$", rejected[0].eventData["reason"].ToString());
 		AssertNoErrors();
@@ -130,7 +136,7 @@ public class StoneColdCavesTests : GameTest {
 		Assert.Equal(15, lost.Count);
 		Assert.Equal(new[] { zoombinis[0].Data.id }, DataManager.Instance.CurrentUserData.currentParty.IDs.ToArray());
 		Assert.All(lost, id => Assert.Contains(id, DataManager.Instance.CurrentUserData.creatorParty.IDs));
-		ZMBLogData exit = LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Single();
+		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
 		Assert.Equal("RAN_OUT_OF_TURNS_MOVED_SOME", exit.eventData["reason"].ToString());
 		Assert.Equal("15", exit.eventData["leftBehindCount"].ToString());
 		AssertNoErrors();
@@ -171,7 +177,7 @@ public class StoneColdCavesTests : GameTest {
 				break;
 		}
 		Assert.Equal(level == 0, upperRejectsAll);
-		Assert.Matches("^TROLL[14]_", LoggedEvents(ZMBLogEventType.PUZZLE_START).Single().eventData["Data1"].ToString());
+		Assert.Matches("^TROLL[14]_", Logged(ZMBLogEventType.PUZZLE_START).Single().eventData["Data1"].ToString());
 		AssertNoErrors();
 	}
 }
