@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using DataArcade;
 
 namespace Player {
 
@@ -60,16 +61,48 @@ namespace Player {
 			Wire.Add<MainController>(root, "MainController", mc => Wire.Set(mc, "_loadingScreen", loading));
 			Wire.Add<MusicController>(root, "Music");
 			Wire.Add<AmbientSoundController>(root, "Ambient Sound");
-			new GameObject("Panel - Data Arcade").transform.SetParent(canvas.transform, false);
+			GameObject dataArcade = new GameObject("Panel - Data Arcade");
+			dataArcade.transform.SetParent(canvas.transform, false);
+			BuildDataArcade(root, dataArcade);
 			Wire.Add<LogOutput>(canvas, "DebugLogCanvas");
+		}
+
+		/// <summary>The address of the Data Arcade API: the DATA_ARCADE_URL setting, else the stand-in server's default port here.
+		/// The game id and key are the DATA_ARCADE_GAME_ID and DATA_ARCADE_KEY settings, which the server reads too.</summary>
+		public static string DataArcadeUrl {
+			get { return Environment.GetEnvironmentVariable("DATA_ARCADE_URL") ?? "http://127.0.0.1:" + DataArcadeServer.DefaultPort + "/"; }
+		}
+
+		/// <summary>The session, its widget (logout, error panel) and login form, and the monitor that starts them.</summary>
+		private static void BuildDataArcade(GameObject root, GameObject panel) {
+			DAUIWidget widget = Wire.Add<DAUIWidget>(panel, "Widget");
+			DAUILogin login = Wire.Add<DAUILogin>(panel, "Login", l => Wire.Set(l, "_loginPanel", l.gameObject));
+			Button loginButton = (Button)Wire.Get(login, "_loginButton"), retry = (Button)Wire.Get(widget, "_retryButton"), abort = (Button)Wire.Get(widget, "_abortButton");
+			loginButton.onClick.AddListener(login.OnLoginClick);
+			retry.onClick.AddListener(widget.ErrorRetry);
+			abort.onClick.AddListener(widget.ErrorAbort);
+			Wire.Add<Text>(retry.gameObject, "Text");
+			Wire.Add<Text>(abort.gameObject, "Text");
+			Wire.Add<Button>((GameObject)Wire.Get(widget, "_logoutWidget"), "Logout").onClick.AddListener(widget.OnButtonClick);
+			DASession session = Wire.Add<DASession>(root, "Data Arcade", s => {
+				Wire.Set(s, "_game_id", int.Parse(Environment.GetEnvironmentVariable("DATA_ARCADE_GAME_ID") ?? DataArcadeServer.DefaultGameId.ToString()));
+				Wire.Set(s, "_private_key", Environment.GetEnvironmentVariable("DATA_ARCADE_KEY") ?? DataArcadeServer.DefaultKey);
+				Wire.Set(s, "_API_path", DataArcadeUrl);
+				Wire.Set(s, "_dataArcadeWidget", widget);
+			});
+			Wire.Component<DataArcadeMonitor>(session.gameObject, m => {
+				Wire.Set(m, "_session", session);
+				Wire.Set(m, "_login", login);
+				Wire.Set(m, "_widget", widget);
+				Wire.Set(m, "_loginButton", loginButton);
+				Wire.Set(m, "_retryButton", retry);
+			});
 		}
 
 		private static void BuildHUD() {
 			GameObject root = new GameObject("HUD");
 			// The panels wake before the HUD, which hides them in its Awake.
-			UserManagementController users = Wire.Add<UserManagementController>(root, "User Management");
-			NewGamePanel newGame = (NewGamePanel)Wire.Get(users, "_newGamePanel");
-			((InputField)Wire.Get(newGame, "_inputField")).onValueChanged.AddListener(newGame.OnValueChange);
+			UserManagementController users = Wire.Add<UserManagementController>(root, "User Management", u => Wire.Set(u, "_newGamePanel", NewGamePanel(u.gameObject)));
 			Wire.Add<HUDController>(root, "HUDController", hud => {
 				Wire.Set(hud, "_userManagement", users);
 				var groups = new List<HUDButtonGroup>();
@@ -92,6 +125,44 @@ namespace Player {
 					a.gameObject.SetActive(false);
 				}));
 			});
+		}
+
+		/// <summary>
+		/// The new-game panel: field and buttons wired to its handlers, top to bottom; its focus
+		/// handler focuses the field and Enter presses Start.
+		/// </summary>
+		private static NewGamePanel NewGamePanel(GameObject parent) {
+			return Wire.Add<NewGamePanel>(parent, "Panel - New Game", p => {
+				InputField field = Wire.Add<InputField>(p.gameObject, "InputField");
+				field.transform.localPosition = new Vector3(0f, 100f, 0f);
+				field.onValueChanged.AddListener(p.OnValueChange);
+				field.onEndEdit.AddListener(p.OnEndEdit);
+				Wire.Set(p, "_inputField", field);
+				Button start = PanelButton(p, "_startButton", "_startButtonText", p.OnStart, 0f);
+				PanelButton(p, "_cancelButton", "_cancelButtonText", p.OnCancel, -40f);
+				PanelButton(p, "_deleteButton", "_deleteButtonText", null, -80f);
+				PanelButton(p, null, "_watchIntroText", p.OnViewIntroButton, -120f);
+				GameObject expanded = new GameObject("Expanded User UI");
+				expanded.transform.SetParent(p.transform, false);
+				Wire.Set(p, "_expandedUserUI", expanded);
+				PanelButton(p, "_practiceButton", "_practiceButtonText", p.OnPracticeButton, -160f).transform.SetParent(expanded.transform, true);
+				UIFocusHandler focus = p.gameObject.AddComponent<UIFocusHandler>();
+				focus.m_defaultInputField = field;
+				focus.m_defaultButton = start;
+			});
+		}
+
+		/// <summary>
+		/// A button of a panel at height y, clicking the handler (if any), set in the panel's
+		/// buttonField (if any) with its Text label in labelField.
+		/// </summary>
+		public static Button PanelButton(Component panel, string buttonField, string labelField, UnityEngine.Events.UnityAction onClick, float y) {
+			Button button = Wire.Add<Button>(panel.gameObject, (buttonField ?? labelField).TrimStart('_'));
+			button.transform.localPosition = new Vector3(0f, y, 0f);
+			if(onClick != null) button.onClick.AddListener(onClick);
+			if(buttonField != null) Wire.Set(panel, buttonField, button);
+			Wire.Set(panel, labelField, Wire.Add<Text>(button.gameObject, "Text"));
+			return button;
 		}
 
 		/// <summary>
