@@ -17,6 +17,13 @@ public class PizzaPassTests : GameTest {
 
 		Assert.Equal("MapInterstitial", Engine.LoadedScenes.Last());
 		Assert.Equal(party, Dm.CurrentUserData.currentParty.IDs.ToList());
+		ZMBLogData start = LoggedEvents(ZMBLogEventType.PUZZLE_START).Last();
+		Assert.Equal("16", start.eventData["numZoombinisEntering"]);
+		Assert.Equal("ARNO_" + Trolls(pc)[0].PreferedEntree.ToDataArcadeString(), start.eventData["Data1"]);
+		Assert.Equal(".", start.eventData["Data2"]);
+		Assert.Single(LoggedEvents(ZMBLogEventType.DELIVER_PIZZA_ICE_CREAM));
+		Assert.Equal("Arno", LoggedEvents(ZMBLogEventType.TROLL_ACCEPTS).Single().eventData["troll"]);
+		Assert.Equal("SUCCESSFULLY_MOVED_ALL", LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Single().eventData["reason"]);
 		AssertNoErrors();
 	}
 
@@ -43,6 +50,10 @@ public class PizzaPassTests : GameTest {
 
 		Assert.Equal(party.Except(Lost(pc)), Dm.CurrentUserData.currentParty.IDs);
 		Assert.Equal(Lost(pc), Dm.CurrentUserData.creatorParty.IDs);
+		Assert.Equal(new[] { "Incorrect_7", "Incorrect_8" }, LoggedEvents(ZMBLogEventType.ZOOMBINI_EJECTED).Select(e => e.eventData["reason"]));
+		ZMBLogData exit = LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Single();
+		Assert.Equal("SUCCESSFULLY_MOVED_SOME", exit.eventData["reason"]);
+		Assert.Equal("2", exit.eventData["ejectedCount"]);
 		AssertNoErrors();
 	}
 
@@ -69,6 +80,12 @@ public class PizzaPassTests : GameTest {
 		Assert.Single(LooseEntrees(), e => e.transform.position == new Vector3(200f, -100f, 0f));
 		Assert.Equal(3, Tries(pc));
 		Assert.True(arno.IsThisEntreeRepeat(new PizzaPassEntree()));
+		Engine.Run(0.3f);
+		Assert.Equal(new[] { "Willa" }, LoggedEvents(ZMBLogEventType.TROLL_ACCEPTS).Select(e => e.eventData["troll"]));
+		Assert.Equal(new[] { "Arno", "Shyler" }, LoggedEvents(ZMBLogEventType.TROLL_WANTS_MORE).Select(e => e.eventData["troll"]).Distinct());
+		Assert.Equal(new[] { "188", "188", "191" }, LoggedEvents(ZMBLogEventType.TROLL_REJECTS_DELIVERY).Select(e => e.eventData["location"]));
+		Assert.Equal("Shyler", LoggedEvents(ZMBLogEventType.TROLL_REJECTS_DELIVERY).Last().eventData["troll"]);
+		Assert.Equal(new[] { "Arno", "Arno", "Shyler" }, LoggedEvents(ZMBLogEventType.TROLL_DISLIKES_SOMETHING).Select(e => e.eventData["troll"]));
 
 		Serve(pc, arno.PreferedEntree);
 		Assert.True(arno.hasCorrectPizza);
@@ -100,6 +117,8 @@ public class PizzaPassTests : GameTest {
 		string[] pit = ((PizzaPassEntreeMachineController)machine).PreviousEntrees.Split(',', System.StringSplitOptions.RemoveEmptyEntries);
 		Assert.Equal(pitEntrees, pit.Length);
 		Assert.All(pit, p => Assert.All(active, t => Assert.True(PizzaPassEntree.IsWrong(t.PreferedEntree, Entree(p)))));
+		Engine.Run(0.3f);
+		Assert.Equal(level == 3 ? string.Join(",", pit) : ".", LoggedEvents(ZMBLogEventType.PUZZLE_START).Last().eventData["Data4"]);
 		AssertNoErrors();
 	}
 
