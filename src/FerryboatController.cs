@@ -276,7 +276,7 @@ public class FerryboatController : ModuleControllerBase
         // incomplete quit; otherwise as a full crossing.
         int placedZoombinisCount = _seatsDestinationGroup.CountFilledSlots();
 
-        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzlePlayMode.PRACTICE
+        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE
             || placedZoombinisCount < totalZoombinisEntering)
         {
             ZMBLogData zmbLogData = new ZMBLogData(ZMBLogEventType.PUZZLE_EXIT);

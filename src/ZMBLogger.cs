@@ -177,7 +177,8 @@ public enum ZMBLogLocation {
     ZOOMBINIVILLE_SOUTH,
     ZOOMBINIVILLE_WEST,
     GROUND_ONE,
-    GROUND_TWO
+    GROUND_TWO,
+    PUZZLE_REJECTION_AREA
 }
 
 /// <summary>
