@@ -230,7 +230,7 @@ public class FerryboatController : ModuleControllerBase
 		leftBehindIds.AddRange(ids);
 
 		// and any that might be in the inconsistent incorrect state
-		if (_incorrectZoombini != null)
+		if (_rejectionInProgress)
 		{
 			int idOfIncorrectZoombini = _incorrectZoombini.Data.id;
 			// The rejected creature may not sit in either dock group yet while its animation runs,
