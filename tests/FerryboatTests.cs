@@ -56,6 +56,7 @@ public class FerryboatTests : GameTest {
 
 	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
 	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
+		Engine.Run(1f);
 		string level = ZMBLogData.GenerateLevelString(Module.Ferryboat, DataManager.Instance.CurrentPuzzleLevel);
 		return LoggedEvents(type).Where(d => d.level == level).ToList();
 	}
