@@ -52,11 +52,12 @@ public class FerryboatTests : GameTest {
 	private static void Leave(string next) {
 		HUDController.Instance.OnArrow();
 		Host.RunUntil(() => Engine.LoadedScenes.Last() == next && !MainController.Instance.ModuleIsLoading, 30f, next);
+		// the events reach the stand-in server one after another, the area's exit last
+		Host.RunUntil(() => LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Count > 0, 30f, "the exit logged");
 	}
 
 	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
 	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		Engine.Run(1f);
 		string level = ZMBLogData.GenerateLevelString(Module.Ferryboat, DataManager.Instance.CurrentPuzzleLevel);
 		return LoggedEvents(type).Where(d => d.level == level).ToList();
 	}
@@ -75,6 +76,9 @@ public class FerryboatTests : GameTest {
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
 		Assert.Equal("16", Logged(ZMBLogEventType.PUZZLE_START).Single().eventData["numZoombinisEntering"]);
+		Assert.Single(Logged(ZMBLogEventType.ANIMATION_END));
+		Assert.Equal(16, Logged(ZMBLogEventType.LIFT_OBJECT).Count);
+		Assert.Equal(Enumerable.Range(1, 16).Select(i => i.ToString()), Logged(ZMBLogEventType.DROP_OBJECT).Select(d => d.eventData["location"].ToString()));
 		Assert.Equal(16, Logged(ZMBLogEventType.OBJECT_MOVE_ACCEPTED).Count);
 		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
 		Assert.Equal(ZMBLogExitReason.SUCCESSFULLY_MOVED_ALL.ToString(), exit.eventData["reason"]);
@@ -103,7 +107,9 @@ public class FerryboatTests : GameTest {
 		UserData user = DataManager.Instance.CurrentUserData;
 		Assert.Equal(new[] { a, friend, stranger }.Select(z => z.Data.id).OrderBy(id => id), user.currentParty.IDs.OrderBy(id => id));
 		Assert.Equal(13, user.shelterRockParty.IDs.Count);
-		Assert.Equal("Mismatch_Grid1", Logged(ZMBLogEventType.OBJECT_MOVE_REJECTED).Single().eventData["reason"]);
+		ZMBLogData rejected = Logged(ZMBLogEventType.OBJECT_MOVE_REJECTED).Single();
+		Assert.Equal("Mismatch_Grid1", rejected.eventData["reason"]);
+		Assert.Equal(((int)ZMBLogLocation.PUZZLE_REJECTION_AREA).ToString(), rejected.eventData["location"]);
 		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
 		Assert.Equal(ZMBLogExitReason.SUCCESSFULLY_MOVED_SOME.ToString(), exit.eventData["reason"]);
 		Assert.Equal("13", exit.eventData["leftBehindCount"]);
