@@ -1,4 +1,6 @@
+using System;
 using UnityEngine;
+using Random = UnityEngine.Random;
 using System.Collections.Generic;
 
 public class MudballWallGrid : MonoBehaviour

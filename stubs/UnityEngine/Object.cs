@@ -81,11 +81,12 @@ namespace UnityEngine {
 		public GameObject(string name) : this(name, new Type[0]) { }
 		public GameObject(string name, params Type[] components) {
 			this.name = name;
-			transform = new Transform();
+			// Asked for a RectTransform, the object has one as its transform (a UI object).
+			transform = Array.IndexOf(components, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
 			transform.Attach(this);
 			this.components.Add(transform);
 			Engine.Register(this);
-			foreach(Type t in components) AddComponent(t);
+			foreach(Type t in components) if(t != typeof(RectTransform)) AddComponent(t);
 		}
 
 		public bool activeSelf { get { return activeSelfField; } }
