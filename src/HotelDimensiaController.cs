@@ -121,7 +121,7 @@ public class HotelDimensiaController : ModuleControllerBase
 		_doors.SetDoorsForMode(GAME_MODE.Intro);
 		_clock.SetDisplayForGameMode(GAME_MODE.Intro, _puzzleLevel);
 		_clock.max_time = _timeOfDay;
-		_clock.SetTime(_timeOfDay);
+		_clock.SetTime(_timeOfDay, false);
 		
 		// Level 3 tracks fallen zoombinis per hallway rather than per column, so it needs 25
 		// spots.
@@ -320,7 +320,7 @@ public class HotelDimensiaController : ModuleControllerBase
 		// If the module was disabled, then the player has not yet seen the puzzle!
 		// If nobody left the hotel, then the player has not yet seen the puzzle!
 		// Let's not record the exit as if they had seen the puzzle!
-		if(DataManager.Instance.CurrentUserData.currentPuzzleMode == DataManager.PuzzleMode.Disabled
+		if(DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE
 			|| (zoombinisThatLeft < zoombinisTotal && _timeOfDay != 0))
 		{
 			ZMBLogData data = new ZMBLogData(ZMBLogEventType.PUZZLE_EXIT);
@@ -640,7 +640,7 @@ public class HotelDimensiaController : ModuleControllerBase
 		// kept separately in "barredDoor". The start area is excluded before the lookup.
 		if(zc.LastKnownLocation != ZMBLogLocation.PUZZLE_START_AREA && _barredDoorNumbers.IndexOf((int)zc.LastKnownLocation) > -1)
 		{
-			data.eventData["location"] = ((int)(ZMBLogLocation.TBD_BARRED)).ToString();
+			data.eventData["location"] = ((int)(ZMBLogLocation.BARRED_DOOR)).ToString();
 			data.eventData["barredDoor"] = ((int)(zc.LastKnownLocation)).ToString();
 		}
 		else
@@ -661,7 +661,7 @@ public class HotelDimensiaController : ModuleControllerBase
 		data.eventData["Zoombini_Y"] = preciseLocation.y.ToString();
 		if(zc.LastKnownLocation != ZMBLogLocation.PUZZLE_START_AREA && _barredDoorNumbers.IndexOf((int)zc.LastKnownLocation) > -1)
 		{
-			data.eventData["previousLocation"] = ((int)(ZMBLogLocation.TBD_BARRED)).ToString();
+			data.eventData["previousLocation"] = ((int)(ZMBLogLocation.BARRED_DOOR)).ToString();
 			data.eventData["previousBarredDoor"] = ((int)(zc.LastKnownLocation)).ToString();
 		}
 		else
@@ -694,7 +694,7 @@ public class HotelDimensiaController : ModuleControllerBase
 				zc.LastKnownLocation = (ZMBLogLocation)(_doors.GetDataArcadeLocationForDoor(doorController));
 				if(_barredDoorNumbers.IndexOf((int)zc.LastKnownLocation) > -1)
 				{
-					data.eventData["location"] = ((int)(ZMBLogLocation.TBD_BARRED)).ToString();
+					data.eventData["location"] = ((int)(ZMBLogLocation.BARRED_DOOR)).ToString();
 					data.eventData["barredDoor"] = ((int)(zc.LastKnownLocation)).ToString();
 				}
 				else
@@ -747,7 +747,7 @@ public class HotelDimensiaController : ModuleControllerBase
 						{
 							reject.eventData["previousBarredDoor"] = data.eventData["previousBarredDoor"];
 						}
-						reject.eventData["location"] = ((int)(ZMBLogLocation.TBD_REJECTED)).ToString();
+						reject.eventData["location"] = ((int)(ZMBLogLocation.OFF_THE_LEDGE)).ToString();
 						reject.eventData["cohortID"] = zc.Data.GetCohortID();
 						reject.eventData["reason"] = _doors.GetDataArcadeMismatchString();
 						
@@ -788,7 +788,7 @@ public class HotelDimensiaController : ModuleControllerBase
 		{
 			if(zc.LastKnownLocation != ZMBLogLocation.PUZZLE_START_AREA && _barredDoorNumbers.IndexOf((int)zc.LastKnownLocation) > -1)
 			{
-				data.eventData["location"] = ((int)(ZMBLogLocation.TBD_BARRED)).ToString();
+				data.eventData["location"] = ((int)(ZMBLogLocation.BARRED_DOOR)).ToString();
 				data.eventData["barredDoor"] = ((int)(zc.LastKnownLocation)).ToString();
 			}
 			else
