@@ -309,8 +309,8 @@ namespace UnityEngine {
 			typeof(GameObject).GetProperty("transform").SetValue(go, t);
 		}
 
-		private static void Remap(Component c, Dictionary<object, object> map) {
-			for(Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType) {
+		private static void Remap(object c, Dictionary<object, object> map) {
+			for(Type t = c.GetType(); t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType) {
 				foreach(FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					object value = f.GetValue(c);
 					if(value == null) continue;
@@ -325,13 +325,28 @@ namespace UnityEngine {
 							if(e != null && map.TryGetValue(e, out object m)) copy.SetValue(m, i);
 						}
 						f.SetValue(c, copy);
-					} else if(value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0])) {
+					} else if(value is IList list && value.GetType().IsGenericType && (typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]) || Serialized(f))) {
 						IList copy = (IList)Activator.CreateInstance(value.GetType());
-						foreach(object e in list) copy.Add(e != null && map.TryGetValue(e, out object m) ? m : e);
+						foreach(object e in list) copy.Add(e != null && map.TryGetValue(e, out object m) ? m : Copy(e, map));
 						f.SetValue(c, copy);
+					} else if(Serialized(f)) {
+						f.SetValue(c, Copy(value, map));
 					}
 				}
 			}
+		}
+
+		private static bool Serialized(FieldInfo f) {
+			return !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+		}
+
+		/// <summary>A serialized object of a [Serializable] class of the game's own is copied with its owner, its references remapped, as the engine does.</summary>
+		private static object Copy(object value, Dictionary<object, object> map) {
+			Type type = value?.GetType();
+			if(type == null || !type.IsClass || !type.IsDefined(typeof(SerializableAttribute), false) || type.Assembly == typeof(object).Assembly || value is Object) return value;
+			object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+			Remap(copy, map);
+			return copy;
 		}
 
 		// ---------- messages ----------
