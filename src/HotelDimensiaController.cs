@@ -1243,10 +1243,11 @@ public class HotelDimensiaController : ModuleControllerBase
 		_currentBackground.transform.parent = this.gameObject.transform;
 		
 		//Move Zoombinis to the gameplay area
-		int introCount = _introDestinationGroup.Occupants.Count;
+		List<MultipartBodyController> introZoombinis = _introDestinationGroup.Occupants;
+		int introCount = introZoombinis.Count;
 		for(int i=0; i<introCount; i++)
 		{
-			ZoombiniController zc = (ZoombiniController)_introDestinationGroup.Occupants[i];
+			ZoombiniController zc = (ZoombiniController)introZoombinis[i];
 			zc.gameObject.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 			_introDestinationGroup.Remove( zc );
 			_mainDestinationGroup.AddToNextAvailable( zc );
