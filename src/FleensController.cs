@@ -506,7 +506,7 @@ public class FleensController : ModuleControllerBase
 		ZMBLogData d01 = new ZMBLogData(ZMBLogEventType.LIFT_OBJECT);
 		d01.eventData["objectID"] = zc.Data.ToDataArcadeString();
 		d01.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data,_zoombinis).ToString();
-		d01.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIS_WAITING_SECTION).ToString();
+		d01.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIS_WAIT_AREA1).ToString();
 		d01.eventData["cohortID"] = zc.Data.GetCohortID();
 		
 		Vector2 pos = zc.GetPreciseLocation();
@@ -522,7 +522,7 @@ public class FleensController : ModuleControllerBase
 		ZMBLogData d0 = new ZMBLogData(ZMBLogEventType.DROP_OBJECT);
 		d0.eventData["objectID"] = zc.Data.ToDataArcadeString();
 		d0.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data,_zoombinis).ToString();
-		d0.eventData["previousLocation"] = ((int)ZMBLogLocation.ZOOMBINIS_WAITING_SECTION).ToString();
+		d0.eventData["previousLocation"] = ((int)ZMBLogLocation.ZOOMBINIS_WAIT_AREA1).ToString();
 		d0.eventData["cohortID"] = zc.Data.GetCohortID();
 		
 		Vector2 pos = zc.GetPreciseLocation();
@@ -553,12 +553,12 @@ public class FleensController : ModuleControllerBase
 				if(_currentZoombini == null && !isPlayingFleenSound)
 				{
 					InitChaseScene(zc);
-					d0.eventData["location"] = ((int)ZMBLogLocation.GAMEPLAY_ZONE).ToString();
+					d0.eventData["location"] = ((int)ZMBLogLocation.MATCHING_SPOT).ToString();
 				}
 				else if(_waitingZoombini == null && !isPlayingFleenSound)
 				{
 					_waitingZoombini = zc;
-					d0.eventData["location"] = ((int)ZMBLogLocation.GAMEPLAY_ZONE).ToString();
+					d0.eventData["location"] = ((int)ZMBLogLocation.MATCHING_SPOT).ToString();
 				}
 				else 
 				{
@@ -572,7 +572,7 @@ public class FleensController : ModuleControllerBase
 		}
 
 
-		if(!d0.eventData.ContainsKey("location")) d0.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIS_WAITING_SECTION).ToString();
+		if(!d0.eventData.ContainsKey("location")) d0.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIS_WAIT_AREA1).ToString();
 		MainController.Instance.DataArcadeLog(d0);
 	}
 
@@ -613,7 +613,7 @@ public class FleensController : ModuleControllerBase
 			d0.eventData["objectID"] = _currentFleen.Data.ToDataArcadeString();
 			d0.eventData["instanceID"] = Fleen.CountFleenDuplicates(_currentFleen.Data,_fleens).ToString();
 			
-			ZMBLogLocation chaseLoc = branchPos == -1 ? ZMBLogLocation.ON_PLATFORM : ZMBLogLocation.ON_CLIFF;
+			ZMBLogLocation chaseLoc = branchPos == -1 ? ZMBLogLocation.GROUND_IN_FLEENS : ZMBLogLocation.BRANCH;
 			
 			d0.eventData["location"] = ((int)chaseLoc).ToString();
 			
@@ -649,7 +649,7 @@ public class FleensController : ModuleControllerBase
 					ZMBLogData d1 = new ZMBLogData(ZMBLogEventType.BEES_RELEASED);
 					d1.eventData["objectID"] = _currentFleen.Data.ToDataArcadeString();
 					d1.eventData["instanceID"] = Fleen.CountFleenDuplicates(_currentFleen.Data,_fleens).ToString();
-					d1.eventData["location"] = ((int)ZMBLogLocation.JUMP_FROM_BRANCH).ToString();
+					d1.eventData["location"] = ((int)ZMBLogLocation.BEEHIVE).ToString();
 					MainController.Instance.DataArcadeLog(d1);
 					// Returns so that the normal landing below does not also start for this Fleen.
 					return;
@@ -660,7 +660,7 @@ public class FleensController : ModuleControllerBase
 					ZMBLogData d1 = new ZMBLogData(ZMBLogEventType.BEEHIVE_STIRS);
 					d1.eventData["objectID"] = _currentFleen.Data.ToDataArcadeString();
 					d1.eventData["instanceID"] = Fleen.CountFleenDuplicates(_currentFleen.Data,_fleens).ToString();
-					d1.eventData["location"] = ((int)ZMBLogLocation.ON_CLIFF).ToString();
+					d1.eventData["location"] = ((int)ZMBLogLocation.BRANCH).ToString();
 					MainController.Instance.DataArcadeLog(d1);
 				}
 			
@@ -1078,7 +1078,7 @@ public class FleensController : ModuleControllerBase
 			ZMBLogData d0 = new ZMBLogData(ZMBLogEventType.ZOOMBINI_EJECTED);
 			d0.eventData["objectID"] = zc.Data.ToDataArcadeString();
 			d0.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data,_zoombinis).ToString();
-			d0.eventData["location"] = ((int)ZMBLogLocation.ON_CLIFF).ToString();
+			d0.eventData["location"] = ((int)ZMBLogLocation.BRANCH).ToString();
 			d0.eventData["reason"] = "Kicked_off_branch";
 			d0.eventData["cohortID"] = zc.Data.GetCohortID();
 			MainController.Instance.DataArcadeLog(d0);
