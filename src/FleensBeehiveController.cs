@@ -8,13 +8,9 @@ using UnityEngine;
 /// </summary>
 public class FleensBeehiveController : SortedEntityAnimationController {
 
-	public const int BEES_RELEASED_STATE = 3;
+	private const int BEES_RELEASED_STATE = 3;
 
 	private int _state;
-
-	public int State {
-		get { return _state; }
-	}
 
 	public void SetStateForLevelStart(int zoombiniCount) {
 		_state = BEES_RELEASED_STATE - Mathf.Min(zoombiniCount, BEES_RELEASED_STATE);

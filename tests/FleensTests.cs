@@ -34,15 +34,8 @@ public class FleensTests : GameTest {
 	/// <summary>Drops the Zoombini on the path, as the player does, and runs its chase to the end.</summary>
 	private static void Send(FleensController c, ZoombiniController zc) {
 		Host.RunUntil(() => zc.Draggable && Idle(c), 30f, "the line to take a drop");
-		Drag(zc, FleensScene.Path);
+		AllergicCliffsScene.Drag(zc, FleensScene.Path);
 		Host.RunUntil(() => Idle(c) && Field<DestinationGroup>(c, "_zmbChaseEndDestination").Contains(zc) || Field<bool>(c, "canProceed"), 30f, "the chase");
-	}
-
-	private static void Drag(ZoombiniController zc, Vector3 to) {
-		Input.mousePosition = to;
-		zc.SendMessage("OnMouseDown");
-		zc.SendMessage("OnMouseDrag");
-		zc.SendMessage("OnMouseUp");
 	}
 
 	private static void LeaveByArrow() {
@@ -67,13 +60,13 @@ public class FleensTests : GameTest {
 		// Dropped off the path, a Zoombini goes back to its place in the line.
 		Host.RunUntil(() => right[0].Draggable, 30f, "the intro");
 		Vector3 home = right[0].transform.position;
-		Drag(right[0], new Vector3(0f, 500f, 0f));
+		AllergicCliffsScene.Drag(right[0], new Vector3(0f, 500f, 0f));
 		Assert.Equal(home, right[0].transform.position);
 
 		foreach(ZoombiniController zc in right) {
 			Send(c, zc);
 		}
-		Assert.Equal(FleensBeehiveController.BEES_RELEASED_STATE, Field<FleensBeehiveController>(c, "_beeHiveBranch").State);
+		Assert.Equal(3, Wire.Get(Field<FleensBeehiveController>(c, "_beeHiveBranch"), "_state"));
 		Assert.Empty(Field<List<int>>(c, "_lostZoombinis"));
 		LeaveByArrow();
 
@@ -123,7 +116,7 @@ public class FleensTests : GameTest {
 	[Fact]
 	public void ASmallPartyHasAFleenOnTheBranchForEachZoombiniAndTheLastOfThemReleasesTheBees() {
 		FleensController c = Start(0, PuzzleMode.JOURNEY, 2);
-		Assert.Equal(1, Field<FleensBeehiveController>(c, "_beeHiveBranch").State);
+		Assert.Equal(1, Wire.Get(Field<FleensBeehiveController>(c, "_beeHiveBranch"), "_state"));
 		Assert.All(Line(c), zc => Assert.True(OnBranch(c, zc)));
 		foreach(ZoombiniController zc in Line(c)) {
 			Send(c, zc);
