@@ -627,7 +627,7 @@ public class StoneRiseController : ModuleControllerBase
         int successfulZoombinis = StoneRiseGrid.GetPoweredZoombinis().Count;
 
         // Log puzzle_exit for solved and unsolved cases
-        if(DataManager.Instance.CurrentUserData.currentPuzzleMode != UserData.PuzzleMode.ReplayLevel
+        if(DataManager.Instance.CurrentUserData.currentPuzzleMode != PuzzleMode.PRACTICE
            && successfulZoombinis >= zoombiniCount)
         {
             ZMBLogData logData = new ZMBLogData(ZMBLogEventType.PUZZLE_EXIT);
