@@ -887,7 +887,7 @@ public class LionsLairController : ModuleControllerBase
     int zmbStillInSortingCount = _introDestinationGroup.CountFilledSlots();
     // A quit during the tutorial, or with anyone still on the rope, logs every Zoombini as left
     // behind.
-    if(DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PUZZLE_TUTORIAL || zmbStillInSortingCount > 0)
+    if(DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE || zmbStillInSortingCount > 0)
     {
       ZMBLogData zLogData = new ZMBLogData(ZMBLogEventType.PUZZLE_EXIT);
       zLogData.eventData["numZoombinisDeparting"] = "0";
