@@ -12,12 +12,15 @@ public class Gatekeeper {
 
 	public bool Controller { get; set; }
 
+	/// <summary>A gate that rejects every Zoombini, whatever its criteria.</summary>
+	public bool RejectAll { get; set; }
+
 	public void AddAttribute(ZoombiniAttribute attribute) {
 		_attributes.Add(attribute);
 	}
 
 	public bool CheckZoombini(Zoombini z) {
-		return _attributes.Exists(a => Matches(z, a)) != Controller;
+		return !RejectAll && _attributes.Exists(a => Matches(z, a)) != Controller;
 	}
 
 	/// <summary>
@@ -25,6 +28,9 @@ public class Gatekeeper {
 	/// or lacks (the other gate), e.g. "Mismatch_NOSE_ONLY" or "Mismatch_HAIR_AND_FEET".
 	/// </summary>
 	public string GetMismatchString(Zoombini z) {
+		if(RejectAll) {
+			return "Mismatch_ALL";
+		}
 		List<string> reasons = new List<string>();
 		foreach(ZoombiniAttribute a in _attributes) {
 			string name = ((ZoombiniAttributes)a.attributeValue).ToString();
