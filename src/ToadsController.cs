@@ -11,6 +11,7 @@ using System.Collections;
 /// before Start has run in the main scene and after OnDestroy.
 /// </summary>
 public class ToadsController : ModuleControllerBase {
+	public const int NUM_COLS = 12;
 	private const int MAX_LILY = 4;
 	private const int MAX_FLOWER = 3;
 	private const int MAX_COLOR = 5;
@@ -200,7 +201,7 @@ public class ToadsController : ModuleControllerBase {
 		// The arrow appears once at least one Zoombini has reached the exit group, or after the
 		// puzzle is marked done, and hides otherwise.
 		if ((_zmbExitDestinationGroup.CountFilledSlots() > 0) || (_puzzleDone)) {
-			HUDController.Instance.EnableArrow();
+			HUDController.Instance.EnableArrow(true);
 		} else {
 			HUDController.Instance.EnableArrow(false);
 		}
@@ -286,7 +287,7 @@ public class ToadsController : ModuleControllerBase {
 			zc.gameObject.transform.position = _zoombiniSpawnPoint.transform.position;
 						
 			Zoombini data = PuzzleZoombinis[i];
-			zc.InitWithData(data, isSpawning:true);
+			zc.InitWithData(data, showLook:true);
 			zc.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
 			
 			_zmbIntroDestinationGroup.AddToNextAvailable(zc);
@@ -336,16 +337,16 @@ public class ToadsController : ModuleControllerBase {
 		// The flower grid holds type values minus 4 and the color grid holds type values minus 7,
 		// as set in PrepareLevel. These offsets must match RandomizeTilesOfType and the
 		// subtractions in PrepareLevel.
-		data.eventData["Data1"] = "TULIP_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.TULIP));
-		data.eventData["Data2"] = "HOURGLASS_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.HOURGLASS));
-		data.eventData["Data3"] = "3LEAVES_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.THREELEAF));
-		data.eventData["Data4"] = "4LEAVES_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.FOURLEAF));
-		data.eventData["Data5"] = "SQUARES_" + string.Join("_", _workingFlowerGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.SQUARE - 4));
+		data.eventData["Data1"] = "TULIP_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.LILY1));
+		data.eventData["Data2"] = "HOURGLASS_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.LILY2));
+		data.eventData["Data3"] = "3LEAVES_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.LILY3));
+		data.eventData["Data4"] = "4LEAVES_LILYPADS_" + string.Join("_", _workingLilyGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.LILY4));
+		data.eventData["Data5"] = "SQUARES_" + string.Join("_", _workingFlowerGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.DIAMOND - 4));
 		data.eventData["Data6"] = "FLOWERS_" + string.Join("_", _workingFlowerGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.FLOWER - 4));
 		data.eventData["Data7"] = "CROSSES_" + string.Join("_", _workingFlowerGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.CROSS - 4));
-		data.eventData["Data8"] = "DK_BLUE_" + string.Join("_", _workingColorGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.DARK_BLUE - 7));
+		data.eventData["Data8"] = "DK_BLUE_" + string.Join("_", _workingColorGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.BLUE - 7));
 		data.eventData["Data9"] = "YELLOW_" + string.Join("_", _workingColorGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.YELLOW - 7));
-		data.eventData["Data10"] = "LT_BLUE_" + string.Join("_", _workingColorGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.LIGHT_BLUE - 7));
+		data.eventData["Data10"] = "LT_BLUE_" + string.Join("_", _workingColorGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.AQUA - 7));
 		data.eventData["Data11"] = "PINK_" + string.Join("_", _workingColorGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.PINK - 7));
 		data.eventData["Data12"] = "RED_" + string.Join("_", _workingColorGrid.FindAllDataArcadeIndicesOf((int)ToadsTileType.RED - 7));
 		
@@ -425,16 +426,16 @@ public class ToadsController : ModuleControllerBase {
 		
 		string crabGridType = string.Empty;
 		_toadPaths = new List<int>(){
-			(int)ToadsTileType.TULIP,
-			(int)ToadsTileType.HOURGLASS,
-			(int)ToadsTileType.THREELEAF,
-			(int)ToadsTileType.FOURLEAF,
-			(int)ToadsTileType.SQUARE,
+			(int)ToadsTileType.LILY1,
+			(int)ToadsTileType.LILY2,
+			(int)ToadsTileType.LILY3,
+			(int)ToadsTileType.LILY4,
+			(int)ToadsTileType.DIAMOND,
 			(int)ToadsTileType.FLOWER,
 			(int)ToadsTileType.CROSS,
-			(int)ToadsTileType.DARK_BLUE,
+			(int)ToadsTileType.BLUE,
 			(int)ToadsTileType.YELLOW,
-			(int)ToadsTileType.LIGHT_BLUE,
+			(int)ToadsTileType.AQUA,
 			(int)ToadsTileType.PINK,
 			(int)ToadsTileType.RED
 		};
@@ -451,15 +452,15 @@ public class ToadsController : ModuleControllerBase {
 					s+= "Crabs on Lily Grid" + System.Environment.NewLine;
 					crabGridType = "l";
 					//Remove options
-					_toadPaths.Remove((int)ToadsTileType.TULIP);
-					_toadPaths.Remove((int)ToadsTileType.HOURGLASS);
-					_toadPaths.Remove((int)ToadsTileType.THREELEAF);
-					_toadPaths.Remove((int)ToadsTileType.FOURLEAF);
+					_toadPaths.Remove((int)ToadsTileType.LILY1);
+					_toadPaths.Remove((int)ToadsTileType.LILY2);
+					_toadPaths.Remove((int)ToadsTileType.LILY3);
+					_toadPaths.Remove((int)ToadsTileType.LILY4);
 					_nonToadPaths = new List<int>(){
-						(int)ToadsTileType.TULIP,
-						(int)ToadsTileType.HOURGLASS,
-						(int)ToadsTileType.THREELEAF,
-						(int)ToadsTileType.FOURLEAF
+						(int)ToadsTileType.LILY1,
+						(int)ToadsTileType.LILY2,
+						(int)ToadsTileType.LILY3,
+						(int)ToadsTileType.LILY4
 					};
 					break;
 					case 1:
@@ -467,11 +468,11 @@ public class ToadsController : ModuleControllerBase {
 					s+= "Crabs on Flower Grid" + System.Environment.NewLine;
 					crabGridType = "f";
 					//Remove options
-					_toadPaths.Remove((int)ToadsTileType.SQUARE);
+					_toadPaths.Remove((int)ToadsTileType.DIAMOND);
 					_toadPaths.Remove((int)ToadsTileType.FLOWER);
 					_toadPaths.Remove((int)ToadsTileType.CROSS);
 					_nonToadPaths = new List<int>(){
-						(int)ToadsTileType.SQUARE,
+						(int)ToadsTileType.DIAMOND,
 						(int)ToadsTileType.FLOWER,
 						(int)ToadsTileType.CROSS
 					};
@@ -481,15 +482,15 @@ public class ToadsController : ModuleControllerBase {
 					s+= "Crabs on Color Grid" + System.Environment.NewLine;
 					crabGridType = "c";
 					//Remove options
-					_toadPaths.Remove((int)ToadsTileType.DARK_BLUE);
+					_toadPaths.Remove((int)ToadsTileType.BLUE);
 					_toadPaths.Remove((int)ToadsTileType.YELLOW);
-					_toadPaths.Remove((int)ToadsTileType.LIGHT_BLUE);
+					_toadPaths.Remove((int)ToadsTileType.AQUA);
 					_toadPaths.Remove((int)ToadsTileType.PINK);
 					_toadPaths.Remove((int)ToadsTileType.RED);
 					_nonToadPaths = new List<int>(){
-						(int)ToadsTileType.DARK_BLUE,
+						(int)ToadsTileType.BLUE,
 						(int)ToadsTileType.YELLOW,
-						(int)ToadsTileType.LIGHT_BLUE,
+						(int)ToadsTileType.AQUA,
 						(int)ToadsTileType.PINK,
 						(int)ToadsTileType.RED
 					};
@@ -502,15 +503,15 @@ public class ToadsController : ModuleControllerBase {
 					s+= "Crabs on Lily Grid" + System.Environment.NewLine;
 					crabGridType = "l";
 					//Remove options
-					_toadPaths.Remove((int)ToadsTileType.TULIP);
-					_toadPaths.Remove((int)ToadsTileType.HOURGLASS);
-					_toadPaths.Remove((int)ToadsTileType.THREELEAF);
-					_toadPaths.Remove((int)ToadsTileType.FOURLEAF);
+					_toadPaths.Remove((int)ToadsTileType.LILY1);
+					_toadPaths.Remove((int)ToadsTileType.LILY2);
+					_toadPaths.Remove((int)ToadsTileType.LILY3);
+					_toadPaths.Remove((int)ToadsTileType.LILY4);
 					_nonToadPaths = new List<int>(){
-						(int)ToadsTileType.TULIP,
-						(int)ToadsTileType.HOURGLASS,
-						(int)ToadsTileType.THREELEAF,
-						(int)ToadsTileType.FOURLEAF
+						(int)ToadsTileType.LILY1,
+						(int)ToadsTileType.LILY2,
+						(int)ToadsTileType.LILY3,
+						(int)ToadsTileType.LILY4
 					};
 					break;
 					case 1:
@@ -518,11 +519,11 @@ public class ToadsController : ModuleControllerBase {
 					s+= "Crabs on Flower Grid" + System.Environment.NewLine;
 					crabGridType = "f";
 					//Remove options
-					_toadPaths.Remove((int)ToadsTileType.SQUARE);
+					_toadPaths.Remove((int)ToadsTileType.DIAMOND);
 					_toadPaths.Remove((int)ToadsTileType.FLOWER);
 					_toadPaths.Remove((int)ToadsTileType.CROSS);
 					_nonToadPaths = new List<int>(){
-						(int)ToadsTileType.SQUARE,
+						(int)ToadsTileType.DIAMOND,
 						(int)ToadsTileType.FLOWER,
 						(int)ToadsTileType.CROSS
 					};
@@ -533,15 +534,15 @@ public class ToadsController : ModuleControllerBase {
 				s+= "Crabs on Lily Grid" + System.Environment.NewLine;
 				crabGridType = "l";
 				//Remove options
-				_toadPaths.Remove((int)ToadsTileType.TULIP);
-				_toadPaths.Remove((int)ToadsTileType.HOURGLASS);
-				_toadPaths.Remove((int)ToadsTileType.THREELEAF);
-				_toadPaths.Remove((int)ToadsTileType.FOURLEAF);
+				_toadPaths.Remove((int)ToadsTileType.LILY1);
+				_toadPaths.Remove((int)ToadsTileType.LILY2);
+				_toadPaths.Remove((int)ToadsTileType.LILY3);
+				_toadPaths.Remove((int)ToadsTileType.LILY4);
 				_nonToadPaths = new List<int>(){
-					(int)ToadsTileType.TULIP,
-					(int)ToadsTileType.HOURGLASS,
-					(int)ToadsTileType.THREELEAF,
-					(int)ToadsTileType.FOURLEAF
+					(int)ToadsTileType.LILY1,
+					(int)ToadsTileType.LILY2,
+					(int)ToadsTileType.LILY3,
+					(int)ToadsTileType.LILY4
 				};
 			}
 
@@ -603,23 +604,23 @@ public class ToadsController : ModuleControllerBase {
 			//Go through each path we have removed, find it and change it at its current position.
 			for(int i = 0; i < _nonToadPaths.Count; ++i) {
 				switch(_nonToadPaths[i]) {
-					case (int)ToadsTileType.TULIP:
-					case (int)ToadsTileType.HOURGLASS:
-					case (int)ToadsTileType.THREELEAF:
-					case (int)ToadsTileType.FOURLEAF : 
+					case (int)ToadsTileType.LILY1:
+					case (int)ToadsTileType.LILY2:
+					case (int)ToadsTileType.LILY3:
+					case (int)ToadsTileType.LILY4 : 
 						// Every tile of a removed type is given another value in the grid's range,
 						// 0 to 4 for lily, 0 to 3 for flower and 0 to 5 for color, so that pattern
 						// no longer forms a route.
 						_workingLilyGrid.RandomizeTilesOfType(_nonToadPaths[i], 0, 4);
 					break;
-					case (int)ToadsTileType.SQUARE:
+					case (int)ToadsTileType.DIAMOND:
 					case (int)ToadsTileType.FLOWER:
 					case (int)ToadsTileType.CROSS : 
 						_workingFlowerGrid.RandomizeTilesOfType(_nonToadPaths[i]-4, 0, 3);
 					break;
-					case (int)ToadsTileType.DARK_BLUE:
+					case (int)ToadsTileType.BLUE:
 					case (int)ToadsTileType.YELLOW:
-					case (int)ToadsTileType.LIGHT_BLUE:
+					case (int)ToadsTileType.AQUA:
 					case (int)ToadsTileType.PINK:
 					case (int)ToadsTileType.RED: 
 						_workingColorGrid.RandomizeTilesOfType(_nonToadPaths[i]-7, 0, 5);
@@ -653,20 +654,20 @@ public class ToadsController : ModuleControllerBase {
 			//Go through each path we have removed, find it and change it at its current position.
 			for(int i = 0; i < _nonToadPaths.Count; ++i) {
 				switch(_nonToadPaths[i]) {
-					case (int)ToadsTileType.TULIP:
-					case (int)ToadsTileType.HOURGLASS:
-					case (int)ToadsTileType.THREELEAF:
-					case (int)ToadsTileType.FOURLEAF : 
+					case (int)ToadsTileType.LILY1:
+					case (int)ToadsTileType.LILY2:
+					case (int)ToadsTileType.LILY3:
+					case (int)ToadsTileType.LILY4 : 
 						_workingLilyGrid.RandomizeTilesOfType(_nonToadPaths[i], 0, 4);
 					break;
-					case (int)ToadsTileType.SQUARE:
+					case (int)ToadsTileType.DIAMOND:
 					case (int)ToadsTileType.FLOWER:
 					case (int)ToadsTileType.CROSS : 
 						_workingFlowerGrid.RandomizeTilesOfType(_nonToadPaths[i]-4, 0, 3);
 					break;
-					case (int)ToadsTileType.DARK_BLUE:
+					case (int)ToadsTileType.BLUE:
 					case (int)ToadsTileType.YELLOW:
-					case (int)ToadsTileType.LIGHT_BLUE:
+					case (int)ToadsTileType.AQUA:
 					case (int)ToadsTileType.PINK:
 					case (int)ToadsTileType.RED: 
 						_workingColorGrid.RandomizeTilesOfType(_nonToadPaths[i]-7, 0, 5);
