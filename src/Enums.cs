@@ -25,9 +25,9 @@ public enum HotelAxis {
 
 public enum JumpDirection {
 	RIGHT,
-	UP,
 	DOWN,
 	LEFT,
+	UP,
 	NONE
 }
 

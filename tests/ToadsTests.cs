@@ -11,8 +11,13 @@ public class ToadsTests : GameTest {
 	private ToadsController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY, int party = 4) {
 		Host.Areas[Module.Toads] = ToadsScene.Build;
 		_toads = StartArea<ToadsController>(Module.Toads, level, mode, party);
-		Host.RunUntil(() => ToadsController.IsLevelStarted, 10, "level start");
+		Host.RunUntil(() => ToadsController.IsLevelStarted && Logged(ZMBLogEventType.PUZZLE_START).Count == 1, 10, "level start");
 		return _toads;
+	}
+
+	/// <summary>The events logged in the Toads area.</summary>
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
+		return LoggedEvents(type).Where(d => d.level.StartsWith(ZMBLogData.GenerateLevelString(Module.Toads, -1) + ".")).ToList();
 	}
 
 	private List<ToadController> Toads { get { return (List<ToadController>)Wire.Get(_toads, "_toadControllers"); } }
@@ -52,13 +57,13 @@ public class ToadsTests : GameTest {
 
 	private void PressArrow() {
 		HUDController.Instance.OnArrow();
-		Host.RunUntil(() => Engine.LoadedScenes.Last() != "Toads", 10, "next scene");
+		Host.RunUntil(() => Logged(ZMBLogEventType.PUZZLE_EXIT).Count > 0, 10, "puzzle exit");
 	}
 
 	[Fact]
 	public void TheWholePartyRidesTheToadsAcrossAndGoesOnToTheNextStop() {
 		Start(0);
-		Assert.Single(LoggedEvents(ZMBLogEventType.PUZZLE_START));
+		Assert.Equal("4", Logged(ZMBLogEventType.PUZZLE_START).Single().eventData["numZoombinisEntering"]);
 		List<ToadController> used = new List<ToadController>();
 		for(int i = 0; i < 4; i++) {
 			used.Add(Ride());
@@ -68,10 +73,10 @@ public class ToadsTests : GameTest {
 		Assert.All(used.Distinct(), t => Assert.False(t.gameObject.activeSelf));
 		PressArrow();
 
-		Assert.Equal("MapInterstitial", Engine.LoadedScenes.Last());
+		Host.WaitForArea<MapInterstitialController>();
 		Assert.Equal(4, DataManager.Instance.CurrentUserData.currentParty.CountParty());
-		Assert.Equal("SUCCESSFULLY_MOVED_ALL", LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Single().eventData["reason"]);
-		Assert.Equal(4, LoggedEvents(ZMBLogEventType.ZOOMBINI_HOP_ON_TOAD).Count);
+		Assert.Equal("SUCCESSFULLY_MOVED_ALL", Logged(ZMBLogEventType.PUZZLE_EXIT).Single().eventData["reason"]);
+		Assert.Equal(4, Logged(ZMBLogEventType.ZOOMBINI_HOP_ON_TOAD).Count);
 		AssertNoErrors();
 	}
 }

@@ -194,8 +194,13 @@ namespace UnityEngine {
 		private static void DestroyNow(Object obj) {
 			if(obj.destroyed) return;
 			if(obj is GameObject go) {
-				foreach(Transform t in go.transform.SelfAndDescendants().Reverse()) {
-					foreach(Component c in t.gameObject.components.ToArray()) DestroyComponent(c);
+				// As the engine does, every OnDestroy of the hierarchy runs while all of it still exists.
+				List<Transform> all = go.transform.SelfAndDescendants().Reverse().ToList();
+				foreach(Transform t in all) {
+					foreach(Component c in t.gameObject.components.ToArray()) DestroyComponent(c, false);
+				}
+				foreach(Transform t in all) {
+					foreach(Component c in t.gameObject.components) c.destroyed = true;
 					t.gameObject.destroyed = true;
 				}
 				if(go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
@@ -208,12 +213,12 @@ namespace UnityEngine {
 			}
 		}
 
-		private static void DestroyComponent(Component c) {
+		private static void DestroyComponent(Component c, bool mark = true) {
 			if(c.destroyed) return;
 			if(c.gameObject.activeInHierarchy) Sleep(c);
 			else if(c is MonoBehaviour mb) StopCoroutines(mb, x => true);
 			if(State(c).awoken) Call(c, "OnDestroy", null);
-			c.destroyed = true;
+			c.destroyed = mark;
 			_states.Remove(c);
 		}
 
