@@ -50,7 +50,7 @@ public class ToadsTests : GameTest {
 		int before = Group("Exit").CountFilledSlots();
 		ToadController toad = Toads.First(t => t.Draggable && t.gameObject.activeSelf && CrossingRow(t.TileType) >= 0);
 		Drop(toad, CrossingRow(toad.TileType));
-		Engine.RunUntil(() => Group("Exit").CountFilledSlots() > before, 120, 0.1f);
+		Engine.RunUntil(() => Group("Exit").CountFilledSlots() > before, 120, 0.25f);
 		Assert.Equal(before + 1, Group("Exit").CountFilledSlots());
 		return toad;
 	}
@@ -67,7 +67,7 @@ public class ToadsTests : GameTest {
 		List<ToadController> used = new List<ToadController>();
 		for(int i = 0; i < 4; i++) {
 			used.Add(Ride());
-			Engine.RunUntil(() => used.Last().Draggable || !used.Last().gameObject.activeSelf, 30, 0.1f);
+			Engine.RunUntil(() => used.Last().Draggable || !used.Last().gameObject.activeSelf, 30, 0.25f);
 		}
 		// Each crossing route carries two riders: the toad swims back once, then away.
 		Assert.All(used.Distinct(), t => Assert.False(t.gameObject.activeSelf));
@@ -77,6 +77,82 @@ public class ToadsTests : GameTest {
 		Assert.Equal(4, DataManager.Instance.CurrentUserData.currentParty.CountParty());
 		Assert.Equal("SUCCESSFULLY_MOVED_ALL", Logged(ZMBLogEventType.PUZZLE_EXIT).Single().eventData["reason"]);
 		Assert.Equal(4, Logged(ZMBLogEventType.ZOOMBINI_HOP_ON_TOAD).Count);
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void AToadTakesARiderOnlyOnItsOwnPadsAndARiderStuckOnTheGridIsLost() {
+		Start(0);
+		ToadController wrong = Toads.First(t => !ToadsTileMovementController.CanOccupyTile(t.TileType, 0, 0));
+		Vector3 home = wrong.transform.position;
+		Drop(wrong, 0);
+		Assert.Equal(home, wrong.transform.position);
+		Engine.RunUntil(() => false, 2, 0.25f);
+		Assert.Empty(Logged(ZMBLogEventType.ZOOMBINI_HOP_ON_TOAD));
+		Assert.Equal(4, Group("Intro").CountFilledSlots());
+
+		Ride();
+		// A toad whose pads don't reach the far side carries its rider until it is stuck.
+		ToadController stuck = Toads.First(t => CrossingRow(t.TileType) < 0 && Enumerable.Range(0, 12).Any(y => ToadsTileMovementController.CanOccupyTile(t.TileType, 0, y)));
+		Drop(stuck, Enumerable.Range(0, 12).First(y => ToadsTileMovementController.CanOccupyTile(stuck.TileType, 0, y)));
+		Engine.RunUntil(() => Logged(ZMBLogEventType.OBJECT_STUCK).Count > 0, 5, 0.25f);
+		Assert.True(stuck.AmIStuck());
+		PressArrow();
+
+		Host.WaitForArea<MapInterstitialController>();
+		Assert.Equal(1, DataManager.Instance.CurrentUserData.currentParty.CountParty());
+		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
+		Assert.Equal("SUCCESSFULLY_MOVED_SOME", exit.eventData["reason"]);
+		Assert.Equal("3", exit.eventData["leftBehindCount"]);
+		AssertNoErrors();
+	}
+
+	[Theory]
+	[InlineData(0, 34, 4, 0)]
+	[InlineData(1, 30, 4, 0)]
+	[InlineData(2, 30, 4, 2)]
+	[InlineData(3, 20, 16, 3)]
+	public void EachLevelSetsUpItsPathsWandAndCrabs(int level, int wandTurns, int party, int crabStarts) {
+		Start(level, PuzzleMode.JOURNEY, party);
+		// One route for each pair of Zoombinis is kept (levels 0 and 1 have no noise that could cut one).
+		int crossing = Toads.Count(t => CrossingRow(t.TileType) >= 0);
+		if(level < 2) Assert.True(crossing >= party / 2, crossing + " routes");
+		Assert.Equal(wandTurns, (int)Wire.Get(_toads, "_remainingWandTurns"));
+		// Past level 0 the fairy's intro shows the wand: two swaps and their undoing, wand on and off.
+		Assert.Equal(level == 0 ? 0 : 2, Logged(ZMBLogEventType.WAND_SELECT_SECOND_LILYPAD).Count);
+		Assert.Equal(level == 0 ? 0 : 1, Logged(ZMBLogEventType.WAND_OFF).Count);
+		var starts = (List<MathfEx.IntVector2>)Wire.Get(_toads, "_crabStartLocations");
+		Assert.Equal(crabStarts, starts == null ? 0 : starts.Count);
+		if(crabStarts > 0) {
+			// Crabs come up on the first row of the crab grid, one each 8 to 12 (level 3) or 18 to 22 seconds.
+			Engine.RunUntil(() => Logged(ZMBLogEventType.CRAB_START).Count > 0, 30, 0.25f);
+			Assert.Equal("1", Logged(ZMBLogEventType.CRAB_START).Single().eventData["instanceID"]);
+			Assert.Contains(starts, s => Logged(ZMBLogEventType.CRAB_START)[0].eventData["location"].Equals(ToadsController.ConvertTwoToLocationString(s.x, s.y)));
+		}
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void TheWandSwapsTwoPadsOfEveryGridForOneTurn() {
+		Start(1);
+		Assert.True(Object.FindObjectOfType<ToadsFairyWandController>() != null);
+		Object.FindObjectOfType<ToadsFairyWandController>().SendMessage("OnMouseUpAsButton");
+		Assert.True(ToadsController.IsWandActive);
+		int lily = ToadsController.LilyGrid._tiles[ToadsController.ConvertTwoToOneDimension(5, 11)];
+		int color = ToadsController.ColorGrid._tiles[ToadsController.ConvertTwoToOneDimension(5, 11)];
+		ToadsController.GetTileView(5, 11).SendMessage("OnMouseUpAsButton");
+		Assert.True(ToadsFairyModeController.CanMove == false);
+		ToadsController.GetTileView(6, 0).SendMessage("OnMouseUpAsButton");
+
+		Assert.Equal(lily, ToadsController.LilyGrid._tiles[ToadsController.ConvertTwoToOneDimension(6, 0)]);
+		Assert.Equal(color, ToadsController.ColorGrid._tiles[ToadsController.ConvertTwoToOneDimension(6, 0)]);
+		Assert.Equal(29, (int)Wire.Get(_toads, "_remainingWandTurns"));
+		Host.RunUntil(() => Logged(ZMBLogEventType.WAND_SELECT_SECOND_LILYPAD).Count == 3, 2, "the swap's log");
+		Assert.Equal("0", Logged(ZMBLogEventType.WAND_SELECT_SECOND_LILYPAD).Last().eventData["fairy"]);
+		// With no turns left the wand can't be turned off by the player.
+		Wire.Set(_toads, "_remainingWandTurns", 0);
+		Object.FindObjectOfType<ToadsFairyWandController>().SendMessage("OnMouseUpAsButton");
+		Assert.True(ToadsController.IsWandActive);
 		AssertNoErrors();
 	}
 }
