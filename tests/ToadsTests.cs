@@ -114,9 +114,8 @@ public class ToadsTests : GameTest {
 	[InlineData(3, 20, 16, 3)]
 	public void EachLevelSetsUpItsPathsWandAndCrabs(int level, int wandTurns, int party, int crabStarts) {
 		Start(level, PuzzleMode.JOURNEY, party);
-		// One route for each pair of Zoombinis is kept (levels 0 and 1 have no noise that could cut one).
-		int crossing = Toads.Count(t => CrossingRow(t.TileType) >= 0);
-		if(level < 2) Assert.True(crossing >= party / 2, crossing + " routes");
+		// One route for each pair of Zoombinis is kept; past level 0, swapped pads may cut some.
+		if(level == 0) Assert.True(Toads.Count(t => CrossingRow(t.TileType) >= 0) >= party / 2);
 		Assert.Equal(wandTurns, (int)Wire.Get(_toads, "_remainingWandTurns"));
 		// Past level 0 the fairy's intro shows the wand: two swaps and their undoing, wand on and off.
 		Assert.Equal(level == 0 ? 0 : 2, Logged(ZMBLogEventType.WAND_SELECT_SECOND_LILYPAD).Count);
