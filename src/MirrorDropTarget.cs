@@ -5,6 +5,9 @@ using UnityEngine;
 /// </summary>
 public class MirrorDropTarget : DropTargetController {
     MirrorDropTargetCollection _parentController;
+
+    /// <summary>The solid outline shown while a drag could end on the target.</summary>
+    [SerializeField] private GameObject _solid;
     
     public MirrorDropTargetController.DropTargetSide DropTargetSide {
         get { return _parentController.DropTargetSide; }
@@ -17,6 +20,14 @@ public class MirrorDropTarget : DropTargetController {
             this.gameObject.SetActive(value);
             base.DropEnabled = value;
         }
+    }
+
+    public void SolidOn() {
+        _solid.SetActive(true);
+    }
+
+    public void SolidOff() {
+        _solid.SetActive(false);
     }
 
     public void SetParentController(MirrorDropTargetCollection parentController) {

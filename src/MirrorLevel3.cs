@@ -802,7 +802,7 @@ public class MirrorLevel3 : MirrorLevel2
 				MirrorSoundController.PlaySuccess();
 				MirrorMachineController.SuccessfulZoombinis++;
 
-				MirrorMachineController.PlayZoombiniCheer();
+				MirrorMachineController.PlayZoombiniCheer(false);
 				MirrorMachineController.SentZoombiniControllers.Add(zmb);
 			}
 			else

@@ -145,7 +145,7 @@ public class MirrorShard : MultipartBodyController
         _isCycling = false;
     }
     
-    public void StartCyclingAttribute(ZoombiniAttributes attrib, int traitValue)
+    public void StartCyclingAttribute(ZoombiniAttributes attrib, int traitValue = -1)
     {
         // The data takes the starting trait value before both sprites begin cycling.
         Data.SetAttributeValue(attrib, traitValue);
@@ -267,7 +267,7 @@ public class MirrorShard : MultipartBodyController
 	
 	public override void SetOrientation(Orient orientation)
 	{
-		if(orientation == Orient.Left)
+		if(orientation == Orient.LEFT)
 		{
 			// Left is shown by a negative x scale; Abs keeps repeated calls from flipping it back.
 			transform.localScale = new Vector3(-1f*Mathf.Abs(transform.localScale.x), transform.localScale.y, transform.localScale.z);

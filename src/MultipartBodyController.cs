@@ -95,6 +95,11 @@ public class MultipartBodyController : MonoBehaviour {
 		transform.position = _homePosition;
 	}
 
+	/// <summary>The position on screen, as logged.</summary>
+	public Vector2 GetPreciseLocation() {
+		return MainController.Instance.ModuleCamera.WorldToScreenPoint(transform.position);
+	}
+
 	/// <summary>Left is shown by a negative x scale.</summary>
 	public virtual void SetOrientation(Orient orientation) {
 		Vector3 scale = transform.localScale;

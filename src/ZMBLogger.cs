@@ -178,7 +178,8 @@ public enum ZMBLogLocation {
     ZOOMBINIVILLE_WEST,
     GROUND_ONE,
     GROUND_TWO,
-    PUZZLE_REJECTION_AREA
+    PUZZLE_REJECTION_AREA,
+    WALKWAY_FRONT_SCENE3
 }
 
 /// <summary>

@@ -72,11 +72,6 @@ public class ZoombiniController : MultipartBodyController {
 		PlayAnimation(ZoombiniAnimations.FRONT34);
 	}
 
-	/// <summary>The position on screen, as logged.</summary>
-	public Vector2 GetPreciseLocation() {
-		return MainController.Instance.ModuleCamera.WorldToScreenPoint(transform.position);
-	}
-
 	#region Animation
 
 	/// <summary>Plays the animation (its clip labels are the animation's name and name + "_end"); once over, a Zoombini stands again.</summary>
