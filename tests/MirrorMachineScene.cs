@@ -38,7 +38,7 @@ public static class MirrorMachineScene {
 			}));
 			Wire.Set(c, "_mirrorLevel2", Level<MirrorLevel2>(typeB, "Level 2"));
 			Wire.Set(c, "_mirrorLevel3", Level<MirrorLevel3>(typeB, "Level 3", l => {
-				Wire.Set(l, "_rightSecondReflectionShards", Wire.Many<MirrorShard>(l.gameObject, "Second Reflection", 2, (s, i) => Shard(s)).ToArray());
+				Wire.Set(l, "_rightSecondReflectionShards", Wire.Many<MirrorShard>(l.gameObject, "Second Reflection", 8, (s, i) => Shard(s)).ToArray());
 				Wire.Set(l, "_rotatingPlatformController", Wire.Add<MirrorPlatformController>(l.gameObject, "Rotating Platform", p => {
 					Wire.Set(p, "_crystalPositions", Enumerable.Range(0, 8).Select(i => Child(p, "Crystal " + i)).ToArray());
 					p.gameObject.AddComponent<Animation>().clip = new AnimationClip {
