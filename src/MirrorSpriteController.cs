@@ -19,6 +19,7 @@ public class MirrorSpriteController : MonoBehaviour {
 
 	private int[] _shownValues = new int[(int)ZoombiniAttributes.NUM_ATTRIBUTES];
 	private ZoombiniAttributes _cyclingAttribute = ZoombiniAttributes.NONE;
+	private bool _cycling;
 	private float _nextCycleTime;
 
 	public void InitWithData(Zoombini data, bool isAvailable) {
@@ -28,17 +29,21 @@ public class MirrorSpriteController : MonoBehaviour {
 		UpdateDeformers(isAvailable);
 	}
 
-	/// <summary>Steps the trait through its values from traitValue (from the first for -1).</summary>
+	/// <summary>Steps the trait through its values from traitValue (from the first for -1); NONE cycles nothing.</summary>
 	public void StartCyclingAttribute(ZoombiniAttributes attrib, int traitValue) {
 		_cyclingAttribute = attrib;
+		_cycling = attrib != ZoombiniAttributes.NONE;
+		if(!_cycling) {
+			return;
+		}
 		ShowValue(attrib, Mathf.Max(traitValue, 0));
 		_nextCycleTime = Time.time + CYCLE_SECONDS;
 	}
 
 	/// <summary>Stops on what the shard makes of the value it inherits: the next value.</summary>
 	public void StopCyclingAttribute(int traitValueInherited) {
+		_cycling = false;
 		ShowValue(_cyclingAttribute, Zoombini.GetIncrementedTraitValue(traitValueInherited));
-		_cyclingAttribute = ZoombiniAttributes.NONE;
 	}
 
 	public void UpdateDeformers(bool isAvailable) {
@@ -55,7 +60,7 @@ public class MirrorSpriteController : MonoBehaviour {
 	}
 
 	private void Update() {
-		if(_cyclingAttribute != ZoombiniAttributes.NONE && Time.time >= _nextCycleTime) {
+		if(_cycling && Time.time >= _nextCycleTime) {
 			ShowValue(_cyclingAttribute, Zoombini.GetIncrementedTraitValue(_shownValues[(int)_cyclingAttribute]));
 			_nextCycleTime = Time.time + CYCLE_SECONDS;
 		}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -36,6 +37,35 @@ public class MirrorMachineTests : GameTest {
 		if(!MirrorMachineController.IsPuzzleFinished) {
 			Lever(c);
 			Engine.Run(0.5f);
+		}
+	}
+
+	/// <summary>The Zoombini the level makes of the bodies, a shard's traits laid over those before it (the level's own merge).</summary>
+	private static Zoombini Merge(MirrorLevel level, IEnumerable<MultipartBodyController> bodies) {
+		MethodInfo merge = typeof(MirrorLevel).GetMethod("FilterZoombiniList", BindingFlags.Instance | BindingFlags.NonPublic);
+		return (Zoombini)merge.Invoke(level, new object[] { bodies.ToList() });
+	}
+
+	/// <summary>Every order of up to three of the shards.</summary>
+	private static IEnumerable<List<MirrorShard>> Rows(List<MirrorShard> shards, int length = 3) {
+		yield return new List<MirrorShard>();
+		if(length == 0) yield break;
+		foreach(MirrorShard first in shards) {
+			foreach(List<MirrorShard> rest in Rows(shards.Where(x => x != first).ToList(), length - 1)) {
+				rest.Insert(0, first);
+				yield return rest;
+			}
+		}
+	}
+
+	/// <summary>Lays the row of shards on the side's targets in order, each on the next target of the layout for the shards already placed.</summary>
+	private static void Place(MirrorLevel level, string side, List<MirrorShard> row) {
+		MirrorDropTargetController targets = Field<MirrorDropTargetController>(level, side);
+		foreach(MirrorShard shard in row) {
+			int placed = targets.Shards.Count;
+			MirrorDropTarget target = Field<List<MirrorDropTarget>>(Field<List<MirrorDropTargetCollection>>(targets, "_dropTargetCollections")[placed], "_dropTargetControllers")[placed];
+			MirrorMachineScene.Drag(shard, target.transform.position);
+			Assert.Equal(placed + 1, targets.Shards.Count);
 		}
 	}
 
@@ -125,6 +155,52 @@ public class MirrorMachineTests : GameTest {
 		Assert.Equal(MirrorMachineController.PuzzleZoombinis.Count, In<ZoombiniController>(level, "_zmbIntroDestinationGroup").Count);
 		Assert.NotEmpty(MirrorMachineController.MirrorShards);
 		Assert.False(MirrorMachineController.Switch.IsEnabled);
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void OnLevelOneTheFiltersOnEachSideChangeTheReflections() {
+		MirrorMachineController c = Start(1, PuzzleMode.JOURNEY, 3);
+		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel1");
+		List<MirrorShard> left = Field<List<MirrorShard>>(level, "_leftFilters"), right = Field<List<MirrorShard>>(level, "_rightFilters");
+		var pairs = from zc in In<ZoombiniController>(level, "_zmbIntroDestinationGroup")
+			from shard in In<MirrorShard>(level, "_shardIntroDestinationGroup")
+			select new { zc, shard, match = Zoombini.CheckAppearanceEquality(
+				Merge(level, new MultipartBodyController[] { zc }.Concat(left)),
+				Merge(level, new MultipartBodyController[] { shard }.Concat(right.AsEnumerable().Reverse()))) };
+		var match = pairs.First(p => p.match);
+
+		Reflect(c, level, match.zc, match.shard);
+
+		Assert.Equal(1, MirrorMachineController.SuccessfulZoombinis);
+		Host.RunUntil(() => Logged(ZMBLogEventType.MIRROR_IMAGE_ACCEPTED).Count > 0, 5f, "the accept log");
+		Assert.Equal(match.zc.Data.ToDataArcadeString(), Logged(ZMBLogEventType.MIRROR_IMAGE_ACCEPTED).Single().eventData["objectID"]);
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void OnLevelTwoEachZoombiniRidesInAndPassesWhenTheShardRowsMakeBothReflectionsAlike() {
+		MirrorMachineController c = Start(2, PuzzleMode.JOURNEY, 3);
+		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel2");
+		Host.RunUntil(() => MirrorLevel.LeftReflectionShard.Data.IsAttributeSet(ZoombiniAttributes.HAIR), 30f, "the first Zoombini to ride in");
+		List<MirrorShard> wall = In<MirrorShard>(level, "_shardIntroDestinationGroup");
+		var rows = Rows(wall).Select(r => new {
+			row = r,
+			left = Merge(level, new MultipartBodyController[] { MirrorLevel.LeftReflectionShard }.Concat(r)),
+			right = Merge(level, new MultipartBodyController[] { MirrorLevel.RightReflectionShard }.Concat(r)) }).ToList();
+		var solution = (from l in rows from r in rows
+			where l.row.Count + r.row.Count > 0 && !l.row.Intersect(r.row).Any() && Zoombini.CheckAppearanceEquality(l.left, r.right)
+			select new { l = l.row, r = r.row }).First();
+
+		Place(level, "_leftDropTargets", solution.l);
+		Place(level, "_rightDropTargets", solution.r);
+		Lever(c);
+		Host.RunUntil(() => MirrorMachineController.CartsSent.Count == 1 && !MirrorMachineController.IsPuzzleBusy, 30f, "the cart to leave");
+
+		Assert.Equal(1, MirrorMachineController.SuccessfulZoombinis);
+		Assert.Equal(2, MirrorMachineController.PuzzleZoombinis.Count);
+		Lever(c);
+		Host.RunUntil(() => In<MirrorShard>(level, "_shardIntroDestinationGroup").Count == 6 && !wall.Intersect(MirrorMachineController.MirrorShards).Any(), 30f, "a new wall of shards");
 		AssertNoErrors();
 	}
 }
