@@ -19,6 +19,8 @@ public abstract class GameTest : IDisposable {
 	protected GameTest() {
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", SaveFolder);
 		Debug.Output = TextWriter.Null;
+		// The same random choices every run, so a failure can be repeated.
+		UnityEngine.Random.InitState(7);
 		Host.Areas.Clear();
 	}
 
