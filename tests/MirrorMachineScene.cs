@@ -41,9 +41,10 @@ public static class MirrorMachineScene {
 				Wire.Set(l, "_rightSecondReflectionShards", Wire.Many<MirrorShard>(l.gameObject, "Second Reflection", 8, (s, i) => Shard(s)).ToArray());
 				Wire.Set(l, "_rotatingPlatformController", Wire.Add<MirrorPlatformController>(l.gameObject, "Rotating Platform", p => {
 					Wire.Set(p, "_crystalPositions", Enumerable.Range(0, 8).Select(i => Child(p, "Crystal " + i)).ToArray());
+					// A half turn: four of the eight steps.
 					p.gameObject.AddComponent<Animation>().clip = new AnimationClip {
 						length = 1f,
-						events = new[] { new AnimationEvent { time = 0.5f, functionName = "PlatformRotateUpdate" } }
+						events = Enumerable.Range(1, 4).Select(i => new AnimationEvent { time = 0.2f * i, functionName = "PlatformRotateUpdate" }).ToArray()
 					};
 				}));
 			}));

@@ -111,13 +111,13 @@ public class MirrorMachineTests : GameTest {
 		ZoombiniController matched = line.First(z => wall.Any(s => Zoombini.CheckAppearanceEquality(s.Data, z.Data)));
 		ZoombiniController wrong = line.First(z => z != matched);
 
-		// Until both platforms hold one, the lever stays off.
+		// Dropped off the platforms a Zoombini goes back to its place; until both platforms hold one, the lever stays off.
 		Host.RunUntil(() => wrong.Draggable, 30f, "the Zoombini to be ready");
+		MirrorMachineScene.Drag(wrong, new Vector3(0f, 600f, 0f));
+		Assert.Contains(wrong, In<ZoombiniController>(level, "_zmbIntroDestinationGroup"));
 		MirrorMachineScene.Drag(wrong, MirrorMachineScene.LeftPlatform);
 		Engine.Step();
 		Assert.False(MirrorMachineController.Switch.IsEnabled);
-		MirrorMachineScene.Drag(wrong, new Vector3(0f, 600f, 0f));
-		Assert.Contains(wrong, In<ZoombiniController>(level, "_zmbIntroDestinationGroup"));
 
 		Reflect(c, level, wrong, wall.First(s => !Zoombini.CheckAppearanceEquality(s.Data, wrong.Data)));
 		Assert.Equal(0, MirrorMachineController.SuccessfulZoombinis);
@@ -201,6 +201,39 @@ public class MirrorMachineTests : GameTest {
 		Assert.Equal(2, MirrorMachineController.PuzzleZoombinis.Count);
 		Lever(c);
 		Host.RunUntil(() => In<MirrorShard>(level, "_shardIntroDestinationGroup").Count == 6 && !wall.Intersect(MirrorMachineController.MirrorShards).Any(), 30f, "a new wall of shards");
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void OnLevelThreeOneRowOfShardsServesTwoZoombinisAsThePlatformTurns() {
+		MirrorMachineController c = Start(3, PuzzleMode.JOURNEY, 3);
+		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel3");
+		Host.RunUntil(() => MirrorLevel.LeftReflectionShard.Data.IsAttributeSet(ZoombiniAttributes.HAIR), 30f, "the first Zoombini to ride in");
+		MultipartBodyController second = Field<List<ZoombiniController>>(level, "_zoombiniControllers")[Field<int>(level, "_usedZoombinis")];
+		MultipartBodyController secondImage = Field<MirrorShard[]>(level, "_rightSecondReflectionShards")[4];
+		List<MirrorShard> wall = In<MirrorShard>(level, "_shardIntroDestinationGroup");
+		var solution = (from l in Rows(wall) from r in Rows(wall)
+			where l.Count + r.Count > 0 && !l.Intersect(r).Any()
+				&& Zoombini.CheckAppearanceEquality(Merge(level, new MultipartBodyController[] { MirrorLevel.LeftReflectionShard }.Concat(l)), Merge(level, new MultipartBodyController[] { MirrorLevel.RightReflectionShard }.Concat(r)))
+				&& Zoombini.CheckAppearanceEquality(Merge(level, new[] { second }.Concat(l)), Merge(level, new[] { secondImage }.Concat(r)))
+			select new { l, r }).First();
+
+		Place(level, "_leftDropTargets", solution.l);
+		Place(level, "_rightDropTargets", solution.r);
+		Lever(c);
+		Host.RunUntil(() => MirrorMachineController.CartsSent.Count == 2 && !MirrorMachineController.IsPuzzleBusy, 30f, "both carts to leave");
+
+		Assert.Equal(2, MirrorMachineController.SuccessfulZoombinis);
+		Assert.Equal(2, Logged(ZMBLogEventType.MIRROR_IMAGE_ACCEPTED).Count);
+		AssertNoErrors();
+	}
+
+	[Fact]
+	public void ALoneZoombiniAlwaysGetsTheFirstFilterLevel() {
+		MirrorMachineController c = Start(3, PuzzleMode.JOURNEY, 1);
+
+		Assert.True(Field<MirrorLevel>(c, "_mirrorLevel1").gameObject.activeInHierarchy);
+		Assert.False(Field<MirrorLevel>(c, "_mirrorLevel3").gameObject.activeSelf);
 		AssertNoErrors();
 	}
 }
