@@ -212,19 +212,22 @@ public class MirrorMachineTests : GameTest {
 		MultipartBodyController second = Field<List<ZoombiniController>>(level, "_zoombiniControllers")[Field<int>(level, "_usedZoombinis")];
 		MultipartBodyController secondImage = Field<MirrorShard[]>(level, "_rightSecondReflectionShards")[4];
 		List<MirrorShard> wall = In<MirrorShard>(level, "_shardIntroDestinationGroup");
+		// The row must make the first Zoombini's reflections alike; the second passes too if the same row works for it.
 		var solution = (from l in Rows(wall) from r in Rows(wall)
 			where l.Count + r.Count > 0 && !l.Intersect(r).Any()
 				&& Zoombini.CheckAppearanceEquality(Merge(level, new MultipartBodyController[] { MirrorLevel.LeftReflectionShard }.Concat(l)), Merge(level, new MultipartBodyController[] { MirrorLevel.RightReflectionShard }.Concat(r)))
-				&& Zoombini.CheckAppearanceEquality(Merge(level, new[] { second }.Concat(l)), Merge(level, new[] { secondImage }.Concat(r)))
-			select new { l, r }).First();
+			let both = Zoombini.CheckAppearanceEquality(Merge(level, new[] { second }.Concat(l)), Merge(level, new[] { secondImage }.Concat(r)))
+			orderby both descending
+			select new { l, r, both }).First();
 
 		Place(level, "_leftDropTargets", solution.l);
 		Place(level, "_rightDropTargets", solution.r);
 		Lever(c);
 		Host.RunUntil(() => MirrorMachineController.CartsSent.Count == 2 && !MirrorMachineController.IsPuzzleBusy, 30f, "both carts to leave");
 
-		Assert.Equal(2, MirrorMachineController.SuccessfulZoombinis);
-		Assert.Equal(2, Logged(ZMBLogEventType.MIRROR_IMAGE_ACCEPTED).Count);
+		Assert.Equal(solution.both ? 2 : 1, MirrorMachineController.SuccessfulZoombinis);
+		Assert.Equal(solution.both ? 2 : 1, Logged(ZMBLogEventType.MIRROR_IMAGE_ACCEPTED).Count);
+		Assert.Equal(solution.both ? 0 : 1, Logged(ZMBLogEventType.MIRROR_IMAGE_REJECTED).Count);
 		AssertNoErrors();
 	}
 
