@@ -1742,7 +1742,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
         int totalZoombinisLeavingRocks = this._zoombiniCount - this._finishedCount;
 
         // Explore mode, or anyone unfinished, logs a quit with nobody departing.
-        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == UserData.CurrentPuzzleMode.EXPLORE ||
+        if (DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE ||
             totalZoombinisLeavingRocks > 0) {
             ZMBLogData exitLog = new ZMBLogData(ZMBLogEventType.PUZZLE_EXIT);
             exitLog.eventData["numZoombinisDeparting"] = "0";

@@ -207,7 +207,7 @@ public class BubblewonderAbyssGrid : PuzzleGrid
 	/// Get a direction vector for the given direction.
 	/// </summary>
 	/// <param name="direction">Direction.</param>
-	private static Vector2 GetDirection(BubblewonderAbyssDirection direction)
+	public static Vector2 GetDirection(BubblewonderAbyssDirection direction)
 	{
 		Vector2 dirVector = Vector2.zero;
 		switch(direction)
