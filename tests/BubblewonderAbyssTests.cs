@@ -126,4 +126,86 @@ public class BubblewonderAbyssTests : GameTest {
 		Assert.Equal("14", exit.eventData["leftBehindCount"]);
 		AssertClean();
 	}
+
+	[Fact]
+	public void AStasisFieldHoldsABubbleUntilTheSwitcherHitsItsSwitch() {
+		BubblewonderAbyssController c = Start(1);
+		AttributeInfo key = Field<AttributeInfo>(c, "_key");
+		AttributeInfo switcher = Field<AttributeInfo>(c, "_switcher");
+		Zoombini switcherData = Field<Zoombini>(c, "_switcherZoombini");
+		ZoombiniController held = c.Zoombinis.First(z => Has(z, key) && !Has(z, switcher));
+		ZoombiniController freer = c.Zoombinis.Single(z => z.Data == switcherData);
+
+		Drop(c, held, PadA);
+		Host.RunUntil(() => Logged(ZMBLogEventType.OBJECT_STUCK).Count == 1, 30f, "the bubble to be held");
+		Engine.Run(1f);
+		Assert.Empty(Succeeded(c));
+		Launch(c, freer, PadA);
+		Host.RunUntil(() => Succeeded(c).Count == 2, 30f, "both to reach the exit");
+
+		Assert.Equal("98", Logged(ZMBLogEventType.HIT_TARGET_GRID).Single().eventData["location"]);
+		Assert.Equal("140", Logged(ZMBLogEventType.RELEASE_BUBBLE_FROM_SPARKLE_GRID).Single().eventData["location"]);
+		AssertClean();
+	}
+
+	[Theory]
+	[InlineData(0, 16, "KEY,ALT1,ALT2", 0)]
+	[InlineData(1, 16, "KEY,ALT1,ALT2,SWITCHER,HELPER,VULNERABLE", 9)]
+	[InlineData(2, 16, "KEY,ALT1,ALT2,SWITCHER,HELPER,VULNERABLE", 9)]
+	[InlineData(3, 16, "HERO,TRIGGER,RELEASER,PIVOT,NL,NA1,NA2,DISTRACTOR1,DISTRACTOR2", 5)]
+	[InlineData(3, 3, "HERO,TRIGGER,RELEASER,PIVOT,NL,NA1,NA2,DISTRACTOR1,DISTRACTOR2", 4)]
+	public void EachLevelPicksItsRolesFromThePartyAndPutsThemOnItsGrid(int level, int partySize, string roles, int stasisX) {
+		BubblewonderAbyssController c = Start(level, PuzzleMode.JOURNEY, partySize);
+		List<string> extra = Field<List<string>>(c, "_extraSolutionAttributes");
+		Assert.Equal(roles, string.Join(",", extra.Select(r => r.Split('=')[0])));
+		// The column of the stasis field on row 10 tells the grids apart (0: none); a party under four
+		// takes the basic grid.
+		Assert.Equal(stasisX, Enumerable.Range(0, 13).FirstOrDefault(x => TileAt<BubblewonderAbyssTileStasis>(c, x, 10) != null));
+		AttributeInfo first = Field<AttributeInfo>(c, level < 3 ? "_key" : "_hero");
+		BubblewonderAbyssTileDirectional firstArrow = TileAt<BubblewonderAbyssTileDirectional>(c, 2, 10);
+		Assert.Equal((ZoombiniAttributes)first.attributeValue, firstArrow.ControllingZoombiniAttribute);
+		Assert.Equal(first.traitValue, firstArrow.ZoombiniTraitValue);
+		if(level == 0) {
+			// The alternates share a category and are picked among those without the key.
+			AttributeInfo alt1 = Field<AttributeInfo>(c, "_alt1");
+			AttributeInfo alt2 = Field<AttributeInfo>(c, "_alt2");
+			Assert.Equal(alt1.attributeValue, alt2.attributeValue);
+			Assert.NotEqual(alt1.traitValue, alt2.traitValue);
+		} else if(level < 3) {
+			// The switcher trait singles out one key holder (2a) or one of those without the key (2b).
+			AttributeInfo key = Field<AttributeInfo>(c, "_key");
+			AttributeInfo switcher = Field<AttributeInfo>(c, "_switcher");
+			Assert.Single(c.Zoombinis, z => Has(z, key) == (level == 1) && Has(z, switcher));
+		} else {
+			Assert.NotEqual(Field<AttributeInfo>(c, "_hero"), Field<AttributeInfo>(c, "_releaser"));
+		}
+		Engine.Run(0.5f);
+		Assert.Equal(roles.Split(',').Length, ((string)Logged(ZMBLogEventType.PUZZLE_START).Single().eventData["Data10"]).Split(',').Length);
+		AssertClean();
+	}
+
+	[Fact]
+	public void ThePoolCountsHoldersOfPresentTraitsAndSplitsTheSetByATrait() {
+		Zoombini a = new Zoombini { hair = 0, eyes = 0, nose = 0, feet = 0 };
+		Zoombini b = new Zoombini { hair = 0, eyes = 1, nose = 1, feet = 1 };
+		Zoombini d = new Zoombini { hair = 1, eyes = 1, nose = 2, feet = 1 };
+		ZoombiniAttributePool pool = new ZoombiniAttributePool(new List<Zoombini> { a, b, d });
+		AttributeInfo hair0 = new AttributeInfo((int)ZoombiniAttributes.HAIR, 0);
+
+		Assert.Equal(3, pool.SetTotal);
+		Assert.Equal(9, pool.TraitTotal);
+		Assert.Equal(20 - 9, pool.AbsentTotal);
+		Assert.Equal(2, pool.GetSetCount(hair0));
+		Assert.Equal(-1, pool.GetSetCount(new AttributeInfo((int)ZoombiniAttributes.HAIR, 4)));
+		Assert.Equal(new[] { a, b }, pool.Isolate(hair0).GetZoombinis());
+		Assert.Equal(new[] { d }, pool.Filter(hair0).GetZoombinis());
+		Assert.Equal(new[] { a, d }, pool.RemoveZoombini(b).GetZoombinis());
+		// The trait nearest the pivot count, and a Zoombini's own trait that the fewest others share.
+		Assert.Equal(2, pool.GetSetCount(pool.GetPivotInfo(2.2f)));
+		Assert.Equal(new AttributeInfo((int)ZoombiniAttributes.NOSE, 1), pool.GetLeastCommonTrait(b));
+		pool.RemoveAttributeInfo(hair0);
+		Assert.Equal(-1, pool.GetSetCount(hair0));
+		Assert.Equal(2, pool.GetTraitOccurances(hair0.attributeValue, hair0.traitValue));
+		Assert.Equal(new AttributeInfo(-1, -1), new ZoombiniAttributePool(new List<Zoombini>()).GetRandomTrait());
+	}
 }
