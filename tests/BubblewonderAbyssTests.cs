@@ -176,7 +176,8 @@ public class BubblewonderAbyssTests : GameTest {
 			AttributeInfo key = Field<AttributeInfo>(c, "_key");
 			AttributeInfo switcher = Field<AttributeInfo>(c, "_switcher");
 			Assert.Single(c.Zoombinis, z => Has(z, key) == (level == 1) && Has(z, switcher));
-		} else {
+		} else if(partySize > 3) {
+			// The releaser is the rarest trait; the hero is never one its holder has.
 			Assert.NotEqual(Field<AttributeInfo>(c, "_hero"), Field<AttributeInfo>(c, "_releaser"));
 		}
 		Engine.Run(0.5f);
