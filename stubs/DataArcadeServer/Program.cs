@@ -5,7 +5,7 @@ using System.Linq;
 namespace DataArcade {
 
 	/// <summary>
-	/// Runs the stand-in server on 127.0.0.1 until Enter is pressed, printing each event it receives.
+	/// Runs the stand-in server on 127.0.0.1 until Enter is pressed (or, in the background, until stopped), printing each event it receives.
 	/// Arguments: user:password pairs (default tester:secret). Settings: DATA_ARCADE_PORT,
 	/// DATA_ARCADE_GAME_ID, DATA_ARCADE_KEY (defaults: those the main scene uses).
 	/// </summary>
@@ -18,7 +18,8 @@ namespace DataArcade {
 			server.EventReceived += fields => Console.WriteLine("[event] " + string.Join(" ", fields.Where(f => f.Key != "GameKey").Select(f => f.Key + "=" + f.Value)));
 			server.Start(port != null ? int.Parse(port) : DataArcadeServer.DefaultPort);
 			Console.WriteLine("Data Arcade stand-in at " + server.Url + " for " + string.Join(", ", accounts.Keys) + "; Enter stops it.");
-			Console.ReadLine();
+			// Without a console to read (run in the background), it runs until stopped.
+			if(Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 			server.Stop();
 		}
 	}
