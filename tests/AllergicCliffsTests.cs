@@ -11,9 +11,6 @@ public class AllergicCliffsTests : GameTest {
 		return StartArea<AllergicCliffsController>(Module.AllergicCliffs, level, mode);
 	}
 
-	private static T Field<T>(AllergicCliffsController c, string name) {
-		return (T)Wire.Get(c, name);
-	}
 
 	private static List<ZoombiniController> Waiting(AllergicCliffsController c) {
 		return Field<DestinationGroup>(c, "_introDestinationGroup").Occupants.Cast<ZoombiniController>().ToList();
@@ -30,16 +27,7 @@ public class AllergicCliffsTests : GameTest {
 		return Field<Gatekeeper>(c, "_upperFace").CheckZoombini(zc.Data);
 	}
 
-	private static void LeaveByArrow(AllergicCliffsController c) {
-		HUDController.Instance.OnArrow();
-		Host.RunUntil(() => Engine.LoadedScenes.Last() != "AllergicCliffs" && !MainController.Instance.ModuleIsLoading, 30f, "the area to end");
-	}
-
-	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
-	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.AllergicCliffs, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
-	}
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) { return AreaEvents(Module.AllergicCliffs, type); }
 
 	[Fact]
 	public void TheWholePartyCrossesByTheBridgesThatTakeThemAndGoesOnAlongThePath() {
@@ -53,7 +41,7 @@ public class AllergicCliffsTests : GameTest {
 		Assert.Equal(16, Field<DestinationGroup>(c, "_upperExitDestinationGroup").CountFilledSlots()
 			+ Field<DestinationGroup>(c, "_lowerExitDestinationGroup").CountFilledSlots());
 		Assert.Equal(0, Field<int>(c, "_attempts"));
-		LeaveByArrow(c);
+		LeaveByArrow("AllergicCliffs");
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
 		Assert.Equal("MapInterstitial", Engine.LoadedScenes.Last());
@@ -80,7 +68,7 @@ public class AllergicCliffsTests : GameTest {
 		Host.RunUntil(() => Field<bool>(c, "_bridgeCollapsed"), 30f, "the collapse");
 		Assert.False(Field<DropTargetController>(c, "_upperBridgeDropTarget").DropEnabled);
 		Assert.All(Waiting(c), zc => Assert.False(zc.Draggable));
-		LeaveByArrow(c);
+		LeaveByArrow("AllergicCliffs");
 
 		List<int> lost = line.Skip(2).Select(zc => zc.Data.id).ToList();
 		Assert.Equal(line.Take(2).Select(zc => zc.Data.id).OrderBy(i => i), DataManager.Instance.CurrentUserData.currentParty.IDs.OrderBy(i => i));

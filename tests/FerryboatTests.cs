@@ -11,9 +11,6 @@ public class FerryboatTests : GameTest {
 		return StartArea<FerryboatController>(Module.Ferryboat, level, mode);
 	}
 
-	private static T Field<T>(FerryboatController c, string name) {
-		return (T)Wire.Get(c, name);
-	}
 
 	private static DestinationGroup Seats(FerryboatController c) {
 		return Field<DestinationGroup>(c, "_seatsDestinationGroup");
@@ -56,11 +53,7 @@ public class FerryboatTests : GameTest {
 		Host.RunUntil(() => LoggedEvents(ZMBLogEventType.PUZZLE_EXIT).Count > 0, 30f, "the exit logged");
 	}
 
-	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
-	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.Ferryboat, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
-	}
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) { return AreaEvents(Module.Ferryboat, type); }
 
 	[Fact]
 	public void TheWholePartyIsSeatedSailsAcrossAndGoesOnAlongThePath() {

@@ -11,9 +11,6 @@ public class FleensTests : GameTest {
 		return StartArea<FleensController>(Module.Fleens, level, mode, partySize);
 	}
 
-	private static T Field<T>(FleensController c, string name) {
-		return (T)Wire.Get(c, name);
-	}
 
 	private static List<ZoombiniController> Line(FleensController c) {
 		return Field<DestinationGroup>(c, "_zmbIntroDestinationGroup").Occupants.Cast<ZoombiniController>().ToList();

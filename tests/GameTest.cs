@@ -74,6 +74,23 @@ public abstract class GameTest : IDisposable {
 		return Host.Logged.Where(d => d.eventType == type).ToList();
 	}
 
+	/// <summary>A field of a game object, private or serialized, as the scene or the game set it.</summary>
+	protected static T Field<T>(object o, string name) {
+		return (T)Wire.Get(o, name);
+	}
+
+	/// <summary>The events of the type that the area logged at the current level (the start's own are left out).</summary>
+	protected static List<ZMBLogData> AreaEvents(Module area, ZMBLogEventType type) {
+		string level = ZMBLogData.GenerateLevelString(area, DataManager.Instance.CurrentPuzzleLevel);
+		return LoggedEvents(type).Where(d => d.level == level).ToList();
+	}
+
+	/// <summary>Presses the HUD's arrow and runs until the area's scene has given way to the next.</summary>
+	protected static void LeaveByArrow(string scene) {
+		HUDController.Instance.OnArrow();
+		Host.RunUntil(() => Engine.LoadedScenes.Last() != scene && !MainController.Instance.ModuleIsLoading, 30f, "the area to end");
+	}
+
 	/// <summary>Fails on any exception the game's code threw during the frames run so far.</summary>
 	protected static void AssertNoErrors() {
 		Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors.Select(e => e.ToString())));

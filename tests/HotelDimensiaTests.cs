@@ -18,9 +18,6 @@ public class HotelDimensiaTests : GameTest {
 		Assert.True(Engine.RunUntil(condition, 60f, 0.1f), "Timed out waiting for " + what + "\n" + string.Join("\n", Engine.Errors));
 	}
 
-	private static T Field<T>(object o, string name) {
-		return (T)Wire.Get(o, name);
-	}
 
 	private static DoorGridController Grid(HotelDimensiaController c) {
 		return Field<DoorGridController>(c, "_doors");
@@ -67,11 +64,7 @@ public class HotelDimensiaTests : GameTest {
 		Until(() => Engine.LoadedScenes.Last() != "HotelDimensia" && !MainController.Instance.ModuleIsLoading, "the area to end");
 	}
 
-	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
-	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.HotelDimensia, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
-	}
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) { return AreaEvents(Module.HotelDimensia, type); }
 
 	[Fact]
 	public void TheWholePartyFindsRoomsThatFitThemAndGoesOnAlongThePath() {

@@ -13,9 +13,6 @@ public class LionsLairTests : GameTest {
 		return c;
 	}
 
-	private static T Field<T>(LionsLairController c, string name) {
-		return (T)Wire.Get(c, name);
-	}
 
 	private static List<ZoombiniController> OnRope(LionsLairController c) {
 		return Field<DestinationGroup>(c, "_introDestinationGroup").Occupants.Cast<ZoombiniController>().ToList();
@@ -44,11 +41,7 @@ public class LionsLairTests : GameTest {
 		Host.RunUntil(() => Logged(ZMBLogEventType.PUZZLE_EXIT).Count > 0, 10f, "the exit to be logged");
 	}
 
-	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
-	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.LionsLair, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
-	}
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) { return AreaEvents(Module.LionsLair, type); }
 
 	/// <summary>The trait name (or "none") whose label the glyph stands on.</summary>
 	private static string Shown(EntityAnimationController glyph) {

@@ -14,9 +14,6 @@ public class MudballWallTests : GameTest {
 		return c;
 	}
 
-	private static T Field<T>(object o, string name) {
-		return (T)Wire.Get(o, name);
-	}
 
 	private static MudballWallTile[] Tiles(MudballWallController c) {
 		return Field<MudballWallGrid>(c._gridController, "_grid").GetComponentsInChildren<MudballWallTile>();
@@ -33,16 +30,7 @@ public class MudballWallTests : GameTest {
 		Host.RunUntil(() => Field<MudballWallTile>(c, "_mudballTile") == null, 10f, "the hit");
 	}
 
-	private static void LeaveByArrow() {
-		HUDController.Instance.OnArrow();
-		Host.RunUntil(() => Engine.LoadedScenes.Last() != "MudballWall" && !MainController.Instance.ModuleIsLoading, 30f, "the area to end");
-	}
-
-	/// <summary>The events of the type that the area logged (the start's own are left out).</summary>
-	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.MudballWall, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
-	}
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) { return AreaEvents(Module.MudballWall, type); }
 
 	[Fact]
 	public void MudballsOnEveryDottedTileFlingTheWholePartyOverAndItGoesOnAlongThePath() {
@@ -53,7 +41,7 @@ public class MudballWallTests : GameTest {
 			Fire(c, tile);
 		}
 		Host.RunUntil(() => c._wallGroup.CountFilledSlots() == 16, 60f, "all on the wall");
-		LeaveByArrow();
+		LeaveByArrow("MudballWall");
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
 		Assert.Equal("MapInterstitial", Engine.LoadedScenes.Last());
@@ -86,7 +74,7 @@ public class MudballWallTests : GameTest {
 		Assert.Equal(8, Logged(ZMBLogEventType.LAUNCH_MUDBALL).Count);
 		Assert.False(Field<Button>(c._mudballMachineController, "_arrowButton").interactable);
 		List<int> lost = DataManager.Instance.CurrentUserData.currentParty.IDs.Where(id => !c._wallGroup.GetIdsForAll().Contains(id)).ToList();
-		LeaveByArrow();
+		LeaveByArrow("MudballWall");
 
 		Assert.Single(DataManager.Instance.CurrentUserData.currentParty.IDs);
 		// The path starts at Shelter Rock: the lost go back to its party.

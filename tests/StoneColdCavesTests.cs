@@ -19,9 +19,6 @@ public class StoneColdCavesTests : GameTest {
 		return zc.GetComponent<iTween>() != null;
 	}
 
-	private static T Field<T>(StoneColdCavesController c, string name) {
-		return (T)Wire.Get(c, name);
-	}
 
 	private static Gatekeeper Troll(StoneColdCavesController c, string name) {
 		return Field<CaveTrollController>(c, "_" + name + "TrollController").GateKeeper;
@@ -31,11 +28,7 @@ public class StoneColdCavesTests : GameTest {
 		return Field<DestinationGroup>(c, "_introGroup").Occupants.Cast<ZoombiniController>().ToList();
 	}
 
-	/// <summary>The events of this area's level that the game logged.</summary>
-	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.StoneColdCaves, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
-	}
+	private static List<ZMBLogData> Logged(ZMBLogEventType type) { return AreaEvents(Module.StoneColdCaves, type); }
 
 	private static Gatekeeper Gate(StoneColdCavesController c, string path, bool first) {
 		CavesDropTargetController target = Field<CavesDropTargetController>(c, path);
