@@ -17,7 +17,6 @@ public class RestCampTests : PathTest {
 		return rs;
 	}
 
-	private static T Field<T>(object o, string name) { return (T)Wire.Get(o, name); }
 
 	/// <summary>Drags the Zoombini onto the spot, as a player does.</summary>
 	private static void Drag(ZoombiniController zc, MonoBehaviour spot) {
