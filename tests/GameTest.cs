@@ -19,6 +19,8 @@ public abstract class GameTest : IDisposable {
 	protected GameTest() {
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", SaveFolder);
 		Debug.Output = TextWriter.Null;
+		// The same random choices every run, so a failure can be repeated.
+		UnityEngine.Random.InitState(7);
 		Host.Areas.Clear();
 	}
 
@@ -70,6 +72,23 @@ public abstract class GameTest : IDisposable {
 	/// <summary>The events that the game logged since the start, of the given type.</summary>
 	protected static List<ZMBLogData> LoggedEvents(ZMBLogEventType type) {
 		return Host.Logged.Where(d => d.eventType == type).ToList();
+	}
+
+	/// <summary>A field of a game object, private or serialized, as the scene or the game set it.</summary>
+	protected static T Field<T>(object o, string name) {
+		return (T)Wire.Get(o, name);
+	}
+
+	/// <summary>The events of the type that the area logged at the current level (the start's own are left out).</summary>
+	protected static List<ZMBLogData> AreaEvents(Module area, ZMBLogEventType type) {
+		string level = ZMBLogData.GenerateLevelString(area, DataManager.Instance.CurrentPuzzleLevel);
+		return LoggedEvents(type).Where(d => d.level == level).ToList();
+	}
+
+	/// <summary>Presses the HUD's arrow and runs until the area's scene has given way to the next.</summary>
+	protected static void LeaveByArrow(string scene) {
+		HUDController.Instance.OnArrow();
+		Host.RunUntil(() => Engine.LoadedScenes.Last() != scene && !MainController.Instance.ModuleIsLoading, 30f, "the area to end");
 	}
 
 	/// <summary>Fails on any exception the game's code threw during the frames run so far.</summary>
