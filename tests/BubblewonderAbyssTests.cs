@@ -37,10 +37,6 @@ public class BubblewonderAbyssTests : GameTest {
 		return c;
 	}
 
-	private static T Field<T>(object o, string name) {
-		return (T)Wire.Get(o, name);
-	}
-
 	private static bool Has(ZoombiniController zc, AttributeInfo trait) {
 		return zc.Data.GetTraitValue((ZoombiniAttributes)trait.attributeValue) == trait.traitValue;
 	}
@@ -66,14 +62,8 @@ public class BubblewonderAbyssTests : GameTest {
 		Host.RunUntil(() => zc == null || Succeeded(c).Contains(zc) || c._upperLeftGroup.Contains(zc) && zc.Draggable, 30f, "the bubble to land");
 	}
 
-	private static void LeaveByArrow() {
-		HUDController.Instance.OnArrow();
-		Host.RunUntil(() => Engine.LoadedScenes.Last() != "BubblewonderAbyss" && !MainController.Instance.ModuleIsLoading, 30f, "the area to end");
-	}
-
 	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.BubblewonderAbyss, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
+		return AreaEvents(Module.BubblewonderAbyss, type);
 	}
 
 	[Fact]
@@ -89,7 +79,7 @@ public class BubblewonderAbyssTests : GameTest {
 			Launch(c, zc, Has(zc, key) ? PadA : PadB);
 		}
 		Assert.Equal(16, c._exitGroup.Occupants.Count);
-		LeaveByArrow();
+		LeaveByArrow("BubblewonderAbyss");
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
 		Assert.Equal("RoadToZoombiniville", Engine.LoadedScenes.Last());
@@ -115,7 +105,7 @@ public class BubblewonderAbyssTests : GameTest {
 		Assert.Equal(new MultipartBodyController[] { keyHolder }, Succeeded(c));
 		Assert.Equal(15, Field<int>(c, "_zoombiniCount"));
 		int survivor = keyHolder.Data.id;
-		LeaveByArrow();
+		LeaveByArrow("BubblewonderAbyss");
 
 		Assert.Equal(new[] { survivor }, DataManager.Instance.CurrentUserData.currentParty.IDs.ToArray());
 		Assert.Equal("Fall_94", Logged(ZMBLogEventType.ZOOMBINI_EJECTED).Single().eventData["reason"]);
