@@ -4,5 +4,5 @@
 /// </summary>
 public enum DATA_ARCADE_LOCATION
 {
-	MIRROR_MACHINE = ZMBLogPuzzle.MIRROR_MACHINE
+	MIRROR_MACHINE = (int)ZMBLogPuzzle.MIRROR_MACHINE
 }

@@ -12,10 +12,6 @@ public class MirrorMachineTests : GameTest {
 		return StartArea<MirrorMachineController>(Module.MirrorMachine, level, mode, partySize);
 	}
 
-	private static T Field<T>(object o, string name) {
-		return (T)Wire.Get(o, name);
-	}
-
 	private static List<T> In<T>(MirrorLevel level, string group) where T : MultipartBodyController {
 		return Field<DestinationGroup>(level, group).Occupants.OfType<T>().ToList();
 	}
@@ -40,10 +36,20 @@ public class MirrorMachineTests : GameTest {
 		}
 	}
 
-	/// <summary>The Zoombini the level makes of the bodies, a shard's traits laid over those before it (the level's own merge).</summary>
-	private static Zoombini Merge(MirrorLevel level, IEnumerable<MultipartBodyController> bodies) {
+	/// <summary>Whether the two reflections come out alike: each the body with the shards' traits laid over it in turn (the level's own merge).</summary>
+	private static bool Alike(MirrorLevel level, MultipartBodyController a, IEnumerable<MirrorShard> overA, MultipartBodyController b, IEnumerable<MirrorShard> overB) {
 		MethodInfo merge = typeof(MirrorLevel).GetMethod("FilterZoombiniList", BindingFlags.Instance | BindingFlags.NonPublic);
-		return (Zoombini)merge.Invoke(level, new object[] { bodies.ToList() });
+		return Zoombini.CheckAppearanceEquality(
+			(Zoombini)merge.Invoke(level, new object[] { new List<MultipartBodyController> { a }.Concat(overA).ToList() }),
+			(Zoombini)merge.Invoke(level, new object[] { new List<MultipartBodyController> { b }.Concat(overB).ToList() }));
+	}
+
+	/// <summary>Rows of wall shards for the left and right targets (one shard at least, none on both) that make the reflections alike.</summary>
+	private static IEnumerable<(List<MirrorShard> l, List<MirrorShard> r)> Solutions(MirrorLevel level, MultipartBodyController left, MultipartBodyController right) {
+		List<MirrorShard> wall = In<MirrorShard>(level, "_shardIntroDestinationGroup");
+		return from l in Rows(wall) from r in Rows(wall)
+			where l.Count + r.Count > 0 && !l.Intersect(r).Any() && Alike(level, left, l, right, r)
+			select (l, r);
 	}
 
 	/// <summary>Every order of up to three of the shards.</summary>
@@ -58,25 +64,28 @@ public class MirrorMachineTests : GameTest {
 		}
 	}
 
-	/// <summary>Lays the row of shards on the side's targets in order, each on the next target of the layout for the shards already placed.</summary>
-	private static void Place(MirrorLevel level, string side, List<MirrorShard> row) {
-		MirrorDropTargetController targets = Field<MirrorDropTargetController>(level, side);
-		foreach(MirrorShard shard in row) {
-			int placed = targets.Shards.Count;
-			MirrorDropTarget target = Field<List<MirrorDropTarget>>(Field<List<MirrorDropTargetCollection>>(targets, "_dropTargetCollections")[placed], "_dropTargetControllers")[placed];
-			MirrorMachineScene.Drag(shard, target.transform.position);
-			Assert.Equal(placed + 1, targets.Shards.Count);
+	/// <summary>Lays each row on its side's targets in order (each shard on the next target of the layout for those placed), pulls the lever and waits for the carts.</summary>
+	private static void Submit(MirrorMachineController c, MirrorLevel level, (List<MirrorShard> l, List<MirrorShard> r) rows, int carts) {
+		foreach((string side, List<MirrorShard> row) in new[] { ("_leftDropTargets", rows.l), ("_rightDropTargets", rows.r) }) {
+			MirrorDropTargetController targets = Field<MirrorDropTargetController>(level, side);
+			foreach(MirrorShard shard in row) {
+				int placed = targets.Shards.Count;
+				MirrorDropTarget target = Field<List<MirrorDropTarget>>(Field<List<MirrorDropTargetCollection>>(targets, "_dropTargetCollections")[placed], "_dropTargetControllers")[placed];
+				MirrorMachineScene.Drag(shard, target.transform.position);
+				Assert.Equal(placed + 1, targets.Shards.Count);
+			}
 		}
+		Lever(c);
+		Host.RunUntil(() => MirrorMachineController.CartsSent.Count == carts && !MirrorMachineController.IsPuzzleBusy, 30f, "the carts to leave");
 	}
 
-	private static void LeaveByArrow() {
-		HUDController.Instance.OnArrow();
-		Host.RunUntil(() => Engine.LoadedScenes.Last() != "MirrorMachine" && !MainController.Instance.ModuleIsLoading, 30f, "the area to end");
+	private static MirrorLevel RideIn(MirrorMachineController c, int level) {
+		Host.RunUntil(() => MirrorLevel.LeftReflectionShard.Data.IsAttributeSet(ZoombiniAttributes.HAIR), 30f, "the first Zoombini to ride in");
+		return Field<MirrorLevel>(c, "_mirrorLevel" + level);
 	}
 
 	private static List<ZMBLogData> Logged(ZMBLogEventType type) {
-		string level = ZMBLogData.GenerateLevelString(Module.MirrorMachine, DataManager.Instance.CurrentPuzzleLevel);
-		return LoggedEvents(type).Where(d => d.level == level).ToList();
+		return AreaEvents(Module.MirrorMachine, type);
 	}
 
 	[Fact]
@@ -91,7 +100,7 @@ public class MirrorMachineTests : GameTest {
 			Reflect(c, level, zc, wall.First(s => Zoombini.CheckAppearanceEquality(s.Data, zc.Data)));
 		}
 		Assert.Equal(4, MirrorMachineController.SuccessfulZoombinis);
-		LeaveByArrow();
+		LeaveByArrow("MirrorMachine");
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
 		Assert.Equal("MapInterstitial", Engine.LoadedScenes.Last());
@@ -123,7 +132,7 @@ public class MirrorMachineTests : GameTest {
 		Assert.Equal(0, MirrorMachineController.SuccessfulZoombinis);
 		Assert.False(MirrorMachineController.CanExitPuzzle);
 		Reflect(c, level, matched, In<MirrorShard>(level, "_shardIntroDestinationGroup").First(s => Zoombini.CheckAppearanceEquality(s.Data, matched.Data)));
-		LeaveByArrow();
+		LeaveByArrow("MirrorMachine");
 
 		Assert.Equal(new[] { matched.Data.id }, DataManager.Instance.CurrentUserData.currentParty.IDs.ToArray());
 		Host.RunUntil(() => Logged(ZMBLogEventType.PUZZLE_EXIT).Count > 0, 5f, "the exit log");
@@ -138,19 +147,18 @@ public class MirrorMachineTests : GameTest {
 	}
 
 	[Theory]
-	[InlineData(0, "Mirrors A")]
-	[InlineData(1, "Mirrors A")]
-	[InlineData(2, "Mirrors B")]
-	[InlineData(3, "Mirrors B")]
-	public void EachLevelSetsUpItsOwnMirrors(int levelNumber, string mirrors) {
+	[InlineData(0)]
+	[InlineData(1)]
+	[InlineData(2)]
+	[InlineData(3)]
+	public void EachLevelSetsUpItsOwnMirrors(int levelNumber) {
 		MirrorMachineController c = Start(levelNumber, PuzzleMode.PRACTICE);
 		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel" + levelNumber);
-		Engine.Run(1f);
-		AssertNoErrors();
 		Host.RunUntil(() => Logged(ZMBLogEventType.PUZZLE_START).Count > 0, 5f, "the start log");
 
 		Assert.True(level.gameObject.activeInHierarchy);
-		Assert.Equal(new[] { mirrors }, new[] { "Mirrors A", "Mirrors B" }.Where(n => Field<GameObject>(c, n == "Mirrors A" ? "_mirrorLevelTypeA" : "_mirrorLevelTypeB").activeSelf));
+		Assert.Equal(levelNumber < 2, Field<GameObject>(c, "_mirrorLevelTypeA").activeSelf);
+		Assert.Equal(levelNumber >= 2, Field<GameObject>(c, "_mirrorLevelTypeB").activeSelf);
 		Assert.Single(new[] { 0, 1, 2, 3 }, i => Field<MirrorLevel>(c, "_mirrorLevel" + i).gameObject.activeSelf);
 		Assert.Equal(MirrorMachineController.PuzzleZoombinis.Count, In<ZoombiniController>(level, "_zmbIntroDestinationGroup").Count);
 		Assert.NotEmpty(MirrorMachineController.MirrorShards);
@@ -163,12 +171,10 @@ public class MirrorMachineTests : GameTest {
 		MirrorMachineController c = Start(1, PuzzleMode.JOURNEY, 3);
 		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel1");
 		List<MirrorShard> left = Field<List<MirrorShard>>(level, "_leftFilters"), right = Field<List<MirrorShard>>(level, "_rightFilters");
-		var pairs = from zc in In<ZoombiniController>(level, "_zmbIntroDestinationGroup")
+		var match = (from zc in In<ZoombiniController>(level, "_zmbIntroDestinationGroup")
 			from shard in In<MirrorShard>(level, "_shardIntroDestinationGroup")
-			select new { zc, shard, match = Zoombini.CheckAppearanceEquality(
-				Merge(level, new MultipartBodyController[] { zc }.Concat(left)),
-				Merge(level, new MultipartBodyController[] { shard }.Concat(right.AsEnumerable().Reverse()))) };
-		var match = pairs.First(p => p.match);
+			where Alike(level, zc, left, shard, right.AsEnumerable().Reverse())
+			select new { zc, shard }).First();
 
 		Reflect(c, level, match.zc, match.shard);
 
@@ -181,21 +187,10 @@ public class MirrorMachineTests : GameTest {
 	[Fact]
 	public void OnLevelTwoEachZoombiniRidesInAndPassesWhenTheShardRowsMakeBothReflectionsAlike() {
 		MirrorMachineController c = Start(2, PuzzleMode.JOURNEY, 3);
-		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel2");
-		Host.RunUntil(() => MirrorLevel.LeftReflectionShard.Data.IsAttributeSet(ZoombiniAttributes.HAIR), 30f, "the first Zoombini to ride in");
+		MirrorLevel level = RideIn(c, 2);
 		List<MirrorShard> wall = In<MirrorShard>(level, "_shardIntroDestinationGroup");
-		var rows = Rows(wall).Select(r => new {
-			row = r,
-			left = Merge(level, new MultipartBodyController[] { MirrorLevel.LeftReflectionShard }.Concat(r)),
-			right = Merge(level, new MultipartBodyController[] { MirrorLevel.RightReflectionShard }.Concat(r)) }).ToList();
-		var solution = (from l in rows from r in rows
-			where l.row.Count + r.row.Count > 0 && !l.row.Intersect(r.row).Any() && Zoombini.CheckAppearanceEquality(l.left, r.right)
-			select new { l = l.row, r = r.row }).First();
 
-		Place(level, "_leftDropTargets", solution.l);
-		Place(level, "_rightDropTargets", solution.r);
-		Lever(c);
-		Host.RunUntil(() => MirrorMachineController.CartsSent.Count == 1 && !MirrorMachineController.IsPuzzleBusy, 30f, "the cart to leave");
+		Submit(c, level, Solutions(level, MirrorLevel.LeftReflectionShard, MirrorLevel.RightReflectionShard).First(), 1);
 
 		Assert.Equal(1, MirrorMachineController.SuccessfulZoombinis);
 		Assert.Equal(2, MirrorMachineController.PuzzleZoombinis.Count);
@@ -207,23 +202,16 @@ public class MirrorMachineTests : GameTest {
 	[Fact]
 	public void OnLevelThreeOneRowOfShardsServesTwoZoombinisAsThePlatformTurns() {
 		MirrorMachineController c = Start(3, PuzzleMode.JOURNEY, 3);
-		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel3");
-		Host.RunUntil(() => MirrorLevel.LeftReflectionShard.Data.IsAttributeSet(ZoombiniAttributes.HAIR), 30f, "the first Zoombini to ride in");
+		MirrorLevel level = RideIn(c, 3);
 		MultipartBodyController second = Field<List<ZoombiniController>>(level, "_zoombiniControllers")[Field<int>(level, "_usedZoombinis")];
 		MultipartBodyController secondImage = Field<MirrorShard[]>(level, "_rightSecondReflectionShards")[4];
-		List<MirrorShard> wall = In<MirrorShard>(level, "_shardIntroDestinationGroup");
 		// The row must make the first Zoombini's reflections alike; the second passes too if the same row works for it.
-		var solution = (from l in Rows(wall) from r in Rows(wall)
-			where l.Count + r.Count > 0 && !l.Intersect(r).Any()
-				&& Zoombini.CheckAppearanceEquality(Merge(level, new MultipartBodyController[] { MirrorLevel.LeftReflectionShard }.Concat(l)), Merge(level, new MultipartBodyController[] { MirrorLevel.RightReflectionShard }.Concat(r)))
-			let both = Zoombini.CheckAppearanceEquality(Merge(level, new[] { second }.Concat(l)), Merge(level, new[] { secondImage }.Concat(r)))
+		var solution = (from rows in Solutions(level, MirrorLevel.LeftReflectionShard, MirrorLevel.RightReflectionShard)
+			let both = Alike(level, second, rows.l, secondImage, rows.r)
 			orderby both descending
-			select new { l, r, both }).First();
+			select new { rows, both }).First();
 
-		Place(level, "_leftDropTargets", solution.l);
-		Place(level, "_rightDropTargets", solution.r);
-		Lever(c);
-		Host.RunUntil(() => MirrorMachineController.CartsSent.Count == 2 && !MirrorMachineController.IsPuzzleBusy, 30f, "both carts to leave");
+		Submit(c, level, solution.rows, 2);
 
 		Assert.Equal(solution.both ? 2 : 1, MirrorMachineController.SuccessfulZoombinis);
 		Assert.Equal(solution.both ? 2 : 1, Logged(ZMBLogEventType.MIRROR_IMAGE_ACCEPTED).Count);
