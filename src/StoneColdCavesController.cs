@@ -1043,11 +1043,11 @@ public class StoneColdCavesController : ModuleControllerBase
         // Log data arcade
         int escapedCount = _zoombiniCount - _zoombinisPassed;
 
-        // Replay, or a quit before all passed without a collapse, logs as a quit with everyone
+        // Practice, or a quit before all passed without a collapse, logs as a quit with everyone
         // left behind.
         if(DataManager.Instance.CurrentUserData.currentPuzzleMode == PuzzleMode.PRACTICE || (!_caveCollapsed && escapedCount > 0))
         {
-            // If in replay mode, we don't log any individual Zoombini leaver behavior
+            // If in practice mode, we don't log any individual Zoombini leaver behavior
             // If some Zoombinis, but not all, left
             ZMBLogData puzzleExit = new ZMBLogData(ZMBLogEventType.PUZZLE_EXIT);
             puzzleExit.eventData["numZoombinisDeparting"] = 0.ToString();

@@ -1,3 +1,4 @@
+// Stand-in for the Data Arcade research server, run alone beside the program (see ../DataArcadeServer.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
