@@ -87,8 +87,5 @@ namespace Player {
 			RunUntil(() => MainController.Instance != null && MainController.Instance.ActiveModule is T && !MainController.Instance.ModuleIsLoading, seconds, typeof(T).Name);
 			return (T)MainController.Instance.ActiveModule;
 		}
-
-		/// <summary>The scene names loaded so far, in order.</summary>
-		public static IList<string> ScenesLoaded { get { return Engine.LoadedScenes; } }
 	}
 }

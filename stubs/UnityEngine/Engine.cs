@@ -275,7 +275,6 @@ namespace UnityEngine {
 
 		private static GameObject CloneTree(GameObject original, Dictionary<object, object> map, List<Component> copies) {
 			GameObject copy = new GameObject(original.name);
-			copy.tag = original.tag;
 			copy.layer = original.layer;
 			copy.activeSelfField = original.activeSelfField;
 			map[original] = copy;
@@ -419,10 +418,6 @@ namespace UnityEngine {
 			}
 		}
 
-		internal static bool HasCoroutine(MonoBehaviour owner, string methodName) {
-			return _coroutines.Any(c => c.owner == (object)owner && c.methodName == methodName && !c.done);
-		}
-
 		private static void ResumeCoroutines(bool endOfFrame) {
 			foreach(Coroutine c in _coroutines.ToArray()) {
 				if(c.done) { _coroutines.Remove(c); continue; }
@@ -515,6 +510,5 @@ namespace UnityEngine {
 	public class AsyncOperation : YieldInstruction {
 		public bool isDone { get; internal set; }
 		public float progress { get; internal set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

@@ -23,7 +23,6 @@ namespace UnityEngine.Events {
 		private List<UnityAction> _listeners = new List<UnityAction>();
 		internal override void CopyListeners(Func<Delegate, Delegate> remap) { _listeners = _listeners.ConvertAll(a => (UnityAction)remap(a)); }
 		public void AddListener(UnityAction call) { _listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
 		public override void RemoveAllListeners() { _listeners.Clear(); }
 		public void Invoke() { foreach(UnityAction a in _listeners.ToArray()) a(); }
 	}
@@ -32,7 +31,6 @@ namespace UnityEngine.Events {
 		private List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
 		internal override void CopyListeners(Func<Delegate, Delegate> remap) { _listeners = _listeners.ConvertAll(a => (UnityAction<T0>)remap(a)); }
 		public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
 		public override void RemoveAllListeners() { _listeners.Clear(); }
 		public void Invoke(T0 arg0) { foreach(UnityAction<T0> a in _listeners.ToArray()) a(arg0); }
 	}

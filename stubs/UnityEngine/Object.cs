@@ -37,7 +37,6 @@ namespace UnityEngine {
 			if(delay > 0f) { Engine.DestroyLater(obj, delay); return; }
 			Engine.Destroy(obj);
 		}
-		public static void DestroyImmediate(Object obj) { Destroy(obj); }
 
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -51,12 +50,6 @@ namespace UnityEngine {
 			if(original is GameObject go) return Engine.Clone(go, parent);
 			if(original is Component c) return Engine.Clone(c.gameObject, parent).GetComponent(c.GetType());
 			return (Object)original.MemberwiseClone();
-		}
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			Object result = Instantiate(original);
-			GameObject go = result as GameObject ?? (result as Component)?.gameObject;
-			if(go != null) go.transform.position = position;
-			return result;
 		}
 
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
@@ -73,7 +66,6 @@ namespace UnityEngine {
 		internal string scene;
 
 		public Transform transform { get; private set; }
-		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
 		public GameObject gameObject { get { return this; } }
 
@@ -132,8 +124,6 @@ namespace UnityEngine {
 			return default(T);
 		}
 
-		public bool CompareTag(string value) { return tag == value; }
-
 		public void SendMessage(string methodName) { SendMessage(methodName, null); }
 		public void SendMessage(string methodName, object value) {
 			foreach(Component c in components.ToArray()) Engine.CallByName(c, methodName, value);
@@ -151,7 +141,6 @@ namespace UnityEngine {
 			}
 			return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 		}
-		public static GameObject FindWithTag(string tag) { return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
 	}
 
 	public class Component : Object {
@@ -161,7 +150,6 @@ namespace UnityEngine {
 
 		public GameObject gameObject { get { return _gameObject; } }
 		public Transform transform { get { return _gameObject.transform; } }
-		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
@@ -171,7 +159,6 @@ namespace UnityEngine {
 		public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-		public bool CompareTag(string value) { return _gameObject.tag == value; }
 		public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
 	}
@@ -188,8 +175,6 @@ namespace UnityEngine {
 			get { return _parent == null ? localEulerAngles : _parent.eulerAngles + localEulerAngles; }
 			set { localEulerAngles = _parent == null ? value : value - _parent.eulerAngles; }
 		}
-		public Quaternion localRotation { get { return Quaternion.Euler(localEulerAngles); } set { localEulerAngles = value.eulerAngles; } }
-		public Quaternion rotation { get { return Quaternion.Euler(eulerAngles); } set { eulerAngles = value.eulerAngles; } }
 
 		public Vector3 position {
 			get { return _parent == null ? localPosition : _parent.position + localPosition; }
@@ -207,8 +192,6 @@ namespace UnityEngine {
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public int GetSiblingIndex() { return _parent == null ? 0 : _parent.children.IndexOf(this); }
-		public void SetAsLastSibling() { if(_parent != null) { _parent.children.Remove(this); _parent.children.Add(this); } }
-		public void SetAsFirstSibling() { if(_parent != null) { _parent.children.Remove(this); _parent.children.Insert(0, this); } }
 
 		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 		public void SetParent(Transform newParent, bool worldPositionStays) {
@@ -237,11 +220,6 @@ namespace UnityEngine {
 
 		public void Rotate(Vector3 euler) { localEulerAngles += euler; }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void Translate(Vector3 delta) { position += delta; }
-		public bool IsChildOf(Transform other) {
-			for(Transform t = this; t != null; t = t._parent) if(t == other) return true;
-			return false;
-		}
 
 		internal IEnumerable<Transform> SelfAndDescendants() {
 			yield return this;
@@ -254,7 +232,6 @@ namespace UnityEngine {
 
 	public class RectTransform : Transform {
 		public Vector2 sizeDelta { get; set; }
-		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = value; } }
 		public Rect rect { get { return new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y); } }
 	}
 
@@ -291,8 +268,6 @@ namespace UnityEngine {
 			yield return new WaitForSeconds(time);
 			Engine.CallByName(this, methodName, null);
 		}
-		public void CancelInvoke(string methodName) { Engine.StopCoroutines(this, c => c.methodName == "Invoke:" + methodName); }
-		public bool IsInvoking(string methodName) { return Engine.HasCoroutine(this, "Invoke:" + methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

@@ -14,12 +14,10 @@ namespace UnityEngine.UI {
 
 	public class Text : Graphic {
 		public string text { get; set; } = "";
-		public int fontSize { get; set; } = 14;
 	}
 
 	public class Image : Graphic {
 		public Sprite sprite { get; set; }
-		public float fillAmount { get; set; } = 1f;
 	}
 
 	public class Selectable : Behaviour {
@@ -86,7 +84,6 @@ namespace UnityEngine.UI {
 		public class SubmitEvent : UnityEvent<string> { }
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public int characterLimit { get; set; }
 		public bool isFocused { get; private set; }
 		private string _text = "";
 		public string text {
@@ -99,7 +96,6 @@ namespace UnityEngine.UI {
 			}
 		}
 		public void ActivateInputField() { isFocused = true; }
-		public void DeactivateInputField() { isFocused = false; onEndEdit.Invoke(_text); }
 		public virtual void OnPointerClick(PointerEventData eventData) { Select(); ActivateInputField(); }
 	}
 
