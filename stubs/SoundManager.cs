@@ -1,5 +1,5 @@
 // Stand-in for the sound manager (SoundManager): a component that keeps its settings (mute flags,
-// the most sounds at once) and what it was asked to play, and plays nothing.
+// the most sounds at once) and the clips it was asked to play, and plays nothing.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -26,17 +26,14 @@ public class SoundManager : MonoBehaviour {
 
 	public bool sfxMuted { get; private set; }
 	public bool musicMuted { get; private set; }
-	/// <summary>Every sound effect asked to play, in order, muted or not.</summary>
-	public List<string> sfxRequested { get; } = new List<string>();
 
 	private void Awake() { _instance = this; }
 
 	public void setSfxMuted(bool muted) { sfxMuted = muted; }
 	public void setMusicMuted(bool muted) { musicMuted = muted; }
 
-	/// <summary>Keeps the request and loads the (blank) clip into the cache, as a play would.</summary>
+	/// <summary>Loads the (blank) clip into the cache, as a play would.</summary>
 	public void PlaySfxStr(string path) {
-		sfxRequested.Add(path);
 		if(!_cache.ContainsKey(path)) _cache[path] = Resources.Load<AudioClip>(path);
 	}
 
