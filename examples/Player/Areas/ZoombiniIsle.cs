@@ -63,12 +63,13 @@ namespace Player {
 			return button;
 		}
 
-		/// <summary>A group of n slots, each at a marker of its own placed at position(i), sorted by slot.</summary>
-		public static DestinationGroup Slots(GameObject parent, string name, int n, Func<int, Vector3> position) {
+		/// <summary>A group of n slots, each at a marker of its own placed at position(i), sorted by slot; ready readies each marker (e.g. as a drop target).</summary>
+		public static DestinationGroup Slots(GameObject parent, string name, int n, Func<int, Vector3> position, Action<GameObject, int> ready = null) {
 			return Wire.Add<DestinationGroup>(parent, name, g => Wire.Set(g, "_slots", Enumerable.Range(0, n).Select(i => {
 				GameObject marker = new GameObject("Slot " + i);
 				marker.transform.SetParent(g.transform, false);
 				marker.transform.localPosition = position(i);
+				ready?.Invoke(marker, i);
 				return new DestinationGroup.Slot { marker = marker, customSortOrder = i };
 			}).ToList()));
 		}

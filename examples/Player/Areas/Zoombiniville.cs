@@ -47,18 +47,9 @@ namespace Player {
 			return Wire.Add<T>(view, typeof(T).Name + " " + id, b => Wire.Set(b, "_id", id));
 		}
 
-		/// <summary>A destination group with n slots, each at a marker of its own; ready readies each marker (e.g. as a drop target).</summary>
+		/// <summary>A destination group with n slots in a row, each at a marker of its own; ready readies each marker (e.g. as a drop target).</summary>
 		public static DestinationGroup Group(GameObject parent, int n, Action<GameObject, int> ready = null) {
-			return Wire.Add<DestinationGroup>(parent, "Destination Group", g => {
-				var slots = (System.Collections.Generic.List<DestinationGroup.Slot>)Wire.Get(g, "_slots");
-				for(int i = 0; i < n; i++) {
-					GameObject marker = new GameObject("Slot " + i);
-					marker.transform.SetParent(g.transform, false);
-					marker.transform.localPosition = new Vector3(i * 60f, 0f, 0f);
-					ready?.Invoke(marker, i);
-					slots.Add(new DestinationGroup.Slot { marker = marker, customSortOrder = i });
-				}
-			});
+			return Slots(parent, "Destination Group", n, i => new Vector3(i * 60f, 0f, 0f), ready);
 		}
 	}
 }
