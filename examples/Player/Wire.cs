@@ -53,7 +53,7 @@ namespace Player {
 		}
 
 		/// <summary>Wires every serialized reference still unset: components and objects get a child, lists an empty list.</summary>
-		public static void Fill(Component c, int depth) {
+		private static void Fill(Component c, int depth) {
 			for(Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType) {
 				foreach(FieldInfo f in t.GetFields(Fields).Where(Serialized)) {
 					object value = f.GetValue(c);

@@ -72,13 +72,13 @@ namespace UnityEngine {
 				LifeState s = State(b);
 				if(s.started || !b.isActiveAndEnabled || b.destroyed) continue;
 				s.started = true;
-				object result = Call(b, "Start", null);
+				object result = Call(b, "Start");
 				if(result is IEnumerator routine && b is MonoBehaviour mb) StartCoroutine(mb, routine, "Start");
 			}
-			foreach(Behaviour b in live) if(State(b).started && b.isActiveAndEnabled && !b.destroyed) Call(b, "FixedUpdate", null);
-			foreach(Behaviour b in live) if(State(b).started && b.isActiveAndEnabled && !b.destroyed) Call(b, "Update", null);
+			foreach(Behaviour b in live) if(State(b).started && b.isActiveAndEnabled && !b.destroyed) Call(b, "FixedUpdate");
+			foreach(Behaviour b in live) if(State(b).started && b.isActiveAndEnabled && !b.destroyed) Call(b, "Update");
 			ResumeCoroutines(false);
-			foreach(Behaviour b in live) if(State(b).started && b.isActiveAndEnabled && !b.destroyed) Call(b, "LateUpdate", null);
+			foreach(Behaviour b in live) if(State(b).started && b.isActiveAndEnabled && !b.destroyed) Call(b, "LateUpdate");
 			ResumeCoroutines(true);
 			Input.EndFrame();
 			FlushDestroy();
@@ -123,7 +123,7 @@ namespace UnityEngine {
 		internal static IEnumerable<GameObject> LiveObjects() { return _objects.Where(g => !g.destroyed).ToArray(); }
 
 		/// <summary>Every live object whose root belongs to the named scene.</summary>
-		public static GameObject[] SceneObjects(string scene) { return LiveObjects().Where(g => g.transform.root.gameObject.scene == scene).ToArray(); }
+		private static GameObject[] SceneObjects(string scene) { return LiveObjects().Where(g => g.transform.root.gameObject.scene == scene).ToArray(); }
 
 		internal static void Register(GameObject go) {
 			if(_assetDepth > 0) { go.isAsset = true; return; }
@@ -145,16 +145,16 @@ namespace UnityEngine {
 		private static void Wake(Component c) {
 			if(c.destroyed || !c.gameObject.activeInHierarchy) return;
 			LifeState s = State(c);
-			if(!s.awoken) { s.awoken = true; Call(c, "Awake", null); }
+			if(!s.awoken) { s.awoken = true; Call(c, "Awake"); }
 			if(c is Behaviour b && b.enabled && !s.enabledCalled && !c.destroyed && c.gameObject.activeInHierarchy) {
 				s.enabledCalled = true;
-				Call(b, "OnEnable", null);
+				Call(b, "OnEnable");
 			}
 		}
 
 		private static void Sleep(Component c) {
 			LifeState s = State(c);
-			if(s.enabledCalled) { s.enabledCalled = false; Call(c, "OnDisable", null); }
+			if(s.enabledCalled) { s.enabledCalled = false; Call(c, "OnDisable"); }
 			if(c is MonoBehaviour mb) StopCoroutines(mb, x => true);
 		}
 
@@ -174,7 +174,7 @@ namespace UnityEngine {
 			if(b.gameObject.isAsset) return;
 			LifeState s = State(b);
 			if(enabled) Wake(b);
-			else if(s.enabledCalled) { s.enabledCalled = false; Call(b, "OnDisable", null); }
+			else if(s.enabledCalled) { s.enabledCalled = false; Call(b, "OnDisable"); }
 		}
 
 		internal static void DestroyLater(Object obj, float delay) { _destroyLater.Add(new KeyValuePair<float, Object>(Time.time + delay, obj)); }
@@ -217,7 +217,7 @@ namespace UnityEngine {
 			if(c.destroyed) return;
 			if(c.gameObject.activeInHierarchy) Sleep(c);
 			else if(c is MonoBehaviour mb) StopCoroutines(mb, x => true);
-			if(State(c).awoken) Call(c, "OnDestroy", null);
+			if(State(c).awoken) Call(c, "OnDestroy");
 			c.destroyed = mark;
 			_states.Remove(c);
 		}
@@ -364,7 +364,7 @@ namespace UnityEngine {
 			return null;
 		}
 
-		private static object Call(Component c, string name, object arg) {
+		private static object Call(Component c, string name) {
 			MethodInfo m = FindMethod(c.GetType(), name, 0);
 			if(m == null) return null;
 			return Invoke(c, m, new object[0]);
