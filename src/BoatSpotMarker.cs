@@ -12,9 +12,4 @@ public class BoatSpotMarker : MonoBehaviour
 	public int dataArcadeLocationID;
 	/// <summary>The slot indices of the seats next to this one.</summary>
 	public int[] adjacentIndices;
-
-	public override string ToString()
-	{
-		return string.Format("BoatSpotMarker index:{0}", index.ToString());
-	}
 }
