@@ -55,7 +55,7 @@ public class CaptainAnimationController : SortedEntityAnimationController
 	public void PlayAnimationOfType(AnimationType type, Action callback = null, int index = -1)
 	{
 		List<Performance> ofType = _performances.FindAll(p => p.type == type);
-		Performance performance = ofType[index < 0 ? UnityEngine.Random.Range(0, ofType.Count) : index];
+		Performance performance = index < 0 ? ofType.GetRandomElement() : ofType[index];
 		Play(performance.label, performance.voice, callback);
 	}
 

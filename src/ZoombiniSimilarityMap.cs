@@ -110,8 +110,7 @@ public class ZoombiniSimilarityMap {
 
 	/// <summary>A pair linked by one of the attributes the two share, picked at random.</summary>
 	private static ZoombiniSimilarityPair Pair(ZoombiniController a, ZoombiniController b) {
-		List<ZoombiniAttributes> shared = SharedAttributes(a, b);
-		return new ZoombiniSimilarityPair(a, b, shared[UnityEngine.Random.Range(0, shared.Count)]);
+		return new ZoombiniSimilarityPair(a, b, SharedAttributes(a, b).GetRandomElement());
 	}
 
 	private static List<ZoombiniAttributes> SharedAttributes(ZoombiniController a, ZoombiniController b) {
