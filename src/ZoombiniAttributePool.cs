@@ -98,7 +98,7 @@ public class ZoombiniAttributePool {
 
 	/// <summary>A pool of those who lack the trait.</summary>
 	public ZoombiniAttributePool Filter(AttributeInfo info) {
-		return new ZoombiniAttributePool(_zoombinis.FindAll(z => !GetZoombinisWithTrait(info).Contains(z)));
+		return RemoveZoombini(GetZoombinisWithTrait(info));
 	}
 
 	/// <summary>A pool of those who hold the trait.</summary>
