@@ -149,12 +149,7 @@ public class DestinationGroup : MonoBehaviour {
 
 	/// <summary>True when no body here has the same look as the Zoombini.</summary>
 	public bool IsZoombiniUnique(Zoombini z) {
-		foreach(Zoombini other in GetDataForAll()) {
-			if(Zoombini.CheckAppearanceEquality(other, z)) {
-				return false;
-			}
-		}
-		return true;
+		return Zoombini.CountDuplicates(z, GetDataForAll()) == 0;
 	}
 
 	/// <summary>Puts the body in the slot (leaving any slot it held here) and makes the slot its LastSlot.</summary>
