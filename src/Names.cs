@@ -38,6 +38,6 @@ public class Names : ScriptableObject {
 				free.Add(i);
 			}
 		}
-		return free[UnityEngine.Random.Range(0, free.Count)];
+		return free.GetRandomElement();
 	}
 }

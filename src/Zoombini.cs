@@ -192,7 +192,7 @@ public class Zoombini : ISaveable {
 				free.Add((ZoombiniAttributes)i);
 			}
 		}
-		return free[UnityEngine.Random.Range(0, free.Count)];
+		return free.GetRandomElement();
 	}
 
 	public static ZoombiniAttributes ChooseRandomZoombiniAttribute() {
