@@ -55,7 +55,7 @@ public class EntityAnimationController : MonoBehaviour {
 			return;
 		}
 		if(_loop) {
-			PlayRange(_startFrame, _askedEndFrame, true, _onComplete);
+			GoToAndPlay(_startFrame, _askedEndFrame, true, _onComplete);
 			return;
 		}
 		_playingRange = false;
@@ -77,7 +77,8 @@ public class EntityAnimationController : MonoBehaviour {
 		_lastFrame = upTo;
 	}
 
-	private void PlayRange(int startFrame, int endFrame, bool loop, Action callback) {
+	/// <summary>Plays from startFrame to endFrame; a loop starts over at the end, else the clip stops there and callback runs.</summary>
+	public void GoToAndPlay(int startFrame, int endFrame, bool loop = false, Action callback = null) {
 		_startFrame = startFrame;
 		_askedEndFrame = endFrame;
 		// An end past the clip's last frame ends on its last frame.
@@ -92,14 +93,9 @@ public class EntityAnimationController : MonoBehaviour {
 		Clip.play();
 	}
 
-	/// <summary>Plays from startFrame to endFrame; a loop starts over at the end, else the clip stops there and callback runs.</summary>
-	public void GoToAndPlay(int startFrame, int endFrame, bool loop = false, Action callback = null) {
-		PlayRange(startFrame, endFrame, loop, callback);
-	}
-
 	/// <summary>Plays from the start label to the end label (usually "&lt;label&gt;_end").</summary>
 	public void GoToAndPlay(string startLabel, string endLabel, bool loop = false, Action callback = null) {
-		PlayRange(Clip.getFrameLabel(startLabel), Clip.getFrameLabel(endLabel), loop, callback);
+		GoToAndPlay(Clip.getFrameLabel(startLabel), Clip.getFrameLabel(endLabel), loop, callback);
 	}
 
 	public void GoToAndPlayByIndex(int startIndex, int endIndex, bool loop = false, Action callback = null) {
