@@ -181,7 +181,7 @@ namespace Player {
 		}
 
 		/// <summary>n buttons under parent, each with a Text label.</summary>
-		public static List<Button> Buttons(GameObject parent, int n) {
+		private static List<Button> Buttons(GameObject parent, int n) {
 			return Wire.Many<Button>(parent, "Button", n, (b, i) => Wire.Add<Text>(b.gameObject, "Text"));
 		}
 	}
