@@ -85,6 +85,14 @@ public abstract class GameTest : IDisposable {
 		return LoggedEvents(type).Where(d => d.level == level).ToList();
 	}
 
+	/// <summary>Drags the Zoombini (or other body) onto the point and lets go, as the player does.</summary>
+	protected static void Drag(MultipartBodyController body, Vector3 to) {
+		Input.mousePosition = to;
+		body.SendMessage("OnMouseDown");
+		body.SendMessage("OnMouseDrag");
+		body.SendMessage("OnMouseUp");
+	}
+
 	/// <summary>Presses the HUD's arrow and runs until the area's scene has given way to the next.</summary>
 	protected static void LeaveByArrow(string scene) {
 		HUDController.Instance.OnArrow();
