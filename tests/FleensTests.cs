@@ -31,7 +31,7 @@ public class FleensTests : GameTest {
 	/// <summary>Drops the Zoombini on the path, as the player does, and runs its chase to the end.</summary>
 	private static void Send(FleensController c, ZoombiniController zc) {
 		Host.RunUntil(() => zc.Draggable && Idle(c), 30f, "the line to take a drop");
-		AllergicCliffsScene.Drag(zc, FleensScene.Path);
+		Drag(zc, FleensScene.Path);
 		Host.RunUntil(() => Idle(c) && Field<DestinationGroup>(c, "_zmbChaseEndDestination").Contains(zc) || Field<bool>(c, "canProceed"), 30f, "the chase");
 	}
 
@@ -57,7 +57,7 @@ public class FleensTests : GameTest {
 		// Dropped off the path, a Zoombini goes back to its place in the line.
 		Host.RunUntil(() => right[0].Draggable, 30f, "the intro");
 		Vector3 home = right[0].transform.position;
-		AllergicCliffsScene.Drag(right[0], new Vector3(0f, 500f, 0f));
+		Drag(right[0], new Vector3(0f, 500f, 0f));
 		Assert.Equal(home, right[0].transform.position);
 
 		foreach(ZoombiniController zc in right) {

@@ -25,7 +25,7 @@ public class LionsLairTests : GameTest {
 	/// <summary>Drops the Zoombini on the tile once the rope can be dragged again.</summary>
 	private static void StepOnto(ZoombiniController zc, int tile) {
 		Host.RunUntil(() => zc.Draggable, 30f, "the rope to be draggable");
-		AllergicCliffsScene.Drag(zc, LionsLairScene.TilePosition(tile));
+		Drag(zc, LionsLairScene.TilePosition(tile));
 	}
 
 	/// <summary>A free tile that fits the Zoombini.</summary>
@@ -153,7 +153,7 @@ public class LionsLairTests : GameTest {
 	public void AZoombiniDroppedInTheAbyssComesBackToTheRopeWithoutAMistakeAndAQuitLeavesEveryoneBehind() {
 		LionsLairController c = Start(1, PuzzleMode.PRACTICE);
 		ZoombiniController faller = OnRope(c)[0];
-		AllergicCliffsScene.Drag(faller, LionsLairScene.Abyss);
+		Drag(faller, LionsLairScene.Abyss);
 		Assert.False(OnRope(c)[1].Draggable);
 		Host.RunUntil(() => faller.Draggable, 10f, "the faller to land back");
 		Assert.Equal(Field<DestinationGroup>(c, "_introDestinationGroup").GetSlotPosition(faller.LastSlot).x, faller.transform.position.x);
