@@ -7,10 +7,14 @@ using Xunit;
 public class FleensTests : GameTest {
 
 	private static FleensController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY, int partySize = 16) {
-		Host.Areas[Module.Fleens] = FleensScene.Build;
 		return StartArea<FleensController>(Module.Fleens, level, mode, partySize);
 	}
 
+
+	/// <summary>The slots of each end row as the scene lays them out, a marker each (level 1 takes two off).</summary>
+	private static int EndRowMarkers(FleensController c) {
+		return Field<DestinationGroup>(c, "_zmbChaseEndDestination").transform.childCount;
+	}
 
 	private static List<ZoombiniController> Line(FleensController c) {
 		return Field<DestinationGroup>(c, "_zmbIntroDestinationGroup").Occupants.Cast<ZoombiniController>().ToList();
@@ -31,7 +35,7 @@ public class FleensTests : GameTest {
 	/// <summary>Drops the Zoombini on the path, as the player does, and runs its chase to the end.</summary>
 	private static void Send(FleensController c, ZoombiniController zc) {
 		Host.RunUntil(() => zc.Draggable && Idle(c), 30f, "the line to take a drop");
-		Drag(zc, FleensScene.Path);
+		Drag(zc, Field<DropTargetController>(c, "_zmbPathDropTarget").transform.position);
 		Host.RunUntil(() => Idle(c) && Field<DestinationGroup>(c, "_zmbChaseEndDestination").Contains(zc) || Field<bool>(c, "canProceed"), 30f, "the chase");
 	}
 
@@ -83,8 +87,8 @@ public class FleensTests : GameTest {
 	[Fact]
 	public void EveryChaseFillsTheShortEndRowOfLevelOneAndOnceFullTheFirstInItArePushedOffAndLost() {
 		FleensController c = Start(1);
-		Assert.Equal(FleensScene.EndRowSlots - 2, Field<DestinationGroup>(c, "_zmbChaseEndDestination").CountAllSlots());
-		Assert.Equal(FleensScene.EndRowSlots - 2, Field<DestinationGroup>(c, "_fleensChaseEndPosition").CountAllSlots());
+		Assert.Equal(EndRowMarkers(c) - 2, Field<DestinationGroup>(c, "_zmbChaseEndDestination").CountAllSlots());
+		Assert.Equal(EndRowMarkers(c) - 2, Field<DestinationGroup>(c, "_fleensChaseEndPosition").CountAllSlots());
 		List<ZoombiniController> wrong = Line(c).Where(zc => !OnBranch(c, zc)).Take(4).ToList();
 		List<ZoombiniController> right = Line(c).Where(zc => OnBranch(c, zc)).ToList();
 
@@ -155,7 +159,7 @@ public class FleensTests : GameTest {
 		Assert.Equal(5, Field<DestinationGroup>(c, "_fleensPlatformPositions").CountFilledSlots());
 		// Practice asks the data for (int)Module.Fleens Zoombinis: the rest after eight go on the cliff.
 		Assert.Equal((int)Module.Fleens - 8, Field<DestinationGroup>(c, "_fleensCliffPositions").CountFilledSlots());
-		Assert.Equal(level == 1 ? FleensScene.EndRowSlots - 2 : FleensScene.EndRowSlots, Field<DestinationGroup>(c, "_zmbChaseEndDestination").CountAllSlots());
+		Assert.Equal(level == 1 ? EndRowMarkers(c) - 2 : EndRowMarkers(c), Field<DestinationGroup>(c, "_zmbChaseEndDestination").CountAllSlots());
 		AssertNoErrors();
 	}
 }

@@ -8,7 +8,6 @@ using Xunit;
 public class HotelDimensiaTests : GameTest {
 
 	private static HotelDimensiaController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.HotelDimensia] = HotelDimensiaScene.Build;
 		HotelDimensiaController c = StartArea<HotelDimensiaController>(Module.HotelDimensia, level, mode);
 		Until(() => Field<HotelDimensiaController.INTRO_STATE>(c, "_introState") == HotelDimensiaController.INTRO_STATE.DONE, "the intro");
 		return c;
@@ -56,7 +55,7 @@ public class HotelDimensiaTests : GameTest {
 
 	private static void SendTo(ZoombiniController zc, DoorController door) {
 		Until(() => zc.Draggable, "the Zoombini to be draggable");
-		HotelDimensiaScene.Drag(zc, door.transform.position);
+		Drag(zc, door.transform.position);
 	}
 
 	private static void LeaveByArrow() {
@@ -76,7 +75,7 @@ public class HotelDimensiaTests : GameTest {
 		}
 		Until(() => Doors(c).Sum(d => d.CountOccupants()) == 16, "all to go in");
 		Assert.Empty(Waiting(c));
-		Assert.Equal(HotelDimensiaScene.DayLengthPerLevel[0], Field<int>(c, "_timeOfDay"));
+		Assert.Equal(Field<List<int>>(c, "_dayLengthPerLevel")[0], Field<int>(c, "_timeOfDay"));
 		LeaveByArrow();
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
@@ -98,7 +97,7 @@ public class HotelDimensiaTests : GameTest {
 		DoorController firstDoor = RightDoor(c, first.Data);
 		SendTo(first, firstDoor);
 		ZoombiniController stubborn = line.First(zc => zc.Data.GetTraitValue(rule) != first.Data.GetTraitValue(rule));
-		int day = HotelDimensiaScene.DayLengthPerLevel[0];
+		int day = Field<List<int>>(c, "_dayLengthPerLevel")[0];
 		for(int i = 1; i <= day; i++) {
 			SendTo(stubborn, firstDoor);
 			Until(() => Field<int>(c, "_timeOfDay") == day - i, "the rejection");
@@ -172,7 +171,7 @@ public class HotelDimensiaTests : GameTest {
 		Assert.Equal(ruleCount, rules.TakeWhile(a => a != ZoombiniAttributes.NONE).Distinct().Count());
 		Assert.All(rules.Skip(ruleCount), a => Assert.Equal(ZoombiniAttributes.NONE, a));
 		ClockController clock = Field<ClockController>(c, "_clock");
-		Assert.Equal(HotelDimensiaScene.DayLengthPerLevel[level], clock.max_time);
+		Assert.Equal(Field<List<int>>(c, "_dayLengthPerLevel")[level], clock.max_time);
 		Assert.Equal(level != 3, clock.Clip.visible);
 
 		Until(() => Logged(ZMBLogEventType.PUZZLE_START).Count == 1, "the start to be logged");

@@ -9,7 +9,6 @@ public class StoneRiseTests : GameTest {
 	private string _level;
 
 	private StoneRiseController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.StoneRise] = StoneRiseScene.Build;
 		StoneRiseController c = StartArea<StoneRiseController>(Module.StoneRise, level, mode);
 		_level = ZMBLogData.GenerateLevelString(Module.StoneRise, DataManager.Instance.CurrentPuzzleLevel);
 		Host.RunUntil(() => Zoombinis(c).All(zc => zc.Draggable), 30f, "the Zoombinis to line up");
@@ -20,16 +19,14 @@ public class StoneRiseTests : GameTest {
 		return new List<ZoombiniController>((List<ZoombiniController>)Wire.Get(c, "_zoombinis"));
 	}
 
+	/// <summary>Where the scene's tiles are (column, row), row by row.</summary>
+	private static List<Vector2> Tiles() {
+		return StoneRiseGrid.Instance.GetComponentsInChildren<StoneRiseTile>().Select(t => t.GetTilePosition()).ToList();
+	}
+
 	/// <summary>Every stone laid on a tile of the grid.</summary>
 	private static List<StoneRiseNode> Stones() {
-		List<StoneRiseNode> stones = new List<StoneRiseNode>();
-		for(int row = 0; row < StoneRiseScene.Rows; row++) {
-			for(int column = 1; column <= StoneRiseScene.Columns(row); column++) {
-				StoneRiseNode node = StoneRiseGrid.GetNodeAt(new Vector2(column, row));
-				if(node != null) stones.Add(node);
-			}
-		}
-		return stones;
+		return Tiles().Select(StoneRiseGrid.GetNodeAt).Where(n => n != null).ToList();
 	}
 
 	private static int Trait(ZoombiniController zc, StoneRiseTraitNode t) {
@@ -59,7 +56,7 @@ public class StoneRiseTests : GameTest {
 
 	private static void Drop(ZoombiniController zc, Vector2 at) {
 		Host.RunUntil(() => zc.Draggable, 10f, "the Zoombini to be free");
-		StoneRiseScene.Drag(zc, StoneRiseScene.TilePosition(at));
+		Drag(zc, StoneRiseGrid.Instance.GetTile(at).transform.position);
 	}
 
 	private static void Leave() {
@@ -150,7 +147,7 @@ public class StoneRiseTests : GameTest {
 		StoneRiseController c = Start(level, PuzzleMode.PRACTICE);
 		List<StoneRiseNode> stones = Stones();
 		List<StoneRiseNode> roots = stones.Where(n => n.Parents.Count == 0).ToList();
-		Assert.All(roots, r => Assert.Equal(StoneRiseScene.Columns((int)r.Position.y), (int)r.Position.x));
+		Assert.All(roots, r => Assert.Equal(Tiles().Where(t => t.y == r.Position.y).Max(t => t.x), r.Position.x));
 		if(level < 2) {
 			// Straight rows: each column of pairs (and at level 1 of trios) along its root's row.
 			Assert.All(stones, n => Assert.Contains(roots, r => r.Position.y == n.Position.y));

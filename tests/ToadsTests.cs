@@ -9,7 +9,6 @@ public class ToadsTests : GameTest {
 	private ToadsController _toads;
 
 	private ToadsController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY, int party = 4) {
-		Host.Areas[Module.Toads] = ToadsScene.Build;
 		_toads = StartArea<ToadsController>(Module.Toads, level, mode, party);
 		Host.RunUntil(() => ToadsController.IsLevelStarted && Logged(ZMBLogEventType.PUZZLE_START).Count == 1, 10, "level start");
 		return _toads;
