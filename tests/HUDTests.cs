@@ -180,4 +180,23 @@ public class HUDTests : GameTest {
 		Assert.Same(played, music.LastPlayed);
 		AssertNoErrors();
 	}
+
+	[Fact]
+	public void AnAreaLoopsItsSoundOnlyWithSoundEffectsOnAndLeavingStopsIt() {
+		StartArea<RestStopController>(Module.ShelterRock, 0, PuzzleMode.PRACTICE);
+		AudioSource ambient = AmbientSoundController.Instance.GetComponent<AudioSource>();
+		AudioClip loop = ambient.clip;
+		Assert.Equal("ShelterRock", loop.name);
+		Assert.Same(loop, ambient.LastPlayed);
+
+		MainController.Instance.LoadModule(Module.Map);
+		Host.WaitForArea<MapController>();
+		Assert.Null(ambient.clip);
+
+		DataManager.Instance.SetSFX(false);
+		MainController.Instance.LoadModule(Module.ShelterRock);
+		Host.WaitForArea<RestStopController>();
+		Assert.Null(ambient.clip);
+		AssertNoErrors();
+	}
 }

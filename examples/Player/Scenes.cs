@@ -60,7 +60,12 @@ namespace Player {
 			Wire.Add<Text>(canvas, "Debug Text").gameObject.AddComponent<DebugText>();
 			Wire.Add<MainController>(root, "MainController", mc => Wire.Set(mc, "_loadingScreen", loading));
 			Wire.Add<MusicController>(root, "Music");
-			Wire.Add<AmbientSoundController>(root, "Ambient Sound");
+			Wire.Add<AmbientSoundController>(root, "Ambient Sound", a => {
+				// The areas with a scene of their own, Zoombini Isle to Zoombiniville, each with its loop.
+				List<Module> areas = Enum.GetValues(typeof(Module)).Cast<Module>().Where(m => m >= Module.ZoombiniIsle && m <= Module.Zoombiniville).ToList();
+				Wire.Set(a, "_modules", areas);
+				Wire.Set(a, "_resources", areas.Select(m => "audio/ambient/" + m).ToList());
+			});
 			GameObject dataArcade = new GameObject("Panel - Data Arcade");
 			dataArcade.transform.SetParent(canvas.transform, false);
 			BuildDataArcade(root, dataArcade);
