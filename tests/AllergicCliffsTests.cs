@@ -7,7 +7,6 @@ using Xunit;
 public class AllergicCliffsTests : GameTest {
 
 	private static AllergicCliffsController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.AllergicCliffs] = AllergicCliffsScene.Build;
 		return StartArea<AllergicCliffsController>(Module.AllergicCliffs, level, mode);
 	}
 
@@ -20,7 +19,7 @@ public class AllergicCliffsTests : GameTest {
 	private static void SendOver(AllergicCliffsController c, ZoombiniController zc, bool upper) {
 		DropTargetController target = Field<DropTargetController>(c, upper ? "_upperBridgeDropTarget" : "_lowerBridgeDropTarget");
 		Host.RunUntil(() => target.DropEnabled && zc.Draggable, 30f, "the bridge to take a drop");
-		AllergicCliffsScene.Drag(zc, upper ? AllergicCliffsScene.UpperBridge : AllergicCliffsScene.LowerBridge);
+		Drag(zc, target.transform.position);
 	}
 
 	private static bool UpperTakes(AllergicCliffsController c, ZoombiniController zc) {

@@ -7,7 +7,6 @@ using Xunit;
 public class FerryboatTests : GameTest {
 
 	private static FerryboatController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.Ferryboat] = FerryboatScene.Build;
 		return StartArea<FerryboatController>(Module.Ferryboat, level, mode);
 	}
 
@@ -27,7 +26,7 @@ public class FerryboatTests : GameTest {
 	/// <summary>Drops the Zoombini on the seat once it can be dragged; true if it stays seated there.</summary>
 	private static bool Seat(FerryboatController c, ZoombiniController zc, int seat) {
 		Host.RunUntil(() => zc.Draggable && !Field<bool>(c, "_rejectionInProgress"), 30f, "dragging to open");
-		FerryboatScene.Drag(zc, Seats(c).GetSlotPosition(seat));
+		Drag(zc, Seats(c).GetSlotPosition(seat));
 		Host.RunUntil(() => !Field<bool>(c, "_rejectionInProgress"), 30f, "the rejection to end");
 		return Seats(c).GetControllerAtIndex(seat) == zc;
 	}
@@ -117,7 +116,7 @@ public class FerryboatTests : GameTest {
 		ZoombiniController stranger = dock.First(z => !Share(a.Data, z.Data));
 		Assert.True(Seat(c, a, 0));
 
-		FerryboatScene.Drag(stranger, Seats(c).GetSlotPosition(1));
+		Drag(stranger, Seats(c).GetSlotPosition(1));
 		HUDController.Instance.OnArrow();
 		Engine.Step();
 		Assert.True(Field<bool>(c, "_rejectionInProgress"));

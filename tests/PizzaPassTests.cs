@@ -127,7 +127,6 @@ public class PizzaPassTests : GameTest {
 	private static DataManager Dm { get { return DataManager.Instance; } }
 
 	private static PizzaPassController Open(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.PizzaPass] = PizzaPassScene.Build;
 		return StartArea<PizzaPassController>(Module.PizzaPass, level, mode);
 	}
 

@@ -6,10 +6,9 @@ using Xunit;
 
 public class StoneColdCavesTests : GameTest {
 
-	private static readonly string[] Paths = StoneColdCavesScene.PathStarts.Keys.ToArray();
+	private static readonly string[] Paths = { "_leftUpperPathDropTarget", "_leftLowerPathDropTarget", "_rightUpperPathDropTarget", "_rightLowerPathDropTarget" };
 
 	private static StoneColdCavesController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.StoneColdCaves] = StoneColdCavesScene.Build;
 		StoneColdCavesController c = StartArea<StoneColdCavesController>(Module.StoneColdCaves, level, mode);
 		Host.RunUntil(() => Waiting(c).All(zc => zc.Draggable && !Walking(zc)), 30f, "the Zoombinis to line up");
 		return c;
@@ -43,7 +42,7 @@ public class StoneColdCavesTests : GameTest {
 	/// <summary>Drops the Zoombini on the path once it takes a drop, and runs until it is through or back.</summary>
 	private static void Send(StoneColdCavesController c, ZoombiniController zc, string path) {
 		Host.RunUntil(() => zc.Draggable && !Walking(zc) && Field<DropTargetController>(c, path).DropEnabled, 30f, "the path to take a drop");
-		StoneColdCavesScene.Drag(zc, StoneColdCavesScene.PathStarts[path]);
+		Drag(zc, Field<DropTargetController>(c, path).transform.position);
 		Host.RunUntil(() => zc.Draggable && !Walking(zc) || Field<bool>(c, "_caveCollapsed"), 30f, "the Zoombini to get through or back");
 	}
 
@@ -96,7 +95,7 @@ public class StoneColdCavesTests : GameTest {
 		ZoombiniController second = zoombinis[1];
 		string path = Paths.First(p => Gate(c, p, true).CheckZoombini(second.Data) && !Takes(c, p, second));
 		Send(c, second, path);
-		Vector3 start = StoneColdCavesScene.PathStarts[path];
+		Vector3 start = Field<DropTargetController>(c, path).transform.position;
 		Assert.InRange(second.transform.position.x * Mathf.Sign(start.x), 659f, 741f);
 		Assert.InRange(second.transform.position.y * Mathf.Sign(start.y), 259f, 341f);
 
