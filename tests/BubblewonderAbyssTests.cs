@@ -31,7 +31,6 @@ public class BubblewonderAbyssTests : GameTest {
 	}
 
 	private static BubblewonderAbyssController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY, int partySize = 16) {
-		Host.Areas[Module.BubblewonderAbyss] = BubblewonderAbyssScene.Build;
 		BubblewonderAbyssController c = StartArea<BubblewonderAbyssController>(Module.BubblewonderAbyss, level, mode, partySize);
 		Host.RunUntil(() => c.Zoombinis.All(zc => zc.Draggable), 30f, "the party to walk in");
 		return c;
@@ -53,7 +52,7 @@ public class BubblewonderAbyssTests : GameTest {
 	private static void Drop(BubblewonderAbyssController c, ZoombiniController zc, (int x, int y) pad) {
 		DropTargetController target = TileAt<DropTargetController>(c, pad.x, pad.y);
 		Host.RunUntil(() => target.DropEnabled && zc.Draggable, 30f, "the pad to take a drop");
-		BubblewonderAbyssScene.Drag(zc, BubblewonderAbyssScene.At(pad.x, pad.y));
+		Drag(zc, target.transform.position);
 	}
 
 	/// <summary>Launches the Zoombini and runs until it has fallen, reached the exit line or waits again.</summary>

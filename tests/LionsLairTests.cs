@@ -7,7 +7,6 @@ using Xunit;
 public class LionsLairTests : GameTest {
 
 	private static LionsLairController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.LionsLair] = LionsLairScene.Build;
 		LionsLairController c = StartArea<LionsLairController>(Module.LionsLair, level, mode);
 		Host.RunUntil(() => OnRope(c).All(zc => zc.Draggable), 30f, "the intro walk to end");
 		return c;
@@ -23,9 +22,9 @@ public class LionsLairTests : GameTest {
 	}
 
 	/// <summary>Drops the Zoombini on the tile once the rope can be dragged again.</summary>
-	private static void StepOnto(ZoombiniController zc, int tile) {
+	private static void StepOnto(LionsLairController c, ZoombiniController zc, int tile) {
 		Host.RunUntil(() => zc.Draggable, 30f, "the rope to be draggable");
-		Drag(zc, LionsLairScene.TilePosition(tile));
+		Drag(zc, Field<DestinationGroup>(c, "_tileDestinationGroup").GetSlotPosition(tile));
 	}
 
 	/// <summary>A free tile that fits the Zoombini.</summary>
@@ -55,7 +54,7 @@ public class LionsLairTests : GameTest {
 		List<int> party = DataManager.Instance.CurrentUserData.currentParty.IDs.ToList();
 
 		foreach(ZoombiniController zc in OnRope(c)) {
-			StepOnto(zc, FreeTile(c, zc));
+			StepOnto(c, zc, FreeTile(c, zc));
 		}
 		Assert.Equal(16, Field<DestinationGroup>(c, "_tileDestinationGroup").CountFilledSlots());
 		Assert.Equal(0, Field<int>(c, "_mistakeCount"));
@@ -74,11 +73,11 @@ public class LionsLairTests : GameTest {
 	public void WrongStepsPopUpOnAFittingTileUntilTheGateCrashesAndThoseLeftOnTheRopeAreLost() {
 		LionsLairController c = Start(0);
 		List<ZoombiniController> rope = OnRope(c);
-		StepOnto(rope[0], FreeTile(c, rope[0]));
+		StepOnto(c, rope[0], FreeTile(c, rope[0]));
 		for(int i = 1; i <= 4; i++) {
 			ZoombiniController zc = rope[i];
 			int wrong = Enumerable.Range(0, 16).First(t => !TilesOf(zc).Contains(t) && !Field<DestinationGroup>(c, "_tileDestinationGroup").SlotIsOccupied(t));
-			StepOnto(zc, wrong);
+			StepOnto(c, zc, wrong);
 			Host.RunUntil(() => Field<int>(c, "_mistakeCount") == i, 30f, "the gate to lose a peg");
 			DestinationGroup tiles = Field<DestinationGroup>(c, "_tileDestinationGroup");
 			Assert.Contains(tiles.GetIndexOfController(zc), TilesOf(zc));
@@ -153,7 +152,7 @@ public class LionsLairTests : GameTest {
 	public void AZoombiniDroppedInTheAbyssComesBackToTheRopeWithoutAMistakeAndAQuitLeavesEveryoneBehind() {
 		LionsLairController c = Start(1, PuzzleMode.PRACTICE);
 		ZoombiniController faller = OnRope(c)[0];
-		Drag(faller, LionsLairScene.Abyss);
+		Drag(faller, GameObject.Find("TheAbyss").transform.position);
 		Assert.False(OnRope(c)[1].Draggable);
 		Host.RunUntil(() => faller.Draggable, 10f, "the faller to land back");
 		Assert.Equal(Field<DestinationGroup>(c, "_introDestinationGroup").GetSlotPosition(faller.LastSlot).x, faller.transform.position.x);
@@ -161,7 +160,7 @@ public class LionsLairTests : GameTest {
 		Host.RunUntil(() => Logged(ZMBLogEventType.OBJECT_RECOVERED).Count > 0, 5f, "the recovery to be logged");
 		Assert.Equal(((int)LocationID.ABYSS).ToString(), Logged(ZMBLogEventType.DROP_OBJECT).Single().eventData["location"]);
 
-		StepOnto(faller, FreeTile(c, faller));
+		StepOnto(c, faller, FreeTile(c, faller));
 		int all = Field<List<Zoombini>>(c, "_zoombinis").Count;
 		HUDController.Instance.OnMap();
 		Host.RunUntil(() => Logged(ZMBLogEventType.PUZZLE_EXIT).Count > 0, 10f, "the quit to be logged");

@@ -8,12 +8,22 @@ using Xunit;
 public class MirrorMachineTests : GameTest {
 
 	private static MirrorMachineController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY, int partySize = 16) {
-		Host.Areas[Module.MirrorMachine] = MirrorMachineScene.Build;
 		return StartArea<MirrorMachineController>(Module.MirrorMachine, level, mode, partySize);
 	}
 
 	private static List<T> In<T>(MirrorLevel level, string group) where T : MultipartBodyController {
 		return Field<DestinationGroup>(level, group).Occupants.OfType<T>().ToList();
+	}
+
+	/// <summary>Drags the shard onto the point: a shard hangs 100 below the pointer, so the pointer goes 100 higher.</summary>
+	private static void DragShard(MirrorShard shard, Vector3 to) {
+		Drag(shard, to + new Vector3(0f, 100f, 0f));
+	}
+
+	/// <summary>The side's next drop target once the given number of shards are placed there: that target of the layout for those placed (the first lies over the platform).</summary>
+	private static Vector3 Target(MirrorLevel level, string side, int placed) {
+		MirrorDropTargetController targets = Field<MirrorDropTargetController>(level, side);
+		return Field<List<MirrorDropTarget>>(Field<List<MirrorDropTargetCollection>>(targets, "_dropTargetCollections")[placed], "_dropTargetControllers")[placed].transform.position;
 	}
 
 	private static void Lever(MirrorMachineController c) {
@@ -25,8 +35,8 @@ public class MirrorMachineTests : GameTest {
 	/// <summary>Puts the Zoombini on the left platform and the shard on the right, pulls the lever, waits for the cart and pushes the lever back.</summary>
 	private static void Reflect(MirrorMachineController c, MirrorLevel level, ZoombiniController zc, MirrorShard shard) {
 		Host.RunUntil(() => zc.Draggable && MirrorMachineController.CartGenerator.GetReadyCart() != null, 30f, "the Zoombini and a cart to be ready");
-		MirrorMachineScene.Drag(zc, MirrorMachineScene.LeftPlatform);
-		MirrorMachineScene.Drag(shard, MirrorMachineScene.RightPlatform);
+		Drag(zc, Target(level, "_leftDropTargets", 0));
+		DragShard(shard, Target(level, "_rightDropTargets", 0));
 		int sent = MirrorMachineController.CartsSent.Count;
 		Lever(c);
 		Host.RunUntil(() => MirrorMachineController.CartsSent.Count > sent && !MirrorMachineController.IsPuzzleBusy, 30f, "the cart to leave");
@@ -70,8 +80,7 @@ public class MirrorMachineTests : GameTest {
 			MirrorDropTargetController targets = Field<MirrorDropTargetController>(level, side);
 			foreach(MirrorShard shard in row) {
 				int placed = targets.Shards.Count;
-				MirrorDropTarget target = Field<List<MirrorDropTarget>>(Field<List<MirrorDropTargetCollection>>(targets, "_dropTargetCollections")[placed], "_dropTargetControllers")[placed];
-				MirrorMachineScene.Drag(shard, target.transform.position);
+				DragShard(shard, Target(level, side, placed));
 				Assert.Equal(placed + 1, targets.Shards.Count);
 			}
 		}
@@ -122,9 +131,9 @@ public class MirrorMachineTests : GameTest {
 
 		// Dropped off the platforms a Zoombini goes back to its place; until both platforms hold one, the lever stays off.
 		Host.RunUntil(() => wrong.Draggable, 30f, "the Zoombini to be ready");
-		MirrorMachineScene.Drag(wrong, new Vector3(0f, 600f, 0f));
+		Drag(wrong, new Vector3(0f, 600f, 0f));
 		Assert.Contains(wrong, In<ZoombiniController>(level, "_zmbIntroDestinationGroup"));
-		MirrorMachineScene.Drag(wrong, MirrorMachineScene.LeftPlatform);
+		Drag(wrong, Target(level, "_leftDropTargets", 0));
 		Engine.Step();
 		Assert.False(MirrorMachineController.Switch.IsEnabled);
 

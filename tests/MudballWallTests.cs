@@ -8,7 +8,6 @@ using Xunit;
 public class MudballWallTests : GameTest {
 
 	private static MudballWallController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY, int partySize = 16) {
-		Host.Areas[Module.MudballWall] = MudballWallScene.Build;
 		MudballWallController c = StartArea<MudballWallController>(Module.MudballWall, level, mode, partySize);
 		Host.RunUntil(() => Field<bool>(c, "_isInitialized"), 30f, "the wall to be set up");
 		return c;
@@ -23,10 +22,10 @@ public class MudballWallTests : GameTest {
 	private static void Fire(MudballWallController c, MudballWallTile tile) {
 		MudballMachineController m = c._mudballMachineController;
 		Host.RunUntil(() => Field<Button>(m, "_arrowButton").interactable, 30f, "the arrow");
-		m.OnColorButton((int)tile._color);
-		m.OnShapeButton((int)tile._shape);
-		if(tile._fillColor != MudballWallColors.None) m.OnFillColorButton((int)tile._fillColor);
-		m.OnArrowButton();
+		Field<List<Button>>(m, "_colorButtons")[(int)tile._color].onClick.Invoke();
+		Field<List<Button>>(m, "_shapeButtons")[(int)tile._shape].onClick.Invoke();
+		if(tile._fillColor != MudballWallColors.None) Field<List<Button>>(m, "_fillColorButtons")[(int)tile._fillColor].onClick.Invoke();
+		Field<Button>(m, "_arrowButton").onClick.Invoke();
 		Host.RunUntil(() => Field<MudballWallTile>(c, "_mudballTile") == null, 10f, "the hit");
 	}
 
