@@ -21,7 +21,6 @@ public abstract class GameTest : IDisposable {
 		Debug.Output = TextWriter.Null;
 		// The same random choices every run, so a failure can be repeated.
 		UnityEngine.Random.InitState(7);
-		Host.Areas.Clear();
 	}
 
 	/// <summary>Starts (or restarts) the program and runs it to Zoombini Isle.</summary>

@@ -9,10 +9,9 @@ public class HUDTests : GameTest {
 
 	private static HUDController Hud { get { return HUDController.Instance; } }
 
-	/// <summary>A puzzle scene holding only the area's base controller, which reports itself active as a puzzle's Start does.</summary>
+	/// <summary>Allergic Cliffs, loaded as the start builds it.</summary>
 	private static ModuleControllerBase StartPuzzle(PuzzleMode mode = PuzzleMode.JOURNEY) {
-		Host.Areas[Module.AllergicCliffs] = root => MainController.Instance.ActiveModule = Wire.Add<ModuleControllerBase>(root, "Puzzle");
-		return StartArea<ModuleControllerBase>(Module.AllergicCliffs, 0, mode);
+		return StartArea<AllergicCliffsController>(Module.AllergicCliffs, 0, mode);
 	}
 
 	/// <summary>Clicks the named button (help, map, skip) of the HUD's shown button group.</summary>

@@ -5,24 +5,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Stands in for a puzzle's own controller (other issues): the area is loaded and active.</summary>
-public class StandInPuzzle : ModuleControllerBase {
-	private void Start() { CheckForMainScene(); }
-}
-
 /// <summary>Tests of a party travelling along the paths: helpers shared with the camps' tests.</summary>
 public abstract class PathTest : GameTest {
 
 	protected static DataManager Dm { get { return DataManager.Instance; } }
 	protected static UserData User { get { return DataManager.Instance.CurrentUserData; } }
 	protected static string CurrentScene { get { return Engine.LoadedScenes.Last(); } }
-
-	/// <summary>Every puzzle's scene holds a stand-in puzzle controller.</summary>
-	protected static void StandInPuzzles() {
-		foreach(Module m in Resources.Load<MapPaths>("Main/MapPaths").paths.SelectMany(p => p.puzzles)) {
-			Host.Areas[m] = root => Wire.Add<StandInPuzzle>(root, "Puzzle");
-		}
-	}
 
 	/// <summary>Quits, starts the program again and picks the saved game, as a player does.</summary>
 	protected static void ContinueGame(string name) {
@@ -47,8 +35,7 @@ public class JourneyTests : PathTest {
 
 	[Fact]
 	public void APartyCrossesThePathPuzzleByPuzzleOverTheMapIntoTheCampAndKeepsItsPlaceOverARestart() {
-		StandInPuzzles();
-		StartArea<StandInPuzzle>(Module.AllergicCliffs);
+		StartArea<AllergicCliffsController>(Module.AllergicCliffs);
 		Dm.SetSFX(false);
 
 		MainController.Instance.OnSkipButton();
@@ -56,17 +43,17 @@ public class JourneyTests : PathTest {
 		Assert.Equal(new[] { "AllergicCliffs", "StoneColdCaves" }, ShownLocations(map));
 		Engine.Run(0.2f);
 		map.OnClick();
-		WaitForScene<StandInPuzzle>("StoneColdCaves");
+		WaitForScene<StoneColdCavesController>("StoneColdCaves");
 
 		List<int> lost = User.currentParty.IDs.Take(3).ToList();
 		Dm.PuzzleDone(lost);
 		WaitForScene<MapInterstitialController>("MapInterstitial");
-		WaitForScene<StandInPuzzle>("PizzaPass");
+		WaitForScene<PizzaPassController>("PizzaPass");
 		Assert.Equal(13, User.currentParty.CountParty());
 		Assert.Equal(lost, User.creatorParty.IDs);
 
 		ContinueGame("Tester");
-		WaitForScene<StandInPuzzle>("PizzaPass");
+		WaitForScene<PizzaPassController>("PizzaPass");
 		MainController.Instance.OnSkipButton();
 		WaitForScene<MapInterstitialController>("MapInterstitial");
 		WaitForScene<RestStopController>("ShelterRock");
@@ -80,8 +67,7 @@ public class JourneyTests : PathTest {
 	[InlineData(Module.Ferryboat, Module.ShelterRock)]
 	[InlineData(Module.LionsLair, Module.ShadeTree)]
 	public void LostZoombinisGoBackToTheCampTheirPathSetOffFrom(Module puzzle, Module camp) {
-		StandInPuzzles();
-		StartArea<StandInPuzzle>(puzzle);
+		StartArea<ModuleControllerBase>(puzzle);
 		List<int> lost = User.currentParty.IDs.Skip(5).Take(4).ToList();
 
 		Dm.PuzzleDone(lost);
@@ -94,8 +80,7 @@ public class JourneyTests : PathTest {
 
 	[Fact]
 	public void AfterThePathsLastPuzzleTheRoadLeadsToItsEndWhenTheNarrationEnds() {
-		StandInPuzzles();
-		StartArea<StandInPuzzle>(Module.BubblewonderAbyss);
+		StartArea<ModuleControllerBase>(Module.BubblewonderAbyss);
 
 		MainController.Instance.OnSkipButton();
 
@@ -109,8 +94,7 @@ public class JourneyTests : PathTest {
 
 	[Fact]
 	public void InPracticeAFinishedPuzzleReturnsToTheMap() {
-		StandInPuzzles();
-		StartArea<StandInPuzzle>(Module.Toads, 1, PuzzleMode.PRACTICE);
+		StartArea<ModuleControllerBase>(Module.Toads, 1, PuzzleMode.PRACTICE);
 
 		Dm.PuzzleDone();
 

@@ -9,8 +9,7 @@ public class RestCampTests : PathTest {
 
 	/// <summary>Starts with a party of partySize at the last puzzle of the path to the camp and sends it on there.</summary>
 	private static RestStopController ArriveAtCamp(Module lastPuzzle, string camp, int partySize = 16) {
-		StandInPuzzles();
-		StartArea<StandInPuzzle>(lastPuzzle, partySize: partySize);
+		StartArea<ModuleControllerBase>(lastPuzzle, partySize: partySize);
 		MainController.Instance.OnSkipButton();
 		RestStopController rs = WaitForScene<RestStopController>(camp);
 		Engine.Run(5f);
@@ -38,8 +37,7 @@ public class RestCampTests : PathTest {
 
 	[Fact]
 	public void ArrivalsJoinTheWaitingOnesAndAPartyChosenFromTheCubbiesLeavesByAPath() {
-		StandInPuzzles();
-		StartArea<StandInPuzzle>(Module.PizzaPass);
+		StartArea<ModuleControllerBase>(Module.PizzaPass);
 		List<int> waiting = Dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(3));
 		User.creatorParty = new TravelParty();
 		Dm.UpdateTravelPartyFromCamp(Module.ShelterRock, waiting);
@@ -66,7 +64,7 @@ public class RestCampTests : PathTest {
 		Assert.True(upper.interactable);
 		upper.onClick.Invoke();
 		WaitForScene<MapInterstitialController>("MapInterstitial");
-		WaitForScene<StandInPuzzle>("Ferryboat");
+		WaitForScene<ModuleControllerBase>("Ferryboat");
 		Assert.Contains(waiting[0], User.currentParty.IDs);
 		Assert.Equal(0, User.shelterRockParty.CountParty());
 		AssertNoErrors();
@@ -96,7 +94,7 @@ public class RestCampTests : PathTest {
 
 		Field<Button>(rs, arrow).onClick.Invoke();
 
-		WaitForScene<StandInPuzzle>(firstPuzzle);
+		WaitForScene<ModuleControllerBase>(firstPuzzle);
 		Assert.Equal(party, User.currentParty.IDs);
 		AssertNoErrors();
 	}

@@ -15,9 +15,6 @@ namespace Player {
 	/// </summary>
 	public static class Host {
 
-		/// <summary>Builders of the areas' scenes, by module; a test adds the one it plays.</summary>
-		public static readonly Dictionary<Module, Action<GameObject>> Areas = new Dictionary<Module, Action<GameObject>>();
-
 		/// <summary>The test account that Start logs in with.</summary>
 		public const string User = "tester", Password = "secret";
 

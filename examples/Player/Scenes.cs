@@ -34,7 +34,7 @@ namespace Player {
 
 		private static void BuildArea(Module module, string scene) {
 			Action<GameObject> build;
-			if(Host.Areas.TryGetValue(module, out build) || Areas.Builders.TryGetValue(module, out build)) {
+			if(Areas.Builders.TryGetValue(module, out build)) {
 				build(new GameObject(scene));
 			} else {
 				Debug.Log("Scene '" + scene + "' has no builder in this host; nothing is loaded.");
