@@ -75,6 +75,8 @@ public class ZoombiniIsleTests : GameTest {
 		Assert.Equal(16, Waiting(isle).GetDataForAll().Select(Zoombini.EncodeAppearance).Distinct().Count());
 
 		Assert.Equal(new[] { "CliffScene", "AllergicCliffs" }, SendOff());
+		AllergicCliffsController cliffs = Host.WaitForArea<AllergicCliffsController>();
+		Host.RunUntil(() => Field<DestinationGroup>(cliffs, "_introDestinationGroup").CountFilledSlots() == 16, 30f, "the party at the cliffs");
 		UserData user = DataManager.Instance.CurrentUserData;
 		Assert.Equal(16, user.currentParty.CountParty());
 		Assert.Equal(0, user.currentPath);
