@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Player;
 using UnityEngine;
@@ -15,7 +16,7 @@ public class MapTests : GameTest {
 		Host.WaitForArea<MapController>();
 
 		Click(Location(Module.Toads));
-		Click(Child("MapController", "Level 2"));
+		Click(Child("MapController", "levelPanel/Level 2"));
 		Host.RunUntil(() => Engine.LoadedScenes.Last() == "Toads" && !MainController.Instance.ModuleIsLoading);
 
 		Assert.Equal(PuzzleMode.PRACTICE, DataManager.Instance.CurrentPuzzleMode);
@@ -39,8 +40,8 @@ public class MapTests : GameTest {
 		Assert.False(Child("MapController", "levelPanel").activeSelf);
 		Click(Location(Module.Toads));
 		Assert.True(Child("MapController", "levelPanel").activeSelf);
-		Assert.Equal("LILYPAD POND", Child("MapController", "levelTitle").GetComponent<Text>().text);
-		Assert.Equal("LEVEL 3", Child("MapController", "Level 2").GetComponentInChildren<Text>().text);
+		Assert.Equal("LILYPAD POND", Child("MapController", "levelPanel/levelTitle").GetComponent<Text>().text);
+		Assert.Equal("LEVEL 3", Child("MapController", "levelPanel/Level 2").GetComponentInChildren<Text>().text);
 	}
 
 	[Fact]
@@ -64,8 +65,9 @@ public class MapTests : GameTest {
 		Assert.Equal(MapLocationDisplayMode.ACTIVE, Mode(Module.ShadeTree));
 		Assert.Equal(MapLocationDisplayMode.ACTIVE, Mode(Module.Ferryboat));
 
-		// a puzzle does not lead anywhere on the journey; a camp reached does
+		// a puzzle does not lead anywhere on the journey, nor a hidden level button; a camp reached does
 		Click(Location(Module.Ferryboat));
+		Click(Child("MapController", "levelPanel/Level 0"));
 		Assert.False(MainController.Instance.ModuleIsLoading);
 		Click(Location(Module.ShelterRock));
 		Host.RunUntil(() => Engine.LoadedScenes.Last() == "ShelterRock", what: "Shelter Rock");
@@ -103,9 +105,10 @@ public class MapTests : GameTest {
 	public void SpanishChangesEveryStringAndForcesCaptionsAndEnglishFreesThemAfterARestart() {
 		OpenJourneyMap();
 		Click(Child("MapController", "Options 0"));
-		OptionsController options = UnityEngine.Object.FindObjectOfType<OptionsController>();
-		options.OnLanguageToggle(new BaseEventData(EventSystem.current) { selectedObject = Options("_spanishToggle") });
+		Click(Options("_spanishToggle"));
 
+		Assert.Equal("SPANISH", LoggedEvents(ZMBLogEventType.CHANGE_LANGUAGE).Single().eventData["currentLanguage"]);
+		Assert.False(Toggle(Options("_englishToggle")).isOn);
 		Assert.Equal("OPCIONES", Child("Panel - Options", "titleText").GetComponent<Text>().text);
 		Assert.Equal("Efectos de sonido", Options("_sfxToggle").GetComponentInChildren<Text>().text);
 		Assert.Equal("Isla Zoombini", Location(Module.ZoombiniIsle).GetComponentInChildren<Text>().text);
@@ -113,12 +116,18 @@ public class MapTests : GameTest {
 		Assert.False(Toggle(Options("_captionsToggle")).interactable);
 
 		Restart("Tester");
+		Host.WaitForArea<CreatorController>();
+		HUDController.Instance.OnHelp();
+		HelpBoxController help = Field<HelpBoxController>(HUDController.Instance, "_helpBox");
+		Assert.Equal("Isla Zoombini", Field<Text>(help, "_headerText").text);
+		Click(Field<List<Button>>(help, "_buttons")[0].gameObject);
 		OpenMapFromTheHUD();
 		Assert.Equal("Isla Zoombini", Location(Module.ZoombiniIsle).GetComponentInChildren<Text>().text);
 		Click(Child("MapController", "Options 0"));
 		Assert.True(Toggle(Options("_spanishToggle")).isOn);
-		options = UnityEngine.Object.FindObjectOfType<OptionsController>();
-		options.OnLanguageToggle(new BaseEventData(EventSystem.current) { selectedObject = Options("_englishToggle") });
+		Click(Options("_englishToggle"));
+		Assert.Equal("ENGLISH", LoggedEvents(ZMBLogEventType.CHANGE_LANGUAGE).Single().eventData["currentLanguage"]);
+		Assert.False(Toggle(Options("_spanishToggle")).isOn);
 		Assert.Equal("Zoombini Isle", Location(Module.ZoombiniIsle).GetComponentInChildren<Text>().text);
 		Assert.False(Toggle(Options("_captionsToggle")).isOn);
 		Assert.True(Toggle(Options("_captionsToggle")).interactable);
@@ -191,7 +200,7 @@ public class MapTests : GameTest {
 		return Enum.GetValues<MapLocationDisplayMode>().Single(mode => Location(m).transform.Find(mode.ToString()).gameObject.activeSelf);
 	}
 
-	private static void Click(GameObject button) { button.GetComponent<Button>().onClick.Invoke(); Engine.Step(); }
+	private static void Click(GameObject control) { control.GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current)); Engine.Step(); }
 
 	private static Toggle Toggle(GameObject go) { return go.GetComponent<Toggle>(); }
 }

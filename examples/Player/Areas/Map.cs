@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Player {
@@ -10,7 +11,8 @@ namespace Player {
 
 		/// <summary>
 		/// The map: a location for every camp and puzzle on the paths (one view per display mode, the
-		/// flashing one with a fader), the level choice, the log view and the options panel.
+		/// flashing one with a fader), the level choice (a panel with its title and buttons), the log
+		/// view and the options panel.
 		/// </summary>
 		[Area(Module.Map)]
 		private static void Map(GameObject root) {
@@ -25,18 +27,33 @@ namespace Player {
 					loc.transform.Find("FLASHING").gameObject.AddComponent<SpriteFader>();
 					Wire.Component<Button>(loc.gameObject).onClick.AddListener(() => m.OnLocationSelected(loc));
 				})).ToList());
-				Wire.Set(m, "_levelButtons", Labelled<Button>(m.gameObject, "Level", 4, (b, i) => b.onClick.AddListener(() => m.OnLevelSelected(i))));
+				GameObject levelPanel = Wire.Add<Image>(m.gameObject, "levelPanel").gameObject;
+				Wire.Set(m, "_levelPanel", levelPanel);
+				Wire.Set(m, "_levelTitle", Wire.Add<Text>(levelPanel, "levelTitle"));
+				Wire.Set(m, "_levelButtons", Labelled<Button>(levelPanel, "Level", 4, (b, i) => b.onClick.AddListener(() => m.OnLevelSelected(i))));
 				Labelled<Button>(m.gameObject, "Options", 1, (b, i) => b.onClick.AddListener(m.OnOptionsButton));
 			});
 		}
 
+		/// <summary>
+		/// The options panel. The language toggles share a ToggleGroup, and a click on one (not a
+		/// change the code makes) selects it and calls OnLanguageToggle with the selected object, as
+		/// their event triggers do.
+		/// </summary>
 		private static OptionsController Options(GameObject root) {
 			return Wire.Add<OptionsController>(root, "Panel - Options", o => {
+				ToggleGroup language = o.gameObject.AddComponent<ToggleGroup>();
 				var toggles = new Dictionary<string, Action<bool>> {
 					{ "_sfxToggle", o.OnSFXToggle }, { "_musicToggle", o.OnMusicToggle }, { "_englishToggle", null },
 					{ "_spanishToggle", null }, { "_captionsToggle", o.OnCaptionsToggle }, { "_debugToggle", o.OnDebugToggle } };
 				foreach(var t in toggles) {
-					Toggle toggle = Labelled<Toggle>(o.gameObject, t.Key, 1)[0];
+					Toggle toggle = t.Value != null ? Labelled<Toggle>(o.gameObject, t.Key, 1)[0] : Labelled<ToggleExtended>(o.gameObject, t.Key, 1, (l, i) => {
+						l.group = language;
+						l.onClicked.AddListener(_ => {
+							EventSystem.current.SetSelectedGameObject(l.gameObject);
+							o.OnLanguageToggle(new BaseEventData(EventSystem.current) { selectedObject = EventSystem.current.currentSelectedGameObject });
+						});
+					})[0];
 					if(t.Value != null) toggle.onValueChanged.AddListener(t.Value.Invoke);
 					Wire.Set(o, t.Key, toggle);
 				}
