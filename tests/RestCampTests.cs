@@ -52,14 +52,19 @@ public class RestCampTests : PathTest {
 		Assert.Equal(waiting, User.shelterRockCubbies.GetAllZoombiniIds());
 		ZoombiniController stays = (ZoombiniController)ground.GetControllerAtIndex(0);
 		Drag(stays, Cubby(camp, 5, 0));
+		ZoombiniController beside = (ZoombiniController)ground.GetControllerAtIndex(1);
+		Drag(beside, Cubby(camp, 0, 1));
+		Assert.Same(beside, ground.GetControllerAtIndex(1));
 		Drag(Shown(waiting[0]), ground.SlotAtIndex(0).marker.GetComponent<GroundSpotMarker>());
 		CubbyController cubbies = Field<CubbyController>(camp, "_cubbyController");
 		Field<Button>(cubbies, "_columnRight").onClick.Invoke();
 		Engine.Run(0.5f);
+		Assert.Equal(Cubby(camp, 4, 0).transform.position.x, stays.transform.position.x);
 
 		ContinueGame("Tester");
 		camp = WaitForScene<RestStopController>("ShelterRock");
 		Assert.Equal(0, User.shelterRockState.scrollPosition);
+		Assert.Equal(16, User.shelterRockParty.CountParty());
 		Assert.Equal(new[] { waiting[1], waiting[2], stays.Data.id }, User.shelterRockCubbies.GetAllZoombiniIds());
 		Assert.Contains(waiting[0], User.shelterRockParty.IDs);
 		Button upper = Field<Button>(camp, "_upperPath");

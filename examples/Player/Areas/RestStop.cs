@@ -19,8 +19,9 @@ namespace Player {
 		}
 
 		/// <summary>
-		/// A camp: sixteen ground spots and a wall of 5 rows by 7 cubbies (each spot a drop target),
-		/// the scroll buttons and gears, the path arrows with a row of spots on each exit, and an easter egg of each kind (the
+		/// A camp: sixteen ground spots and a wall of 5 rows by 7 cubbies (each spot a drop target; the
+		/// buffer columns 0 and 6 lie beyond the screen's edges, out of view and of a drag's reach), the
+		/// scroll buttons and gears, the path arrows with a row of spots on each exit, and an easter egg of each kind (the
 		/// animated one is the cloud that darkens the sky).
 		/// </summary>
 		private static void RestStop(GameObject root, Module camp, int upperPathId, int lowerPathId) {
@@ -39,7 +40,7 @@ namespace Player {
 						for(int c = 0; c < 7; c++) {
 							GameObject spot = new GameObject("Cubby " + c);
 							spot.transform.SetParent(row.transform, false);
-							spot.transform.localPosition = new Vector3(c * 100f - 300f, 300f - ri * 80f, 0f);
+							spot.transform.localPosition = new Vector3(c % 6 == 0 ? (c - 3) * 400f : c * 100f - 300f, 300f - ri * 80f, 0f);
 							CubbySpotMarker marker = DropSpot(spot).AddComponent<CubbySpotMarker>();
 							marker.col = c;
 							marker.row = ri;
