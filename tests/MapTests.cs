@@ -10,7 +10,7 @@ using Xunit;
 public class MapTests : GameTest {
 
 	[Fact]
-	public void PracticeFromTheStartOpensTheMapAndStartsTheChosenPuzzleAtTheChosenLevel() {
+	public void PracticeFromTheStartOpensTheMapAndStartsEachPuzzleAtTheChosenLevel() {
 		StartToZoombiniIsle();
 		UnityEngine.Object.FindObjectOfType<NewGamePanel>().OnPracticeButton();
 		Host.WaitForArea<MapController>();
@@ -21,6 +21,16 @@ public class MapTests : GameTest {
 
 		Assert.Equal(PuzzleMode.PRACTICE, DataManager.Instance.CurrentPuzzleMode);
 		Assert.Equal(2, DataManager.Instance.CurrentPuzzleLevel);
+
+		// Every puzzle opens from the map with its own controller, and the HUD's map button leads back.
+		foreach(Module puzzle in DataManager.Instance.mapPaths.paths.SelectMany(p => p.puzzles)) {
+			HUDController.Instance.OnMap();
+			Host.WaitForArea<MapController>();
+			Click(Location(puzzle));
+			Click(Child("MapController", "levelPanel/Level 0"));
+			Host.RunUntil(() => Engine.LoadedScenes.Last() == puzzle.ToString(), 30f, puzzle.ToString());
+			Assert.Equal(puzzle + "Controller", Host.WaitForArea<ModuleControllerBase>().GetType().Name);
+		}
 		AssertNoErrors();
 	}
 
