@@ -4,10 +4,11 @@ using UnityEngine;
 
 /// <summary>
 /// Acts out a cave troll: its intro and outro animations (picked at random from the clip labels
-/// given), and turning a Zoombini back. Once armed (EnableTriggerRegions(true) with the Zoombini
-/// and the path's reject animation), the troll waits until the walking Zoombini steps into one of
-/// its trigger regions: it stops the Zoombini, logs its ResponseEvent, plays the reject animation
-/// and then sends the Zoombini to where that animation throws it.
+/// given), and answering a Zoombini. Given the walking Zoombini, the troll waits until it steps
+/// into one of its trigger regions and logs its ResponseEvent there, once: an accept lets the
+/// Zoombini walk on; a rejection (armed with EnableTriggerRegions(true) and the path's reject
+/// animation) stops it, plays the reject animation and then sends the Zoombini to where that
+/// animation throws it.
 /// </summary>
 public class CaveTrollAnimationController : SortedEntityAnimationController
 {
@@ -31,7 +32,7 @@ public class CaveTrollAnimationController : SortedEntityAnimationController
 	/// <summary>The log event of the troll's answer to the Zoombini it was last given.</summary>
 	public ZMBLogData ResponseEvent { get; set; }
 	public string PathAnimationName { get; set; }
-	/// <summary>The Zoombini to turn back once it reaches a trigger region.</summary>
+	/// <summary>The Zoombini to answer once it reaches a trigger region.</summary>
 	public ZoombiniController Zoombini { get; set; }
 
 	protected override void Update()
@@ -41,9 +42,13 @@ public class CaveTrollAnimationController : SortedEntityAnimationController
 		{
 			ZoombiniController zc = Zoombini;
 			Zoombini = null;
+			MainController.Instance.DataArcadeLog(ResponseEvent);
+			if(ResponseEvent.eventType == ZMBLogEventType.OBJECT_MOVE_ACCEPTED)
+			{
+				return;
+			}
 			EnableTriggerRegions(false);
 			zc.StopTweening();
-			MainController.Instance.DataArcadeLog(ResponseEvent);
 			Action<ZoombiniController> move;
 			if(!REJECT_MOVES.TryGetValue(PathAnimationName, out move))
 			{
@@ -57,7 +62,7 @@ public class CaveTrollAnimationController : SortedEntityAnimationController
 	{
 		foreach(Collider2D region in _triggerRegions)
 		{
-			if(region.enabled && region.OverlapPoint(position))
+			if(region.OverlapPoint(position))
 				return true;
 		}
 		return false;

@@ -516,12 +516,14 @@ public class StoneColdCavesController : ModuleControllerBase
                                                         };
                         cdt._destinationGroup.AddToNextAvailable(zc);
                         cdt._destinationGroup.OneZoombiniMoveIntoPosition(zc, tweenDuration:-1f);
-                        // On full acceptance neither troll's trigger regions are armed; each keeps
-                        // only the accept event to log.
+                        // On full acceptance neither troll's trigger regions are armed; each logs
+                        // its accept event as the Zoombini goes past it.
                         playTroll.EnableTriggerRegions(false);
                         playTroll.ResponseEvent = GetTrollLogEvent(trollData, zc, prevLocation, true);
+                        playTroll.Zoombini = zc;
                         secondTroll.EnableTriggerRegions(false);
                         secondTroll.ResponseEvent = GetTrollLogEvent(secondTrollData, zc, prevLocation, true);
+                        secondTroll.Zoombini = zc;
                         return;
                     }
                     else
@@ -530,6 +532,7 @@ public class StoneColdCavesController : ModuleControllerBase
                         // with its reject path and the Zoombini to turn back.
                         playTroll.EnableTriggerRegions(false);
                         playTroll.ResponseEvent = GetTrollLogEvent(trollData, zc, prevLocation, true);
+                        playTroll.Zoombini = zc;
                         secondTroll.EnableTriggerRegions(true);
                         secondTroll.ResponseEvent = GetTrollLogEvent(secondTrollData, zc, prevLocation, false);
                         secondTroll.PathAnimationName = cdt._secondRejectPath;

@@ -57,12 +57,17 @@ public class StoneColdCavesTests : GameTest {
 	public void TheWholePartyTakesThePathsTheTrollsLetThroughAndGoesOnAlongThePath() {
 		StoneColdCavesController c = Start(0);
 		List<int> party = DataManager.Instance.CurrentUserData.currentParty.IDs.ToList();
+		List<ZoombiniController> zoombinis = Waiting(c);
 
-		foreach(ZoombiniController zc in Waiting(c)) {
+		foreach(ZoombiniController zc in zoombinis) {
 			Send(c, zc, Paths.First(p => Takes(c, p, zc)));
 		}
 		Assert.Equal(16, Field<int>(c, "_zoombinisPassed"));
 		Assert.Equal(0, Field<int>(c, "_attempts"));
+		// Each Zoombini logs one accept from each troll it passes: the left or right one, then the upper or lower.
+		List<ZMBLogData> accepted = Logged(ZMBLogEventType.OBJECT_MOVE_ACCEPTED);
+		Assert.Equal(zoombinis.SelectMany(zc => Enumerable.Repeat(zc.Data.ToDataArcadeString(), 2)), accepted.Select(d => d.eventData["objectID"].ToString()));
+		Assert.All(accepted.Select((d, i) => d.eventData["objectID2"] + " " + i % 2), s => Assert.Matches("^TROLL([14] 0|[23] 1)$", s));
 		LeaveByArrow();
 
 		Assert.Equal(party, DataManager.Instance.CurrentUserData.currentParty.IDs.ToList());
@@ -106,6 +111,10 @@ public class StoneColdCavesTests : GameTest {
 		List<ZMBLogData> rejected = Logged(ZMBLogEventType.OBJECT_MOVE_REJECTED);
 		Assert.Equal(2, rejected.Count);
 		Assert.Matches("^Mismatch_[A-Z]+_ONLY$", rejected[0].eventData["reason"].ToString());
+		// The second's first troll logged its accept as it went by, its second troll the rejection.
+		ZMBLogData accepted = Logged(ZMBLogEventType.OBJECT_MOVE_ACCEPTED).Single();
+		Assert.Equal(new[] { "TROLL" + (start.x < 0 ? 1 : 4), "TROLL" + (start.y > 0 ? 2 : 3) }, new[] { accepted, rejected[1] }.Select(d => d.eventData["objectID2"].ToString()));
+		Assert.All(new[] { accepted, rejected[1] }, d => Assert.Equal(second.Data.ToDataArcadeString(), d.eventData["objectID"].ToString()));
 		AssertNoErrors();
 	}
 
