@@ -3,6 +3,8 @@ using System.Linq;
 using Player;
 using UnityEngine;
 using Xunit;
+using Dir = BubblewonderAbyssDirection;
+using Tile = BubblewonderAbyssTileData;
 
 public class BubblewonderAbyssTests : GameTest {
 
@@ -118,7 +120,7 @@ public class BubblewonderAbyssTests : GameTest {
 	}
 
 	[Fact]
-	public void AStasisFieldHoldsABubbleUntilTheSwitcherHitsItsSwitch() {
+	public void AStasisFieldHoldsABubbleUntilTheSwitcherHitsItsSwitchAndThenAllGetThrough() {
 		BubblewonderAbyssController c = Start(1);
 		AttributeInfo key = Field<AttributeInfo>(c, "_key");
 		AttributeInfo switcher = Field<AttributeInfo>(c, "_switcher");
@@ -135,7 +137,60 @@ public class BubblewonderAbyssTests : GameTest {
 
 		Assert.Equal("98", Logged(ZMBLogEventType.HIT_TARGET_GRID).Single().eventData["location"]);
 		Assert.Equal("140", Logged(ZMBLogEventType.RELEASE_BUBBLE_FROM_SPARKLE_GRID).Single().eventData["location"]);
+		// The switch has also turned the vulnerable arrow from the abyss to the exit: pad B takes all the others.
+		foreach(ZoombiniController zc in c.Zoombinis.Where(z => c._introGroup.Contains(z)).ToList()) {
+			Launch(c, zc, PadB);
+		}
+		Assert.Equal(16, Succeeded(c).Count);
 		AssertClean();
+	}
+
+	private static readonly string[] Roles = { "key", "alt1", "alt2", "switcher", "helpful", "vulnerable", "hero", "trigger", "releaser", "pivot", "nl", "na1", "na2", "distractor1", "distractor2" };
+
+	private static string Role(Tile t) {
+		return Roles.FirstOrDefault(r => (bool)typeof(Tile).GetField("_" + r).GetValue(t));
+	}
+
+	/// <summary>
+	/// Whether a bubble going on from (x, y) in direction d comes to the exit, for a Zoombini with the
+	/// roles' traits that has: an arrow of a trait it has (or of none) turns it, a changing arrow either
+	/// way the player lets it point, one the switch changes as the switch was hit or not; a stasis
+	/// field holds it unless the switch was hit.
+	/// </summary>
+	private static bool ReachesExit(BubblewonderAbyssGridData grid, int x, int y, Dir d, System.Func<string, bool> has, bool hit, int steps = 0) {
+		Vector2 v = BubblewonderAbyssGrid.GetDirection(d);
+		Tile t = null;
+		while(t == null) {
+			x += (int)v.x;
+			y += (int)v.y;
+			if(x < 0 || y < 0 || x > 12 || y > 12 || steps++ > 99) return false;
+			t = grid._tiles.FirstOrDefault(u => u._x == x && u._y == y && u._tileType != Tile.TileTypes.Start);
+		}
+		if(t._tileType == Tile.TileTypes.Exit) return t._puzzleExitType == Tile.PuzzleExitTypes.Exit;
+		if(t._tileType == Tile.TileTypes.Abyss || t._tileType == Tile.TileTypes.Stasis && !hit) return false;
+		if(t._tileType == Tile.TileTypes.Directional && (Role(t) == null || has(Role(t)))) {
+			List<Dir> dirs = new[] { (t._up, Dir.Up), (t._right, Dir.Right), (t._down, Dir.Down), (t._left, Dir.Left) }.Where(p => p.Item1).Select(p => p.Item2).ToList();
+			if(grid._tiles.Any(s => s._tileType == Tile.TileTypes.Switch && new[] { (s._switchX1, s._switchY1), (s._switchX2, s._switchY2), (s._switchX3, s._switchY3) }.Contains((x, y)))) {
+				dirs = new List<Dir> { dirs[(dirs.IndexOf(t._activeDirection) + (hit ? 1 : 0)) % dirs.Count] };
+			}
+			return dirs.Any(n => ReachesExit(grid, x, y, n, has, hit, steps));
+		}
+		return ReachesExit(grid, x, y, d, has, hit, steps);
+	}
+
+	[Fact]
+	public void InEachGridEveryZoombiniReachesTheExitBySomeChoiceOfPadAndSwitch() {
+		foreach(string set in System.IO.Directory.GetDirectories(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources/BubbleWonderAbyss/Levels")).Select(System.IO.Path.GetFileName)) {
+			foreach(BubblewonderAbyssGridData grid in Resources.LoadAll<BubblewonderAbyssGridData>("BubbleWonderAbyss/Levels/" + set)) {
+				List<string> roles = grid._tiles.Select(Role).Where(r => r != null).Distinct().ToList();
+				// Every mix of the roles' traits, launched from each pad with the switch hit or not.
+				for(int held = 0; held < 1 << roles.Count; held++) {
+					string zoombini = string.Join(",", roles.Where((r, i) => (held >> i & 1) == 1));
+					Assert.True(grid._tiles.Where(p => p._tileType == Tile.TileTypes.Start).Any(p => new[] { false, true }.Any(hit =>
+						ReachesExit(grid, p._x + (p._right ? 1 : 0), p._y - (p._right ? 0 : 1), p._right ? Dir.Right : Dir.Up, zoombini.Split(',').Contains, hit))), set + ": " + zoombini);
+				}
+			}
+		}
 	}
 
 	[Theory]
