@@ -214,6 +214,7 @@ public class CreatorController : ModuleControllerBase
 	private void OnNewUserCreated()
 	{
 		HUDController.Instance.HideUserManagement();
+		LogSessionStart();
 		DelayedStart();
 	}
 
@@ -221,12 +222,14 @@ public class CreatorController : ModuleControllerBase
 	{
 		HUDController.Instance.HideUserManagement();
 		_dm.CurrentPuzzleMode = PuzzleMode.PRACTICE;
+		LogSessionStart();
 		MainController.Instance.LoadModule(Module.Map);
 	}
 
 	private void OnUserSelected()
 	{
 		HUDController.Instance.HideUserManagement();
+		LogSessionStart();
 		Module module = _dm.GetStartupModuleForCurrentUser();
 		
 		if (module == Module.ZoombiniIsle)

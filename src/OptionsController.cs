@@ -144,6 +144,7 @@ public class OptionsController : MonoBehaviour {
 	void OnNewUserCreated() {
 		HUDController.Instance.HideUserManagement();
 		CleanUpUserManagement();
+		LogGameSessionStart();
 
 		// log out the current user (since current student data is saved to disk) and re-create the
 		// app to start a new user's journey.
@@ -157,6 +158,7 @@ public class OptionsController : MonoBehaviour {
 
 		// lose the data saved for the student log in
 		_dm.CurrentPuzzleMode = PuzzleMode.PRACTICE;
+		LogGameSessionStart();
 		MainController.Instance.LoadModule(Module.Map);
 
 	}
@@ -167,6 +169,7 @@ public class OptionsController : MonoBehaviour {
 		// process automatically loads the new data into the data manager.
 		HUDController.Instance.HideUserManagement();
 		CleanUpUserManagement();
+		LogGameSessionStart();
 
 		Module startupModule = _dm.GetStartupModuleForCurrentUser();
 		MainController.Instance.LoadModule(startupModule);

@@ -40,6 +40,7 @@ public class DataArcadeTests : GameTest {
 
 		CreatePlayer("Tester");
 		Settle();
+		Assert.Equal("Tester", LoggedEvents(ZMBLogEventType.GAME_SESSION_START).Single().eventData["gameName"]);
 		ToggleCaptions();
 
 		ZMBLogData start = LoggedEvents(ZMBLogEventType.PUZZLE_START).Last();
