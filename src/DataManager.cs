@@ -958,7 +958,11 @@ public class DataManager : MonoBehaviour
 
 	public void ClearDataArcadeUser()
 	{
-
+		if (_currentUserData != null)
+		{
+			SaveCurrentUserData();
+			_currentUserData = null;
+		}
 	}
 
 	/// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Player;
 using UnityEngine;
@@ -55,6 +56,16 @@ public class DataArcadeTests : GameTest {
 		Assert.Equal(ZMBLogEventType.GAME_SESSION_END, Host.Logged.Last().eventType);
 		Assert.Empty(Host.Server.LoggedIn);
 		Assert.False(DASession.Instance.IsLoggedIn);
+
+		// Another account logs in to the player selection and plays a game of its own.
+		((Dictionary<string, string>)Wire.Get(Host.Server, "_accounts"))["other"] = "pass";
+		Host.LogIn("other", "pass");
+		Host.WaitForArea<CreatorController>();
+		Assert.Null(DataManager.Instance.CurrentUserData);
+		CreatePlayer("Other");
+		Settle();
+		Assert.Equal(new[] { "other" }, Host.Server.LoggedIn);
+		Assert.Equal("Other", LoggedEvents(ZMBLogEventType.GAME_SESSION_START).Last().eventData["gameName"]);
 		AssertNoErrors();
 	}
 
@@ -124,7 +135,7 @@ public class DataArcadeTests : GameTest {
 		Host.WaitForArea<CreatorController>();
 
 		Assert.False(ErrorPanelShown);
-		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(DataManager.Instance.CurrentUserData);
 		Assert.False(DASession.Instance.IsLoggedIn);
 		Assert.True(FormShown);
 		Assert.False(DataManager.Instance.allowAutoLogin);
