@@ -743,7 +743,7 @@ public class MainController : MonoBehaviour {
 		_dataArcadeErrorIsVisible = false;
 
 		ZMBLogData resumeData = new ZMBLogData(ZMBLogEventType.RECOVERED_FROM_ERROR_DIALOG);
-		// Sent at once, since the pause has just ended.
+		// Sent at once, since the pause has just ended; the events held since the error follow it.
 		DataArcadeLog(resumeData);
 
 	}
@@ -848,7 +848,7 @@ public class MainController : MonoBehaviour {
 		}
 
 		//do we have pause-events to flush?
-		if(data.eventType == ZMBLogEventType.RESUME_GAME && _pauseEventQueue != null) {
+		if((data.eventType == ZMBLogEventType.RESUME_GAME || data.eventType == ZMBLogEventType.RECOVERED_FROM_ERROR_DIALOG) && _pauseEventQueue != null) {
 			// _pauseStartTime is already -1, so these events are sent rather than queued again.
 			foreach(ZMBLogData d in _pauseEventQueue) {
 				DataArcadeLog(d);

@@ -115,11 +115,8 @@ public class DataArcadeTests : GameTest {
 
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Null(GameObject.Find("wait-retry"));
-		Assert.Equal(new[] { ZMBLogEventType.CAPTIONS_ON, ZMBLogEventType.RECOVERED_FROM_ERROR_DIALOG }, Host.Logged.Skip(before).Select(d => d.eventType));
-		// The event logged while the panel was up waits for the game's next resume, e.g. regaining focus.
-		Engine.SendApplicationMessage("OnApplicationFocus", true);
 		Settle();
-		Assert.Equal(ZMBLogEventType.CAPTIONS_OFF, Host.Logged.Last().eventType);
+		Assert.Equal(new[] { ZMBLogEventType.CAPTIONS_ON, ZMBLogEventType.RECOVERED_FROM_ERROR_DIALOG, ZMBLogEventType.CAPTIONS_OFF }, Host.Logged.Skip(before).Select(d => d.eventType));
 		AssertNoErrors();
 	}
 
