@@ -67,10 +67,10 @@ namespace Player {
 			Wire.Add<LogOutput>(canvas, "DebugLogCanvas");
 		}
 
-		/// <summary>The address of the Data Arcade API: the DATA_ARCADE_URL setting, else the stand-in server's default port here.
+		/// <summary>The address of the Data Arcade API: the DATA_ARCADE_URL setting, else the stand-in server's port here (DATA_ARCADE_PORT, or its default).
 		/// The game id and key are the DATA_ARCADE_GAME_ID and DATA_ARCADE_KEY settings, which the server reads too.</summary>
 		public static string DataArcadeUrl {
-			get { return Environment.GetEnvironmentVariable("DATA_ARCADE_URL") ?? "http://127.0.0.1:" + DataArcadeServer.DefaultPort + "/"; }
+			get { return Environment.GetEnvironmentVariable("DATA_ARCADE_URL") ?? "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("DATA_ARCADE_PORT") ?? DataArcadeServer.DefaultPort.ToString()) + "/"; }
 		}
 
 		/// <summary>The session, its widget (logout, error panel) and login form, and the monitor that starts them.</summary>
