@@ -155,4 +155,15 @@ public class DataArcadeTests : GameTest {
 		Assert.Equal(new[] { ZMBLogEventType.SELECT_HELP, ZMBLogEventType.RESUME_GAME, ZMBLogEventType.CAPTIONS_ON }, Host.Logged.Skip(before).Select(d => d.eventType));
 		AssertNoErrors();
 	}
+
+	[Fact]
+	public void LaunchesWhoseRequestsFailAtOnceThrowNothing() {
+		// The client refuses this address at once, as it sometimes does a closed port.
+		System.Environment.SetEnvironmentVariable("DATA_ARCADE_URL", "ftp://127.0.0.1/");
+		for(int i = 0; i < 3; i++) {
+			Host.Launch();
+			Engine.Run(4f);
+			AssertNoErrors();
+		}
+	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for the game engine's WWW and WWWForm: real HTTP requests made with HttpClient. A
-// coroutine that yields a WWW resumes once the response (or the error) has arrived; a later frame
-// that checks it waits for the answer, so a request made in one frame is answered by the next.
+// coroutine that yields a WWW resumes once the response (or the error) has arrived, never in the
+// frame the request was made; a later frame that checks it waits for the answer, so a request made
+// in one frame is answered by the next.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -25,7 +26,7 @@ namespace UnityEngine {
 		public string error { get; private set; }
 		public Dictionary<string, string> responseHeaders { get; private set; }
 		public bool isDone { get { return _request.IsCompleted; } }
-		public override bool keepWaiting { get { return Time.frameCount == _frame ? !isDone : !_request.Wait(_client.Timeout); } }
+		public override bool keepWaiting { get { return Time.frameCount == _frame || !_request.Wait(_client.Timeout); } }
 
 		public WWW(string url) : this(url, (WWWForm)null) { }
 		public WWW(string url, WWWForm form) {
