@@ -166,4 +166,13 @@ public class DataArcadeTests : GameTest {
 			AssertNoErrors();
 		}
 	}
+
+	[Fact]
+	public void TheStartsRunEndsWithTheQuitLoggingTheSessionEnd() {
+		StartToZoombiniIsle();
+		System.Environment.SetEnvironmentVariable("DATA_ARCADE_USER", Host.User);
+		System.Environment.SetEnvironmentVariable("DATA_ARCADE_PASSWORD", Host.Password);
+		Assert.Equal(0, Program.Main(new[] { "5" }));
+		Assert.Equal(ZMBLogEventType.GAME_SESSION_END, Host.Logged.Last().eventType);
+	}
 }

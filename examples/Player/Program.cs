@@ -8,6 +8,7 @@ namespace Player {
 	/// the scenes loaded and the movies played. Saves go to the folder that PERSISTENT_DATA_PATH
 	/// names. Optional argument: the seconds of play to run (default 20). When the Data Arcade
 	/// server answers, the login form shows; DATA_ARCADE_USER and DATA_ARCADE_PASSWORD log in there.
+	/// The run ends as a player closing the game does: the engine sends the quit, which saves and logs.
 	/// </summary>
 	public static class Program {
 
@@ -32,6 +33,9 @@ namespace Player {
 				Console.WriteLine("Zoombini Isle is showing" + (DataManager.Instance.CurrentUserData == null ? " the player selection; saved games:" : "."));
 				foreach(string name in DataManager.Instance.GetUserNames()) Console.WriteLine("  " + name);
 			}
+			// A few frames after the quit let the session send what it logged.
+			Application.Quit();
+			Engine.Run(1f);
 			return Engine.Errors.Count == 0 ? 0 : 1;
 		}
 	}
