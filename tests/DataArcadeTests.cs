@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Player;
 using UnityEngine;
@@ -40,6 +41,7 @@ public class DataArcadeTests : GameTest {
 
 		CreatePlayer("Tester");
 		Settle();
+		Assert.Equal("Tester", LoggedEvents(ZMBLogEventType.GAME_SESSION_START).Single().eventData["gameName"]);
 		ToggleCaptions();
 
 		ZMBLogData start = LoggedEvents(ZMBLogEventType.PUZZLE_START).Last();
@@ -54,6 +56,16 @@ public class DataArcadeTests : GameTest {
 		Assert.Equal(ZMBLogEventType.GAME_SESSION_END, Host.Logged.Last().eventType);
 		Assert.Empty(Host.Server.LoggedIn);
 		Assert.False(DASession.Instance.IsLoggedIn);
+
+		// Another account logs in to the player selection and plays a game of its own.
+		((Dictionary<string, string>)Wire.Get(Host.Server, "_accounts"))["other"] = "pass";
+		Host.LogIn("other", "pass");
+		Host.WaitForArea<CreatorController>();
+		Assert.Null(DataManager.Instance.CurrentUserData);
+		CreatePlayer("Other");
+		Settle();
+		Assert.Equal(new[] { "other" }, Host.Server.LoggedIn);
+		Assert.Equal("Other", LoggedEvents(ZMBLogEventType.GAME_SESSION_START).Last().eventData["gameName"]);
 		AssertNoErrors();
 	}
 
@@ -103,11 +115,8 @@ public class DataArcadeTests : GameTest {
 
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Null(GameObject.Find("wait-retry"));
-		Assert.Equal(new[] { ZMBLogEventType.CAPTIONS_ON, ZMBLogEventType.RECOVERED_FROM_ERROR_DIALOG }, Host.Logged.Skip(before).Select(d => d.eventType));
-		// The event logged while the panel was up waits for the game's next resume, e.g. regaining focus.
-		Engine.SendApplicationMessage("OnApplicationFocus", true);
 		Settle();
-		Assert.Equal(ZMBLogEventType.CAPTIONS_OFF, Host.Logged.Last().eventType);
+		Assert.Equal(new[] { ZMBLogEventType.CAPTIONS_ON, ZMBLogEventType.RECOVERED_FROM_ERROR_DIALOG, ZMBLogEventType.CAPTIONS_OFF }, Host.Logged.Skip(before).Select(d => d.eventType));
 		AssertNoErrors();
 	}
 
@@ -123,7 +132,7 @@ public class DataArcadeTests : GameTest {
 		Host.WaitForArea<CreatorController>();
 
 		Assert.False(ErrorPanelShown);
-		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(DataManager.Instance.CurrentUserData);
 		Assert.False(DASession.Instance.IsLoggedIn);
 		Assert.True(FormShown);
 		Assert.False(DataManager.Instance.allowAutoLogin);
@@ -145,5 +154,25 @@ public class DataArcadeTests : GameTest {
 		Settle();
 		Assert.Equal(new[] { ZMBLogEventType.SELECT_HELP, ZMBLogEventType.RESUME_GAME, ZMBLogEventType.CAPTIONS_ON }, Host.Logged.Skip(before).Select(d => d.eventType));
 		AssertNoErrors();
+	}
+
+	[Fact]
+	public void LaunchesWhoseRequestsFailAtOnceThrowNothing() {
+		// The client refuses this address at once, as it sometimes does a closed port.
+		System.Environment.SetEnvironmentVariable("DATA_ARCADE_URL", "ftp://127.0.0.1/");
+		for(int i = 0; i < 3; i++) {
+			Host.Launch();
+			Engine.Run(4f);
+			AssertNoErrors();
+		}
+	}
+
+	[Fact]
+	public void TheStartsRunEndsWithTheQuitLoggingTheSessionEnd() {
+		StartToZoombiniIsle();
+		System.Environment.SetEnvironmentVariable("DATA_ARCADE_USER", Host.User);
+		System.Environment.SetEnvironmentVariable("DATA_ARCADE_PASSWORD", Host.Password);
+		Assert.Equal(0, Program.Main(new[] { "5" }));
+		Assert.Equal(ZMBLogEventType.GAME_SESSION_END, Host.Logged.Last().eventType);
 	}
 }
