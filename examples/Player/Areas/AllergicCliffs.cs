@@ -24,8 +24,7 @@ namespace Player {
 				Wire.Set(c, "_lowerBridgeDropTarget", CliffsDropTarget(c, "Lower Drop Target", lower));
 				Wire.Set(c, "_upperBridgeAnimationController", CliffsBridge(c, "Upper Bridge", upper));
 				Wire.Set(c, "_lowerBridgeAnimationController", CliffsBridge(c, "Lower Bridge", lower));
-				GameObject bounds = new GameObject("Restrict Bounds");
-				bounds.transform.SetParent(c.transform, false);
+				GameObject bounds = Child(c, "Restrict Bounds");
 				bounds.AddComponent<BoxCollider2D>().size = new Vector2(3000f, 1000f);
 				Wire.Set(c, "_zoombiniRestrictBounds", bounds);
 			});
@@ -47,10 +46,7 @@ namespace Player {
 
 		private static BridgeAnimationController CliffsBridge(Component parent, string name, Vector3 at) {
 			return Wire.Add<BridgeAnimationController>(parent.gameObject, name, b => {
-				GameObject end = new GameObject("Cross End");
-				end.transform.SetParent(b.transform, false);
-				end.transform.position = at + new Vector3(300f, 0f, 0f);
-				Wire.Set(b, "_crossEnd", end.transform);
+				Wire.Set(b, "_crossEnd", Point(b, "Cross End", at.x + 300f, at.y).transform);
 			});
 		}
 	}

@@ -23,9 +23,7 @@ namespace Player {
 				c._introDragBox = BubblewonderAbyssDragBox(c, "Intro Drag Box");
 				c._upperLeftDragBox = BubblewonderAbyssDragBox(c, "Upper Left Drag Box");
 				c._lowerRightDragBox = BubblewonderAbyssDragBox(c, "Lower Right Drag Box");
-				c._zoombiniSpawnPoint = new GameObject("Spawn Point");
-				c._zoombiniSpawnPoint.transform.SetParent(c.transform, false);
-				c._zoombiniSpawnPoint.transform.position = new Vector3(-300f, -40f, 0f);
+				c._zoombiniSpawnPoint = Point(c, "Spawn Point", -300f, -40f);
 				c._bubblePrefab = BubblewonderAbyssPrefab<BubblewonderAbyssBubbleAnimationController>("Bubble");
 				c._grid = Wire.Add<BubblewonderAbyssGrid>(c.gameObject, "Grid", BubblewonderAbyssBoard);
 			});
@@ -56,8 +54,7 @@ namespace Player {
 		}
 
 		private static GameObject BubblewonderAbyssDragBox(Component parent, string name) {
-			GameObject box = new GameObject(name);
-			box.transform.SetParent(parent.transform, false);
+			GameObject box = Child(parent, name);
 			box.AddComponent<BoxCollider2D>().size = new Vector2(1000f, 1000f);
 			return box;
 		}

@@ -33,9 +33,7 @@ namespace Player {
 		}
 
 		private static GameObject FerryboatPoint(FerryboatController c, string field, float x, float y) {
-			GameObject point = new GameObject(field.TrimStart('_'));
-			point.transform.SetParent(c.transform, false);
-			point.transform.position = new Vector3(x, y, 0f);
+			GameObject point = Point(c, field.TrimStart('_'), x, y);
 			Wire.Set(c, field, point);
 			return point;
 		}

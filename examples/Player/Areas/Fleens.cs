@@ -14,8 +14,8 @@ namespace Player {
 		private static void Fleens(GameObject root) {
 			Wire.Add<CelebrationController>(root, "Celebration");
 			Wire.Add<FleensController>(root, "FleensController", c => {
-				Wire.Set(c, "_zoombiniSpawnPoint", FleensPoint(c, "Spawn", -1500f, -300f));
-				Wire.Set(c, "_fleenDropStart", FleensPoint(c, "Fleen Drop Start", -300f, -300f));
+				Wire.Set(c, "_zoombiniSpawnPoint", Point(c, "Spawn", -1500f, -300f));
+				Wire.Set(c, "_fleenDropStart", Point(c, "Fleen Drop Start", -300f, -300f));
 				Wire.Set(c, "_fleensPrefab", Engine.MakePrefab(() => Wire.Add<FleenController>(null, "Fleen", f => {
 					EntityAnimationController clip = Wire.Add<EntityAnimationController>(f.gameObject, "Animation");
 					clip.gameObject.AddComponent<Renderer>();
@@ -48,13 +48,6 @@ namespace Player {
 				Wire.Set(c, "_zmbExitGroupFromTree", Slots(c.gameObject, "Exit From Tree", 16, i => new Vector3(2000f + 40f * i, 200f, 0f)));
 				Wire.Set(c, "_zmbExitGroupFromIntro", Slots(c.gameObject, "Exit From Intro", 16, i => new Vector3(2000f + 40f * i, -300f, 0f)));
 			});
-		}
-
-		private static GameObject FleensPoint(Component parent, string name, float x, float y) {
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			go.transform.position = new Vector3(x, y, 0f);
-			return go;
 		}
 	}
 }

@@ -33,13 +33,9 @@ namespace Player {
 			return Wire.Add<DoorPlacementGrid>(parent.gameObject, name, p => {
 				p.scaleFactor = scale;
 				for(int r = 0; r < 5; r++) {
-					GameObject row = new GameObject("Row " + r);
-					row.transform.SetParent(p.transform, false);
+					GameObject row = Child(p, "Row " + r);
 					for(int col = 0; col < 5; col++) {
-						GameObject marker = new GameObject("Column " + col);
-						marker.transform.SetParent(row.transform, false);
-						marker.transform.position = new Vector3((-400f + 250f * col) * scale, (-250f + 150f * r) * scale, 0f);
-						new GameObject("Cube").transform.SetParent(marker.transform, false);
+						Child(Point(row.transform, "Column " + col, (-400f + 250f * col) * scale, (-250f + 150f * r) * scale).transform, "Cube");
 					}
 				}
 			});
@@ -75,20 +71,13 @@ namespace Player {
 					a.customZoombiniAnimationSync = new CustomZoombiniAnimationSync();
 					a.customZoombiniAnimationSync.SetAnimationController(a);
 				}));
-				GameObject doormat = new GameObject("Doormat");
-				doormat.transform.SetParent(d.transform, false);
+				GameObject doormat = Child(d, "Doormat");
 				doormat.transform.localPosition = new Vector3(0f, -60f, 0f);
 				Wire.Set(d, "_doormatMarker", doormat);
 				Wire.Set(d, "_destinationGroup", Group(d.gameObject, 16));
-				Wire.Set(d, "_interiors", new List<GameObject> { HotelDimensiaChild(d, "Interior 1"), HotelDimensiaChild(d, "Interior 2") });
-				Wire.Set(d, "_bars", new List<GameObject> { HotelDimensiaChild(d, "Bars 1"), HotelDimensiaChild(d, "Bars 2") });
+				Wire.Set(d, "_interiors", new List<GameObject> { Child(d, "Interior 1"), Child(d, "Interior 2") });
+				Wire.Set(d, "_bars", new List<GameObject> { Child(d, "Bars 1"), Child(d, "Bars 2") });
 			});
-		}
-
-		private static GameObject HotelDimensiaChild(Component parent, string name) {
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 	}
 }

@@ -32,9 +32,7 @@ namespace Player {
 				Wire.Set(c, "_hieroglyphRowTop", LionsLairGlyphs(root, "Top Hieroglyphs"));
 				Wire.Set(c, "_hieroglyphRowBottom", LionsLairGlyphs(root, "Bottom Hieroglyphs"));
 			});
-			GameObject abyss = new GameObject("TheAbyss");
-			abyss.transform.SetParent(root.transform, false);
-			abyss.transform.position = new Vector3(-600f, -500f, 0f);
+			GameObject abyss = Point(root.transform, "TheAbyss", -600f, -500f);
 			LionsLairDropTarget(abyss, new Vector2(800f, 300f));
 		}
 

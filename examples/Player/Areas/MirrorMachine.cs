@@ -26,7 +26,7 @@ namespace Player {
 					Wire.Set(g, "_cartPool", Wire.Many<MirrorMachineCartAnimationController>(g.gameObject, "Cart", 16, (cart, i) => {
 						foreach(string label in MirrorMachineCartLabels) cart.Clip.getFrameLabel(label);
 					}))));
-				GameObject typeA = MirrorMachineChild(c, "Mirrors A"), typeB = MirrorMachineChild(c, "Mirrors B");
+				GameObject typeA = Child(c, "Mirrors A"), typeB = Child(c, "Mirrors B");
 				Wire.Set(c, "_mirrorLevelTypeA", typeA);
 				Wire.Set(c, "_mirrorLevelTypeB", typeB);
 				Wire.Set(c, "_mirrorLevel0", MirrorMachineLevel<MirrorLevel0>(typeA, "Level 0"));
@@ -38,7 +38,7 @@ namespace Player {
 				Wire.Set(c, "_mirrorLevel3", MirrorMachineLevel<MirrorLevel3>(typeB, "Level 3", l => {
 					Wire.Set(l, "_rightSecondReflectionShards", Wire.Many<MirrorShard>(l.gameObject, "Second Reflection", 8, (s, i) => MirrorMachineShard(s)).ToArray());
 					Wire.Set(l, "_rotatingPlatformController", Wire.Add<MirrorPlatformController>(l.gameObject, "Rotating Platform", p => {
-						Wire.Set(p, "_crystalPositions", Enumerable.Range(0, 8).Select(i => MirrorMachineChild(p, "Crystal " + i)).ToArray());
+						Wire.Set(p, "_crystalPositions", Enumerable.Range(0, 8).Select(i => Child(p, "Crystal " + i)).ToArray());
 						// A half turn: four of the eight steps.
 						p.gameObject.AddComponent<Animation>().clip = new AnimationClip {
 							length = 1f,
@@ -83,12 +83,6 @@ namespace Player {
 
 		private static void MirrorMachineShard(MirrorShard s) {
 			s.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(80f, 80f);
-		}
-
-		private static GameObject MirrorMachineChild(Component parent, string name) {
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 	}
 }

@@ -19,16 +19,16 @@ namespace Player {
 			Wire.Add<CelebrationController>(root, "Celebration");
 			Wire.Add<MudballWallController>(root, "MudballWallController", c => {
 				c._mudballWallConfigData = Resources.Load<MudballWallConfigData>("MudballWall/MudballWallConfigData");
-				c._zoombiniSpawnPoint = MudballWallAt(c, "Spawn Point", -400f, 0f).gameObject;
+				c._zoombiniSpawnPoint = Point(c, "Spawn Point", -400f, 0f);
 				c._introGroup = Slots(c.gameObject, "Intro", 16, i => new Vector3(-300f + 10f * i, 0f, 0f));
 				c._preJumpGroup = Slots(c.gameObject, "Pre Jump", 3, i => new Vector3(-100f + 10f * i, 0f, 0f));
 				c._catapultGroup = Slots(c.gameObject, "Catapult", 3, i => new Vector3(10f + 10f * i, 0f, 0f));
 				c._wallGroup = Slots(c.gameObject, "Wall", 16, i => new Vector3(250f + 10f * i, 100f, 0f));
 				c._exitGroup = Slots(c.gameObject, "Exit", 16, i => new Vector3(500f + 10f * i, 100f, 0f));
 				c._catapultController = Wire.Add<MudballCatapultController>(root, "Catapult", k => {
-					Wire.Set(k, "_crossEnd", MudballWallAt(k, "Cross End", 0f, 0f));
-					Wire.Set(k, "_flightTop", MudballWallAt(k, "Flight Top", 100f, 200f));
-					Wire.Set(k, "_landing", MudballWallAt(k, "Landing", 200f, 100f));
+					Wire.Set(k, "_crossEnd", Point(k, "Cross End", 0f, 0f).transform);
+					Wire.Set(k, "_flightTop", Point(k, "Flight Top", 100f, 200f).transform);
+					Wire.Set(k, "_landing", Point(k, "Landing", 200f, 100f).transform);
 				});
 				c._gridController = Wire.Add<MudballWallGridController>(root, "Wall", g => {
 					g._largeGrid = MudballWallTiles(g, "Large Grid", 1);
@@ -44,13 +44,6 @@ namespace Player {
 					Wire.Set(m, "_fillColorButtons", MudballWallButtons(m, "Fill Color", m.OnFillColorButton));
 				});
 			});
-		}
-
-		private static Transform MudballWallAt(Component parent, string name, float x, float y) {
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			go.transform.position = new Vector3(x, y, 0f);
-			return go.transform;
 		}
 
 		/// <summary>Five rows of the given number of columns, each of five tiles.</summary>

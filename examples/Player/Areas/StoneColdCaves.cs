@@ -33,13 +33,12 @@ namespace Player {
 				Wire.Set(c, "_leftLowerPathDropTarget", CavesPath(c, "_leftLowerPathDropTarget", -400f, -100f, left, lower, "_lowerLeftCaveDestinationGroup", "reject_lower_left"));
 				Wire.Set(c, "_rightUpperPathDropTarget", CavesPath(c, "_rightUpperPathDropTarget", 400f, 100f, right, upper, "_upperRightCaveDestinationGroup", "reject_upper_right"));
 				Wire.Set(c, "_rightLowerPathDropTarget", CavesPath(c, "_rightLowerPathDropTarget", 400f, -100f, right, lower, "_lowerRightCaveDestinationGroup", "reject_lower_right"));
-				c._upperLeftRejectPoint = CavesPoint(c, "Upper Left Reject", -700f, 300f);
-				c._lowerLeftRejectPoint = CavesPoint(c, "Lower Left Reject", -700f, -300f);
-				c._upperRightRejectPoint = CavesPoint(c, "Upper Right Reject", 700f, 300f);
-				c._lowerRightRejectPoint = CavesPoint(c, "Lower Right Reject", 700f, -300f);
-				Wire.Set(c, "_zoombiniSpawnPoint", CavesPoint(c, "Spawn", -1200f, 0f).gameObject);
-				GameObject bounds = new GameObject("Restrict Bounds");
-				bounds.transform.SetParent(c.transform, false);
+				c._upperLeftRejectPoint = Point(c, "Upper Left Reject", -700f, 300f).transform;
+				c._lowerLeftRejectPoint = Point(c, "Lower Left Reject", -700f, -300f).transform;
+				c._upperRightRejectPoint = Point(c, "Upper Right Reject", 700f, 300f).transform;
+				c._lowerRightRejectPoint = Point(c, "Lower Right Reject", 700f, -300f).transform;
+				Wire.Set(c, "_zoombiniSpawnPoint", Point(c, "Spawn", -1200f, 0f));
+				GameObject bounds = Child(c, "Restrict Bounds");
 				bounds.AddComponent<BoxCollider2D>().size = new Vector2(3000f, 2000f);
 				Wire.Set(c, "_zoombiniRestrictBounds", bounds);
 			});
@@ -56,7 +55,7 @@ namespace Player {
 		}
 
 		private static Collider2D CavesRegion(Component troll, float x, float y) {
-			BoxCollider2D region = CavesPoint(troll, "Trigger Region", x, y).gameObject.AddComponent<BoxCollider2D>();
+			BoxCollider2D region = Point(troll, "Trigger Region", x, y).AddComponent<BoxCollider2D>();
 			region.size = new Vector2(100f, 100f);
 			return region;
 		}
@@ -79,13 +78,6 @@ namespace Player {
 		/// <summary>Sixteen slots in a column from (x, y), dy apart.</summary>
 		private static DestinationGroup CavesColumn(Component parent, string name, float x, float y, float dy) {
 			return Slots(parent.gameObject, name, 16, i => new Vector3(x, y + dy * i, 0f));
-		}
-
-		private static Transform CavesPoint(Component parent, string name, float x, float y) {
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			go.transform.position = new Vector3(x, y, 0f);
-			return go.transform;
 		}
 	}
 }

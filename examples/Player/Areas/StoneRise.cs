@@ -13,8 +13,7 @@ namespace Player {
 		private static void StoneRise(GameObject root) {
 			Wire.Add<StoneRiseController>(root, "StoneRiseController", c => {
 				Wire.Set(c, "_introGroup", Slots(c.gameObject, "Destination Group", 16, i => new Vector3(-1500f + 60f * i, 0f, 0f)));
-				GameObject box = new GameObject("Intro Drag Box");
-				box.transform.SetParent(c.transform, false);
+				GameObject box = Child(c, "Intro Drag Box");
 				box.AddComponent<BoxCollider2D>().size = new Vector2(4000f, 2000f);
 				Wire.Set(c, "_introDragBox", box);
 			});

@@ -54,8 +54,7 @@ namespace Player {
 		/// <summary>A toad or crab: its art (clip and renderer) on a child, a jump of half a second.</summary>
 		private static void ToadsEntity(ToadsTileMovementEntity e, Vector3 home) {
 			e.transform.position = home;
-			GameObject art = new GameObject("Art");
-			art.transform.SetParent(e.transform, false);
+			GameObject art = Child(e, "Art");
 			art.AddComponent<MovieClipBehaviour>();
 			art.AddComponent<SpriteRenderer>();
 			Wire.Set(e, "_childObject", art);

@@ -63,6 +63,20 @@ namespace Player {
 			return button;
 		}
 
+		/// <summary>A new empty object under parent, at its origin.</summary>
+		public static GameObject Child(Component parent, string name) {
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		/// <summary>A new empty object under parent, at the world point (x, y).</summary>
+		public static GameObject Point(Component parent, string name, float x, float y) {
+			GameObject go = Child(parent, name);
+			go.transform.position = new Vector3(x, y, 0f);
+			return go;
+		}
+
 		/// <summary>A group of n slots, each at a marker of its own placed at position(i), sorted by slot; ready readies each marker (e.g. as a drop target).</summary>
 		public static DestinationGroup Slots(GameObject parent, string name, int n, Func<int, Vector3> position, Action<GameObject, int> ready = null) {
 			return Wire.Add<DestinationGroup>(parent, name, g => Wire.Set(g, "_slots", Enumerable.Range(0, n).Select(i => {
