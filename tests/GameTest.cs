@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Player;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Xunit;
@@ -91,6 +92,9 @@ public abstract class GameTest : IDisposable {
 		body.SendMessage("OnMouseDrag");
 		body.SendMessage("OnMouseUp");
 	}
+
+	/// <summary>Clicks the control, as the player does, and runs a frame.</summary>
+	protected static void Click(GameObject control) { control.GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current)); Engine.Step(); }
 
 	/// <summary>Presses the HUD's arrow and runs until the area's scene has given way to the next.</summary>
 	protected static void LeaveByArrow(string scene) {

@@ -42,7 +42,7 @@ public class JourneyTests : PathTest {
 		MapInterstitialController map = WaitForScene<MapInterstitialController>("MapInterstitial");
 		Assert.Equal(new[] { "AllergicCliffs", "StoneColdCaves" }, ShownLocations(map));
 		Engine.Run(0.2f);
-		map.OnClick();
+		Click(map.transform.Find("Click Catcher").gameObject);
 		WaitForScene<StoneColdCavesController>("StoneColdCaves");
 
 		List<int> lost = User.currentParty.IDs.Take(3).ToList();

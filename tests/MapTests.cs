@@ -58,15 +58,14 @@ public class MapTests : GameTest {
 	public void OnTheJourneyCampsWithZoombinisFlashAndLeadThereAndPuzzlesShowOnceVisited() {
 		OpenJourneyMap();
 		Click(Child("MapController", "Options 0"));
-		OptionsController options = UnityEngine.Object.FindObjectOfType<OptionsController>();
 
 		Assert.Equal(MapLocationDisplayMode.FLASHING, Mode(Module.ZoombiniIsle));
 		Assert.Equal(MapLocationDisplayMode.INACTIVE, Mode(Module.ShelterRock));
 		Assert.Equal(MapLocationDisplayMode.INACTIVE, Mode(Module.Zoombiniville));
 		Assert.Equal(MapLocationDisplayMode.INACTIVE, Mode(Module.Ferryboat));
 
-		options.AddSixeenShelterRock();
-		options.AddSixteenZoombiniville();
+		Click(Child("Panel - Options", "Add Sixteen Shelter Rock 0"));
+		Click(Child("Panel - Options", "Add Sixteen Zoombiniville 0"));
 		Assert.Equal(MapLocationDisplayMode.FLASHING, Mode(Module.ShelterRock));
 		Assert.Equal(MapLocationDisplayMode.ACTIVE, Mode(Module.Zoombiniville));
 		Assert.Equal(MapLocationDisplayMode.INACTIVE, Mode(Module.ShadeTree));
@@ -74,6 +73,8 @@ public class MapTests : GameTest {
 		Click(Child("Panel - Options", "Visit All 0"));
 		Assert.Equal(MapLocationDisplayMode.ACTIVE, Mode(Module.ShadeTree));
 		Assert.Equal(MapLocationDisplayMode.ACTIVE, Mode(Module.Ferryboat));
+		Click(Child("Panel - Options", "Add Sixteen Shade Tree 0"));
+		Assert.Equal(MapLocationDisplayMode.FLASHING, Mode(Module.ShadeTree));
 
 		// a puzzle does not lead anywhere on the journey, nor a hidden level button; a camp reached does
 		Click(Location(Module.Ferryboat));
@@ -209,8 +210,6 @@ public class MapTests : GameTest {
 	private static MapLocationDisplayMode Mode(Module m) {
 		return Enum.GetValues<MapLocationDisplayMode>().Single(mode => Location(m).transform.Find(mode.ToString()).gameObject.activeSelf);
 	}
-
-	private static void Click(GameObject control) { control.GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current)); Engine.Step(); }
 
 	private static Toggle Toggle(GameObject go) { return go.GetComponent<Toggle>(); }
 }

@@ -82,6 +82,10 @@ public class ZoombinivilleTests : GameTest {
 		Assert.Equal("This clock tower was built in honor of", ((Text)Wire.Get(plaque, "_inspectionText")).text);
 		Assert.Equal("the brave sixteen who crossed the Lion's Lair Path", ((Text)Wire.Get(plaque, "_levelText")).text);
 		Assert.Equal("Earned at Level 1", ((Text)Wire.Get(plaque, "_dateText")).text);
+		Assert.True(ZoombinivilleController.ZoombiniControllers.All(z => !z.Draggable));
+		Click(plaque.transform.Find("Close").gameObject);
+		Assert.False(plaque.gameObject.activeSelf);
+		Assert.True(ZoombinivilleController.ZoombiniControllers.All(z => z.Draggable));
 		Engine.Step(1f);
 
 		RestartAs("Tester");
@@ -138,8 +142,7 @@ public class ZoombinivilleTests : GameTest {
 		Assert.False(plaque.gameObject.activeSelf);
 		Assert.True(ZoombinivilleController.ZoombiniControllers.All(z => !z.Draggable));
 
-		banner.OnClose();
-		Engine.Step();
+		Click(banner.transform.Find("Close").gameObject);
 		Assert.Null(Object.FindObjectOfType<EndGameBanner>());
 		Assert.True(ZoombinivilleController.ZoombiniControllers.All(z => z.Draggable));
 		building.SendMessage("OnMouseUpAsButton");

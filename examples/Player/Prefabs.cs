@@ -38,7 +38,8 @@ namespace Player {
 				string name = "Zoombiniville_" + d + "_BG";
 				Engine.RegisterPrefab("Zoombiniville/" + name, () => new GameObject(name));
 			}
-			Engine.RegisterPrefab("Zoombiniville/EndGameBanner", () => Wire.Add<EndGameBanner>(null, "EndGameBanner").gameObject);
+			Engine.RegisterPrefab("Zoombiniville/EndGameBanner", () => Wire.Add<EndGameBanner>(null, "EndGameBanner",
+				b => Wire.Add<Button>(b.gameObject, "Close").onClick.AddListener(b.OnClose)).gameObject);
 			foreach(MapPaths.MapPath path in Resources.Load<MapPaths>("Main/MapPaths").paths) {
 				MapPaths.MapPath p = path;
 				Engine.RegisterPrefab("MapInterstitial/" + Areas.InterstitialSetName(p.id), () => InterstitialSet(p));

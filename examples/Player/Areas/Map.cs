@@ -59,7 +59,8 @@ namespace Player {
 				}
 				var buttons = new Dictionary<string, Action> {
 					{ "_userButton", o.OnChangeUser }, { "_quitButton", o.OnQuitButton }, { "_creditsButtons", null },
-					{ "Reset", o.OnResetUserDataTapped }, { "Visit All", o.VisitAll }, { "Print", o.OnPrintUserDataTapped }, { "Log", o.ShowLog }, { "Close", o.OnDismiss } };
+					{ "Reset", o.OnResetUserDataTapped }, { "Visit All", o.VisitAll }, { "Print", o.OnPrintUserDataTapped }, { "Log", o.ShowLog }, { "Close", o.OnDismiss },
+					{ "Add Sixteen Shelter Rock", o.AddSixeenShelterRock }, { "Add Sixteen Shade Tree", o.AddSixteenShadeTree }, { "Add Sixteen Zoombiniville", o.AddSixteenZoombiniville } };
 				foreach(var b in buttons) {
 					Button button = Labelled<Button>(o.gameObject, b.Key, 1)[0];
 					if(b.Value != null) button.onClick.AddListener(b.Value.Invoke);

@@ -10,7 +10,7 @@ namespace Player {
 
 		/// <summary>
 		/// The map between puzzles: one prefab set per path (by path id) and sixteen spots the
-		/// party walks to.
+		/// party walks to; a click anywhere skips it.
 		/// </summary>
 		[Area(Module.MapInterstitial)]
 		private static void MapInterstitial(GameObject root) {
@@ -18,6 +18,7 @@ namespace Player {
 				MapPaths paths = Resources.Load<MapPaths>("Main/MapPaths");
 				Wire.Set(mi, "_prefabSetNames", paths.paths.Select(p => InterstitialSetName(p.id)).ToList());
 				Wire.Set(mi, "_destinationGroup", Group(mi.gameObject, 16));
+				Button(mi.gameObject, "Click Catcher", mi.OnClick);
 			});
 		}
 

@@ -13,7 +13,7 @@ namespace Player {
 
 		/// <summary>
 		/// The village: four views, each with a row of spots for Zoombinis, four of the sixteen award
-		/// buildings and its houses; the arrows, the plaque, the banner container and the fireworks.
+		/// buildings and its houses; the arrows, the plaque with its close button, the banner container and the fireworks.
 		/// </summary>
 		[Area(Module.Zoombiniville)]
 		private static void Zoombiniville(GameObject root) {
@@ -32,6 +32,7 @@ namespace Player {
 					});
 				}
 				Wire.Set(zc, "_views", views);
+				Wire.Set(zc, "_plaque", Wire.Add<PlaqueController>(zc.gameObject, "Plaque", p => Button(p.gameObject, "Close", p.Hide)));
 				Wire.Set(zc, "_plaqueIntros", Enumerable.Range(1, 16).Select(i => "Plaque_Building_" + i).ToArray());
 				Wire.Set(zc, "_zoombiniScale", 1f);
 				Wire.Set(zc, "_incompleteNarrations", new[] { "audio/narrator/NARvilleOP1", "audio/narrator/NARvilleOP2", "audio/narrator/NARvilleOP3" });
