@@ -5,9 +5,10 @@ using System.Collections.Generic;
 
 /// <summary>
 /// A row of slots, each at a marker object, that bodies (Zoombinis, Fleens, shards) are placed in.
-/// A body is added to a slot, then snapped or walked to the slot's marker; the slot it was given
-/// becomes its LastSlot and, unless the group's SortingType is NONE, the slot's sorting order
-/// becomes its own. Slot indices follow the order of the slots list.
+/// A body is added to a slot, then snapped or walked to the slot's marker; unless the group's
+/// SortingType is NONE, the slot's sorting order becomes its own. A body with no home slot
+/// (LastSlot -1) takes the slot it is given as its LastSlot, the slot it is returned to; callers
+/// clear LastSlot when a body leaves its home group for good. Slot indices follow the order of the slots list.
 /// </summary>
 public class DestinationGroup : MonoBehaviour {
 
@@ -152,11 +153,13 @@ public class DestinationGroup : MonoBehaviour {
 		return Zoombini.CountDuplicates(z, GetDataForAll()) == 0;
 	}
 
-	/// <summary>Puts the body in the slot (leaving any slot it held here) and makes the slot its LastSlot.</summary>
+	/// <summary>Puts the body in the slot (leaving any slot it held here); the slot becomes its LastSlot if it had none.</summary>
 	public void AddToSlot(MultipartBodyController body, int index) {
 		Remove(body);
 		_slots[index].occupant = body;
-		body.LastSlot = index;
+		if(body.LastSlot < 0) {
+			body.LastSlot = index;
+		}
 		if(_sortingType == SortingType.SLOT) {
 			body.SetSortingOrder(_slots[index].customSortOrder, true);
 		}

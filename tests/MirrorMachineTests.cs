@@ -155,6 +155,30 @@ public class MirrorMachineTests : GameTest {
 		AssertNoErrors();
 	}
 
+	[Fact]
+	public void ShardsTakenBackOffThePlatformReturnEachToItsOwnWallSlot() {
+		MirrorMachineController c = Start(0, PuzzleMode.JOURNEY, 3);
+		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel0");
+		DestinationGroup wall = Field<DestinationGroup>(level, "_shardIntroDestinationGroup");
+		ZoombiniController zc = In<ZoombiniController>(level, "_zmbIntroDestinationGroup").First(z => wall.Occupants.Any(s => Zoombini.CheckAppearanceEquality(s.Data, z.Data)));
+		Host.RunUntil(() => zc.Draggable, 30f, "the Zoombini to be ready");
+		Drag(zc, Target(level, "_leftDropTargets", 0));
+		int shards = wall.CountFilledSlots();
+
+		foreach(MirrorShard wrong in wall.Occupants.Cast<MirrorShard>().Where(s => wall.GetIndexOfController(s) > 0 && !Zoombini.CheckAppearanceEquality(s.Data, zc.Data)).Take(2).ToList()) {
+			int slot = wall.GetIndexOfController(wrong);
+			DragShard(wrong, Target(level, "_rightDropTargets", 0));
+			Assert.Contains(wrong, In<MirrorShard>(level, "_rightDroppedGroup"));
+			DragShard(wrong, new Vector3(0f, 600f, 0f));
+			Assert.Equal(slot, wall.GetIndexOfController(wrong));
+			Assert.Equal(shards, wall.CountFilledSlots());
+			Assert.True(wall.Occupants.All(s => s.Draggable));
+		}
+		Reflect(c, level, zc, wall.Occupants.Cast<MirrorShard>().First(s => Zoombini.CheckAppearanceEquality(s.Data, zc.Data)));
+		Assert.Equal(1, MirrorMachineController.SuccessfulZoombinis);
+		AssertNoErrors();
+	}
+
 	[Theory]
 	[InlineData(0)]
 	[InlineData(1)]
