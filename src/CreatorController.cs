@@ -154,6 +154,8 @@ public class CreatorController : ModuleControllerBase
 		}
 		
 		PlayMusic();
+		// The isle loaded before a user was chosen, so its loop starts now, as its music does.
+		AmbientSoundController.Instance.BeginForModule(Module.ZoombiniIsle);
 
 		LogArrival();
 	}

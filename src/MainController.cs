@@ -680,8 +680,8 @@ public class MainController : MonoBehaviour {
 		if(_logoutInProcess == false) {
 			_logoutInProcess = true;
 
-			// No location quit is logged while a load is in progress.
-			if(_activeModule != null && !_moduleIsLoading) {
+			// No location quit is logged while a load is in progress, nor with no game open.
+			if(_activeModule != null && !_moduleIsLoading && DataManager.Instance.CurrentUserData != null) {
 				_activeModule.LogLocationQuit(true);
 			}
 

@@ -62,6 +62,13 @@ public class DataArcadeTests : GameTest {
 		Host.LogIn("other", "pass");
 		Host.WaitForArea<CreatorController>();
 		Assert.Null(DataManager.Instance.CurrentUserData);
+		// A logout at the player selection, with no game open, ends the session too.
+		Widget.OnButtonClick();
+		Host.RunUntil(() => FormShown, 5f, "the login form");
+		Assert.Equal(ZMBLogEventType.GAME_SESSION_END, Host.Logged.Last().eventType);
+		AssertNoErrors();
+		Host.LogIn("other", "pass");
+		Host.WaitForArea<CreatorController>();
 		CreatePlayer("Other");
 		Settle();
 		Assert.Equal(new[] { "other" }, Host.Server.LoggedIn);

@@ -181,6 +181,24 @@ public class HUDTests : GameTest {
 	}
 
 	[Fact]
+	public void ZoombiniIsleLoopsItsSoundOnceAPlayerIsChosenThereOnlyWithSoundEffectsOn() {
+		StartToZoombiniIsle();
+		Assert.Null(AmbientSoundController.Instance.GetComponent<AudioSource>().clip);
+		CreatePlayer("Tester");
+		Assert.Equal("ZoombiniIsle", AmbientSoundController.Instance.GetComponent<AudioSource>().clip.name);
+
+		DataManager.Instance.SetSFX(false);
+		Application.Quit();
+		StartToZoombiniIsle();
+		Object.FindObjectsOfType<NameToggle>().Single(t => t.GetName() == "Tester").GetComponent<Toggle>().isOn = true;
+		Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
+		Engine.Step();
+		Assert.NotNull(DataManager.Instance.CurrentUserData);
+		Assert.Null(AmbientSoundController.Instance.GetComponent<AudioSource>().clip);
+		AssertNoErrors();
+	}
+
+	[Fact]
 	public void AnAreaLoopsItsSoundOnlyWithSoundEffectsOnAndLeavingStopsIt() {
 		StartArea<RestStopController>(Module.ShelterRock, 0, PuzzleMode.PRACTICE);
 		AudioSource ambient = AmbientSoundController.Instance.GetComponent<AudioSource>();
