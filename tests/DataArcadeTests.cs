@@ -27,6 +27,12 @@ public class DataArcadeTests : GameTest {
 		Settle();
 	}
 
+	/// <summary>Presses the widget's button, which logs out, and runs until the login form shows.</summary>
+	private static void LogOut() {
+		Widget.OnButtonClick();
+		Host.RunUntil(() => FormShown, 5f, "the login form");
+	}
+
 	/// <summary>Turns captions on or off, which the game logs as CAPTIONS_ON / CAPTIONS_OFF.</summary>
 	private static void ToggleCaptions() {
 		DataManager.Instance.SetCaptions(!DataManager.Instance.CurrentUserData.captions);
@@ -50,8 +56,7 @@ public class DataArcadeTests : GameTest {
 		Assert.Equal(ZMBLogEventType.CAPTIONS_ON, Host.Logged.Last().eventType);
 		Assert.Equal(ZMBLogData.GenerateLevelString(Module.ZoombiniIsle, -1), Host.Logged.Last().level);
 
-		Widget.OnButtonClick();
-		Host.RunUntil(() => FormShown, 5f, "the login form");
+		LogOut();
 
 		Assert.Equal(ZMBLogEventType.GAME_SESSION_END, Host.Logged.Last().eventType);
 		Assert.Empty(Host.Server.LoggedIn);
@@ -63,8 +68,7 @@ public class DataArcadeTests : GameTest {
 		Host.WaitForArea<CreatorController>();
 		Assert.Null(DataManager.Instance.CurrentUserData);
 		// A logout at the player selection, with no game open, ends the session too.
-		Widget.OnButtonClick();
-		Host.RunUntil(() => FormShown, 5f, "the login form");
+		LogOut();
 		Assert.Equal(ZMBLogEventType.GAME_SESSION_END, Host.Logged.Last().eventType);
 		AssertNoErrors();
 		Host.LogIn("other", "pass");
@@ -80,8 +84,7 @@ public class DataArcadeTests : GameTest {
 	public void AWrongPasswordIsShownInTheFormAndTheRightOneLogsIn() {
 		StartToZoombiniIsle();
 		CreatePlayer("Tester");
-		Widget.OnButtonClick();
-		Host.RunUntil(() => FormShown, 5f, "the login form");
+		LogOut();
 
 		Host.LogIn(Host.User, "wrong");
 		Settle();

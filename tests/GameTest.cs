@@ -42,6 +42,20 @@ public abstract class GameTest : IDisposable {
 		Engine.Step();
 	}
 
+	/// <summary>Selects the saved game in the choose-game panel and presses Start, as a player does.</summary>
+	protected static void ChooseSavedGame(string name) {
+		UnityEngine.Object.FindObjectsOfType<NameToggle>().Single(t => t.GetName() == name).GetComponent<Toggle>().isOn = true;
+		UnityEngine.Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
+		Engine.Step();
+	}
+
+	/// <summary>Quits the program, starts it again and picks the saved game.</summary>
+	protected static void Restart(string name) {
+		Application.Quit();
+		StartToZoombiniIsle();
+		ChooseSavedGame(name);
+	}
+
 	/// <summary>
 	/// Starts the program, creates a player and loads the area: in journey mode with a party of
 	/// partySize on the path that holds the area, at the path level given; in practice mode at the

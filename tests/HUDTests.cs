@@ -188,11 +188,7 @@ public class HUDTests : GameTest {
 		Assert.Equal("ZoombiniIsle", AmbientSoundController.Instance.GetComponent<AudioSource>().clip.name);
 
 		DataManager.Instance.SetSFX(false);
-		Application.Quit();
-		StartToZoombiniIsle();
-		Object.FindObjectsOfType<NameToggle>().Single(t => t.GetName() == "Tester").GetComponent<Toggle>().isOn = true;
-		Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
-		Engine.Step();
+		Restart("Tester");
 		Assert.NotNull(DataManager.Instance.CurrentUserData);
 		Assert.Null(AmbientSoundController.Instance.GetComponent<AudioSource>().clip);
 		AssertNoErrors();

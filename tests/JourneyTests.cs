@@ -12,14 +12,6 @@ public abstract class PathTest : GameTest {
 	protected static UserData User { get { return DataManager.Instance.CurrentUserData; } }
 	protected static string CurrentScene { get { return Engine.LoadedScenes.Last(); } }
 
-	/// <summary>Quits, starts the program again and picks the saved game, as a player does.</summary>
-	protected static void ContinueGame(string name) {
-		Application.Quit();
-		StartToZoombiniIsle();
-		Object.FindObjectsOfType<NameToggle>().First(t => t.GetName() == name).GetComponent<Toggle>().isOn = true;
-		Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
-	}
-
 	/// <summary>Runs frames until the area's scene is the one loaded and ready.</summary>
 	protected static T WaitForScene<T>(string scene) where T : ModuleControllerBase {
 		Host.RunUntil(() => CurrentScene == scene, 60f, scene);
@@ -52,7 +44,7 @@ public class JourneyTests : PathTest {
 		Assert.Equal(13, User.currentParty.CountParty());
 		Assert.Equal(lost, User.creatorParty.IDs);
 
-		ContinueGame("Tester");
+		Restart("Tester");
 		WaitForScene<PizzaPassController>("PizzaPass");
 		MainController.Instance.OnSkipButton();
 		WaitForScene<MapInterstitialController>("MapInterstitial");

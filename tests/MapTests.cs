@@ -184,21 +184,6 @@ public class MapTests : GameTest {
 		Host.WaitForArea<MapController>();
 	}
 
-	/// <summary>Quits the program, starts it again and picks the saved game.</summary>
-	private static void Restart(string name) {
-		Application.Quit();
-		StartToZoombiniIsle();
-		ChooseGame(name);
-	}
-
-	/// <summary>Selects the saved game in the choose-game panel and presses Start.</summary>
-	private static void ChooseGame(string name) {
-		NameToggle game = UnityEngine.Object.FindObjectsOfType<NameToggle>().First(t => t.GetName() == name);
-		game.GetComponent<Toggle>().isOn = true;
-		UnityEngine.Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
-		Engine.Step();
-	}
-
 	private static GameObject Location(Module m) { return Child("Map", m.ToString()); }
 
 	private static GameObject Options(string field) {

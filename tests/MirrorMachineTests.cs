@@ -160,12 +160,12 @@ public class MirrorMachineTests : GameTest {
 		MirrorMachineController c = Start(0, PuzzleMode.JOURNEY, 3);
 		MirrorLevel level = Field<MirrorLevel>(c, "_mirrorLevel0");
 		DestinationGroup wall = Field<DestinationGroup>(level, "_shardIntroDestinationGroup");
-		ZoombiniController zc = In<ZoombiniController>(level, "_zmbIntroDestinationGroup").First(z => wall.Occupants.Any(s => Zoombini.CheckAppearanceEquality(s.Data, z.Data)));
+		ZoombiniController zc = In<ZoombiniController>(level, "_zmbIntroDestinationGroup").First(z => In<MirrorShard>(level, "_shardIntroDestinationGroup").Any(s => Zoombini.CheckAppearanceEquality(s.Data, z.Data)));
 		Host.RunUntil(() => zc.Draggable, 30f, "the Zoombini to be ready");
 		Drag(zc, Target(level, "_leftDropTargets", 0));
 		int shards = wall.CountFilledSlots();
 
-		foreach(MirrorShard wrong in wall.Occupants.Cast<MirrorShard>().Where(s => wall.GetIndexOfController(s) > 0 && !Zoombini.CheckAppearanceEquality(s.Data, zc.Data)).Take(2).ToList()) {
+		foreach(MirrorShard wrong in In<MirrorShard>(level, "_shardIntroDestinationGroup").Where(s => wall.GetIndexOfController(s) > 0 && !Zoombini.CheckAppearanceEquality(s.Data, zc.Data)).Take(2).ToList()) {
 			int slot = wall.GetIndexOfController(wrong);
 			DragShard(wrong, Target(level, "_rightDropTargets", 0));
 			Assert.Contains(wrong, In<MirrorShard>(level, "_rightDroppedGroup"));
@@ -174,7 +174,7 @@ public class MirrorMachineTests : GameTest {
 			Assert.Equal(shards, wall.CountFilledSlots());
 			Assert.True(wall.Occupants.All(s => s.Draggable));
 		}
-		Reflect(c, level, zc, wall.Occupants.Cast<MirrorShard>().First(s => Zoombini.CheckAppearanceEquality(s.Data, zc.Data)));
+		Reflect(c, level, zc, In<MirrorShard>(level, "_shardIntroDestinationGroup").First(s => Zoombini.CheckAppearanceEquality(s.Data, zc.Data)));
 		Assert.Equal(1, MirrorMachineController.SuccessfulZoombinis);
 		AssertNoErrors();
 	}

@@ -59,7 +59,7 @@ public class RestCampTests : PathTest {
 		Engine.Run(0.5f);
 		Assert.Equal(Cubby(camp, 4, 0).transform.position.x, stays.transform.position.x);
 
-		ContinueGame("Tester");
+		Restart("Tester");
 		camp = WaitForScene<RestStopController>("ShelterRock");
 		Assert.Equal(0, User.shelterRockState.scrollPosition);
 		Assert.Equal(16, User.shelterRockParty.CountParty());

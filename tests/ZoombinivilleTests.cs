@@ -45,10 +45,7 @@ public class ZoombinivilleTests : GameTest {
 	/// <summary>Restarts the program and picks the player from the list, as a player does.</summary>
 	private static void RestartAs(string name) {
 		StartToZoombiniIsle();
-		NameToggle toggle = Object.FindObjectsOfType<NameToggle>().Single(t => t.GetName() == name);
-		toggle.GetComponent<Toggle>().isOn = true;
-		Object.FindObjectOfType<ChooseGamePanel>().OnStartButton();
-		Engine.Step();
+		ChooseSavedGame(name);
 	}
 
 	[Fact]
