@@ -53,6 +53,8 @@ public class AllergicCliffsController : ModuleControllerBase
     bool _bridgeCollapsed;
     bool _zoombinisLeaving;
     bool _successPlayed;
+    bool _puzzleExited;
+    Coroutine _exitCoroutine;
 
     ZMBLogLocation _dataArcadePickupLocation;
     #endregion
@@ -388,12 +390,11 @@ public class AllergicCliffsController : ModuleControllerBase
 
             _zoombinisLeaving = true;
 
-            StartCoroutine(Exit());
+            _exitCoroutine = StartCoroutine(Exit());
         } else {
-            // A second arrow press skips the exit sound and leaves at once. StopCoroutine with a
-            // fresh Exit() enumerator may not match the running one, so ExitPuzzle can still be
-            // reached from it.
-            StopCoroutine(Exit());
+            // A second arrow press skips the exit sound and leaves at once. The running Exit()
+            // coroutine is stopped, and ExitPuzzle runs only once even if the sound ends later.
+            StopCoroutine(_exitCoroutine);
             ExitPuzzle();
         }
     }
@@ -768,6 +769,10 @@ public class AllergicCliffsController : ModuleControllerBase
 
     #region Puzzle End Helpers
     void ExitPuzzle() {
+        if (_puzzleExited) {
+            return;
+        }
+        _puzzleExited = true;
         List<int> zmbsLeftBehind = new List<int>();
         foreach (ZoombiniController zc in _introDestinationGroup.Occupants) {
             if(zc != null) {

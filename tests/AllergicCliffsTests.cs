@@ -82,6 +82,23 @@ public class AllergicCliffsTests : GameTest {
 		AssertNoErrors();
 	}
 
+	[Fact]
+	public void ASecondArrowPressDuringTheExitSoundLeavesAtOnceAndTheExitIsLoggedOnce() {
+		AllergicCliffsController c = Start(0);
+		ZoombiniController first = Waiting(c)[0];
+		SendOver(c, first, UpperTakes(c, first));
+		Host.RunUntil(() => Field<bool>(HUDController.Instance, "_arrowEnabled"), 30f, "the arrow");
+
+		HUDController.Instance.OnArrow();
+		LeaveByArrow("AllergicCliffs");
+		Engine.Run(5f);
+
+		Assert.Equal(new[] { first.Data.id }, DataManager.Instance.CurrentUserData.currentParty.IDs);
+		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
+		Assert.Equal("15", exit.eventData["leftBehindCount"]);
+		AssertNoErrors();
+	}
+
 	[Theory]
 	[InlineData(0)]
 	[InlineData(1)]
