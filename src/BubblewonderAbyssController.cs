@@ -66,6 +66,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
     private int _zoombiniCount;
     private bool _zoombinisLeaving;
     private bool _finished;
+    private bool _puzzleExited;
 
     private enum ZoombiniLocation { Start, UpperLeft, LowerRight, Exit }
 
@@ -300,7 +301,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
 
             PuzzleTile tileZoombiniIsOn = _grid.GetTile(currentZoombiniBubble.coord);
             float componentYMovementBetweenTiles = destinationTile.transform.position.y - tileZoombiniIsOn.transform.position.y;
-            float componentYMovementTotalAmount = componentYMovementBetweenTiles / componentYMovementBetweenTiles;
+            float componentYMovementTotalAmount = componentYMovementBetweenTiles != 0f ? componentYMovementBetweenTiles / componentYMovementBetweenTiles : 0f;
             float sortingAdditiveComponent = componentYMovementTotalAmount;
 
             appropriateLocalSortingLayer += sortingAdditiveComponent;
@@ -827,8 +828,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
         ZoombiniAttributePool pool = new ZoombiniAttributePool(this._zoombiniAttributePool);
         bool success = false;
 
-        // pool is not changed inside this loop, so it depends on GetPivotInfo eventually returning
-        // a trait with attributeValue other than -1.
+        // pool is not changed inside this loop, so a GetPivotInfo result of -1 ends the search.
         while (!success && pool.TraitTotal != 0) {
             // A key needs more than half of the group plus one. With 7 characters, min is 4.5, so
             // at least 5 must share it.
@@ -837,6 +837,8 @@ public class BubblewonderAbyssController : ModuleControllerBase {
             if (possibleKeyInfo.attributeValue != -1) {
                 _key = possibleKeyInfo;
                 success = true;
+                break;
+            } else {
                 break;
             }
         }
@@ -1043,7 +1045,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
 
         if (!helperFound) {
             Debug.LogError ("Uh Oh! Helper unable to be found.");
-            return;
+            _helper = this._zoombiniAttributePool.Isolate(this._key).GetRandomAbsentTrait();
         }
 
         //
@@ -1583,7 +1585,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
 
         List<Zoombini> heroZoombinis = leastCheck.GetZoombinisWithTrait(this._hero);
 
-        leastCheck.RemoveZoombini(heroZoombinis);
+        leastCheck = leastCheck.RemoveZoombini(heroZoombinis);
 
         AttributeInfo triggerCandidate = leastCheck.GetRandomTrait();
         List<Zoombini> selectZoombinis = leastCheck.GetZoombinisWithTrait(triggerCandidate);
@@ -1711,6 +1713,11 @@ public class BubblewonderAbyssController : ModuleControllerBase {
     /// the exit.
     /// </summary>
     private void ExitPuzzle() {
+        if (_puzzleExited) {
+            return;
+        }
+        _puzzleExited = true;
+
         List<int> leavingZoombinis = new List<int>();
 
         foreach (ZoombiniController zc in _zoombinis) {
