@@ -162,7 +162,7 @@ public class DASession : MonoBehaviour {
 		loginData["AnonymousUserID"] = anonymousUserID.ToString();
 		
 		if(_universalID!=null && _universalID!=string.Empty) {
-			loginData["UniveralID"] = _universalID;
+			loginData["UniversalID"] = _universalID;
 		}
 		_loggedInAnonymously = true;
 
@@ -403,8 +403,14 @@ public class DASession : MonoBehaviour {
 	private void OnSuccess(WWW response) 
 	{
 		XmlDocument doc = new XmlDocument();
-		doc.LoadXml(response.text);
-		int http_code = Int32.Parse(doc.GetElementsByTagName("http_code")[0].InnerXml);
+		int http_code;
+		try {
+			doc.LoadXml(response.text);
+			http_code = Int32.Parse(doc.GetElementsByTagName("http_code")[0].InnerXml);
+		} catch(Exception e) {
+			OnError(e.Message);
+			return;
+		}
 
 		string decryptedData = string.Empty;
 		XmlNode data = doc.GetElementsByTagName("Data")[0];
@@ -431,6 +437,8 @@ public class DASession : MonoBehaviour {
 				if(errorList != null && errorList.Count > 0) {
 					string error_message = http_code.ToString() + ": " + errorList[0].InnerXml;
 					OnError(error_message);
+				} else {
+					OnError(http_code.ToString());
 				}
 			}
 			return;
