@@ -26,11 +26,10 @@ public class HUDButtonGroup : MonoBehaviour
 
 	public void EnableHelp(bool enabled)
 	{
-		// A hidden help button is left as is; the stored state is applied again when ShowHUD
-		// reapplies it.
-		if(_helpButton != null && _helpButton.activeSelf)
+		// A hidden help button is updated as well, so it keeps this state when shown again.
+		if(_helpButton != null)
 		{
-			UnityEngine.UI.Button b = _helpButton.GetComponentInChildren<UnityEngine.UI.Button>();
+			UnityEngine.UI.Button b = _helpButton.GetComponentInChildren<UnityEngine.UI.Button>(true);
 			if(b != null)
 			{
 				b.interactable = enabled;         
