@@ -65,14 +65,15 @@ public class LogOutput : MonoBehaviour
 	
 	void Start()
 	{
-		// The lists are created in Start while logging is hooked up in OnEnable, which runs first,
-		// so a log arriving in between would find no list to add to.
+		// The lists are created in OnEnable, which runs first, before logging is hooked up,
+		// so a log arriving before Start is kept.
 		_instance = this;
-		ClearAll();
+		if (_logs == null || _errors == null) ClearAll();
 	}
 	
 	void OnEnable()
 	{
+		if (_logs == null || _errors == null) ClearAll();
 		Application.logMessageReceived += HandleLog;
 	}
 	
