@@ -273,6 +273,7 @@ public class MirrorLevel0 : MirrorLevel
 				DepthSortIntroGroup();
 				
 				LogZoombiniDropped(zc, ZMBLogLocation.WALL_OF_ZOOMBINIS);
+				Validate();
 				return;
 			}
 			else
