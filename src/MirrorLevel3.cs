@@ -715,12 +715,12 @@ public class MirrorLevel3 : MirrorLevel2
 	}
 
 	/// <summary>
-	/// The run list is restarted only on the first pass, so the second pass appends the second
-	/// zoombini to the same list.
+	/// The run list is restarted on the first pass or in a single-pass round, so the second pass
+	/// appends the second zoombini to the same list.
 	/// </summary>
 	public override void DoMirrorAnimation(ZoombiniController zmb, Zoombini leftZoombini, Zoombini rightZoombini)
 	{
-		if (isFirstRun)
+		if (isFirstRun || !shouldShowSecond)
 		{
 			_zoombinisInRun = new List<ZoombiniController>();
 		}

@@ -97,6 +97,11 @@ public class MirrorMachineTests : GameTest {
 		return AreaEvents(Module.MirrorMachine, type);
 	}
 
+	/// <summary>The ends of the carts' runs, each naming the Zoombinis that rode in it.</summary>
+	private static List<ZMBLogData> Runs() {
+		return Logged(ZMBLogEventType.ANIMATION_END).Where(d => d.eventData.ContainsKey("objectID")).ToList();
+	}
+
 	[Fact]
 	public void EveryZoombiniMatchedByItsReflectionRidesThroughAndThePartyGoesOn() {
 		MirrorMachineController c = Start(0, PuzzleMode.JOURNEY, 4);
@@ -249,6 +254,18 @@ public class MirrorMachineTests : GameTest {
 		Assert.Equal(solution.both ? 2 : 1, MirrorMachineController.SuccessfulZoombinis);
 		Assert.Equal(solution.both ? 2 : 1, Logged(ZMBLogEventType.MIRROR_IMAGE_ACCEPTED).Count);
 		Assert.Equal(solution.both ? 0 : 1, Logged(ZMBLogEventType.MIRROR_IMAGE_REJECTED).Count);
+
+		// The third Zoombini rides alone: the run it ends with names it alone.
+		List<MirrorShard> wall = In<MirrorShard>(level, "_shardIntroDestinationGroup");
+		Lever(c);
+		Host.RunUntil(() => In<MirrorShard>(level, "_shardIntroDestinationGroup").Count > 0 && !wall.Intersect(MirrorMachineController.MirrorShards).Any()
+			&& MirrorLevel.LeftReflectionShard.Data.IsAttributeSet(ZoombiniAttributes.HAIR), 30f, "the third Zoombini to ride in");
+		MultipartBodyController third = Field<List<ZoombiniController>>(level, "_zoombiniControllers")[2];
+		Submit(c, level, Solutions(level, MirrorLevel.LeftReflectionShard, MirrorLevel.RightReflectionShard).First(), 3);
+		Host.RunUntil(() => Runs().Count == 2, 10f, "the run's end");
+		ZMBLogData run = Runs().Last();
+		Assert.Equal(third.Data.ToDataArcadeString(), run.eventData["objectID"]);
+		Assert.False(run.eventData.ContainsKey("objectID2"));
 		AssertNoErrors();
 	}
 
