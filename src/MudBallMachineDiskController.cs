@@ -18,6 +18,7 @@ public class MudBallMachineDiskController : SortedEntityAnimationController
     private MudballWallColors _color;
     private MudballWallShapes _shape;
     private MudballWallColors _fillColor;
+    private System.Action _callback;
 
     protected override void Start()
     {
@@ -50,6 +51,13 @@ public class MudBallMachineDiskController : SortedEntityAnimationController
         Vector2 destPosition = new Vector2(_tile.transform.position.x, _tile.transform.position.y);
 
         MudballController.CreateMudball(spawnPosition, destPosition, _color, _shape, _fillColor);
+
+        System.Action callback = _callback;
+        _callback = null;
+        if(callback != null)
+        {
+            callback();
+        }
     }
 
 
@@ -59,6 +67,7 @@ public class MudBallMachineDiskController : SortedEntityAnimationController
         _color = color;
         _shape = shape;
         _fillColor = fillColor;
+        _callback = callback;
         PlayShootAnimation(tile._hatch);
     }
 }
