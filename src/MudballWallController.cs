@@ -43,6 +43,8 @@ public class MudballWallController : ModuleControllerBase
 	private bool							_finished=false;
 	private bool							_mudEmpty;
 	private bool							_zoombinisLeaving;
+	private Coroutine						_exitCoroutine;
+	private bool							_puzzleExited;
 	
 	private MudballWallConfig				_currentMudballConfig;
 	private MudballWallTile					_mudballTile;
@@ -237,12 +239,12 @@ public class MudballWallController : ModuleControllerBase
 			_exitGroup.AllZoombiniMoveIntoPositionSingleFile();
 			_mudballMachineController.DisableAllButtons();
 			_zoombinisLeaving = true;
-			StartCoroutine(Exit());
+			_exitCoroutine = StartCoroutine(Exit());
 		}
 		else //We are here because we pressed the Skip Button and want to Skip the Animations and Dialog
 		{
 			//Stop any forward movement
-			StopCoroutine(Exit());
+			StopCoroutine(_exitCoroutine);
 
 			ExitPuzzle();
 		}
@@ -274,6 +276,9 @@ public class MudballWallController : ModuleControllerBase
 	/// </summary>
 	private void ExitPuzzle()
 	{
+		if(_puzzleExited)
+			return;
+		_puzzleExited = true;
 		List<int> zoombiniIDsLeft = new List<int>();
 		
 		foreach(ZoombiniController zc in _wallGroup.Occupants)
