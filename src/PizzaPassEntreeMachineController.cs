@@ -141,7 +141,8 @@ public class PizzaPassEntreeMachineController : MonoBehaviour {
       sundaeButtons[i].onClicked.AddListener((a) => PlayRandomButtonSound());
     }
 
-    submitButton.onClick.AddListener(() => OnSubmitButtonClicked());
+    submitButton.onClick.RemoveListener(OnSubmitButtonClicked);
+    submitButton.onClick.AddListener(OnSubmitButtonClicked);
     UpdateDisplay();
   }
 

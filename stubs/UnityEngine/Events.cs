@@ -23,6 +23,7 @@ namespace UnityEngine.Events {
 		private List<UnityAction> _listeners = new List<UnityAction>();
 		internal override void CopyListeners(Func<Delegate, Delegate> remap) { _listeners = _listeners.ConvertAll(a => (UnityAction)remap(a)); }
 		public void AddListener(UnityAction call) { _listeners.Add(call); }
+		public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
 		public override void RemoveAllListeners() { _listeners.Clear(); }
 		public void Invoke() { foreach(UnityAction a in _listeners.ToArray()) a(); }
 	}
