@@ -1009,7 +1009,7 @@ public class StoneColdCavesController : ModuleControllerBase
             if(zoombini != null)
                 zoombinisLeftIDs.Add(zoombini.Data.id);
         }
-        if(_zoombiniMoving != null)
+        if(_zoombiniMoving != null && !_introGroup.Contains(_zoombiniMoving))
         {
             zoombinisLeftIDs.Add(_zoombiniMoving.Data.id);
         }
