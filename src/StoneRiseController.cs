@@ -51,6 +51,7 @@ public class StoneRiseController : ModuleControllerBase
     private bool _zoombinisLeaving;
     private bool _arrowOn;
     private Coroutine _exitCoroutine;
+    private bool _exitedPuzzle;
 
     private int _poweredGridTiles;
     private bool _poweredOnSoundPlayedThisFrame;
@@ -585,6 +586,12 @@ public class StoneRiseController : ModuleControllerBase
 
     private void ExitPuzzle()
     {
+        if(_exitedPuzzle)
+        {
+            return;
+        }
+        _exitedPuzzle = true;
+
         // Get a list of all ids still in the puzzle
         List<int> successfulIDs = new List<int>();
         foreach(ZoombiniController zc in _zoombinis)
@@ -839,6 +846,7 @@ public class StoneRiseController : ModuleControllerBase
             rootPos -= new Vector2(1.0f, 0.0f);
             StoneRiseConnectionNode midNode = new StoneRiseConnectionNode(rootPos);
             rootNode.AddConnection(StoneRiseConnection.Horizontal, midNode);
+            rootNode.SetAlwaysActive();
 
             startLocation++;
         }
@@ -868,9 +876,10 @@ public class StoneRiseController : ModuleControllerBase
                 similarityMap = new ZoombiniSimilarityMap(_zoombinis);
                 similarityMap.PrioritizeZoombinisAsMostConnected(singlesList);
                 singlesList.Clear();
-                // Pairs are cleared on a retry, because the rebuilt map pairs every Zoombini
-                // again. Trios are not cleared, so trios from earlier passes are kept.
+                // Pairs and trios are cleared on a retry, because the rebuilt map pairs every
+                // Zoombini again.
                 solutionPairs.Clear();
+                solutionTrios.Clear();
             }
 
             while(similarityMap.MoreSimilaritiesExist())
@@ -1774,14 +1783,17 @@ public class StoneRiseController : ModuleControllerBase
         }
 
         // Each pass either grows a leaf from a random open leaf, or retires a leaf whose next two
-        // tiles fall off the grid. If leafMap runs empty while removeList is not, Random.Range
-        // returns 0 on an empty list and the index throws.
+        // tiles fall off the grid. If leafMap runs empty while removeList is not, the loop stops.
         while(removeList.Count > 0)
         {
             ZoombiniSimilarityMap sim = new ZoombiniSimilarityMap(similarityMap);
 
             // Attach a node down or up the map away from the center
             List<ZoombiniController> tempRemoveList = new List<ZoombiniController>(leafMap.Keys);
+            if(tempRemoveList.Count == 0)
+            {
+                break;
+            }
             int randomInternalRoot = UnityEngine.Random.Range(0, tempRemoveList.Count);
             ZoombiniController randomLeaf = tempRemoveList[randomInternalRoot];
             Vector2 randomLeafPosition = leafMap[randomLeaf];

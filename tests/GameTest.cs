@@ -58,10 +58,10 @@ public abstract class GameTest : IDisposable {
 
 	/// <summary>
 	/// Starts the program, creates a player and loads the area: in journey mode with a party of
-	/// partySize on the path that holds the area, at the path level given; in practice mode at the
-	/// practice level given.
+	/// partySize (or the party given) on the path that holds the area, at the path level given; in
+	/// practice mode at the practice level given.
 	/// </summary>
-	protected static T StartArea<T>(Module area, int level = 0, PuzzleMode mode = PuzzleMode.JOURNEY, int partySize = 16) where T : ModuleControllerBase {
+	protected static T StartArea<T>(Module area, int level = 0, PuzzleMode mode = PuzzleMode.JOURNEY, int partySize = 16, List<Zoombini> party = null) where T : ModuleControllerBase {
 		StartToZoombiniIsle();
 		CreatePlayer("Tester");
 		DataManager dm = DataManager.Instance;
@@ -70,7 +70,7 @@ public abstract class GameTest : IDisposable {
 			dm.CurrentPuzzleMode = PuzzleMode.PRACTICE;
 			dm.CurrentPuzzleLevel = level;
 		} else {
-			dm.SaveZoombinisFromCreator(Zoombini.GenerateRandomSet(partySize));
+			dm.SaveZoombinisFromCreator(party ?? Zoombini.GenerateRandomSet(partySize));
 			MapPaths.MapPath path = dm.mapPaths.paths.First(p => p.puzzles.Contains(area));
 			user.currentParty = user.creatorParty.Clone();
 			user.creatorParty = new TravelParty();

@@ -8,8 +8,8 @@ public class StoneRiseTests : GameTest {
 
 	private string _level;
 
-	private StoneRiseController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY) {
-		StoneRiseController c = StartArea<StoneRiseController>(Module.StoneRise, level, mode);
+	private StoneRiseController Start(int level, PuzzleMode mode = PuzzleMode.JOURNEY, List<Zoombini> party = null) {
+		StoneRiseController c = StartArea<StoneRiseController>(Module.StoneRise, level, mode, party: party);
 		_level = ZMBLogData.GenerateLevelString(Module.StoneRise, DataManager.Instance.CurrentPuzzleLevel);
 		Host.RunUntil(() => Zoombinis(c).All(zc => zc.Draggable), 30f, "the Zoombinis to line up");
 		return c;
@@ -135,6 +135,22 @@ public class StoneRiseTests : GameTest {
 		ZMBLogData exit = Logged(ZMBLogEventType.PUZZLE_EXIT).Single();
 		Assert.Equal(ZMBLogExitReason.SUCCESSFULLY_MOVED_SOME.ToString(), exit.eventData["reason"]);
 		Assert.Equal("15", exit.eventData["leftBehindCount"]);
+		AssertNoErrors();
+	}
+
+	/// <summary>
+	/// Two Zoombinis alike in no trait to anyone make level two pair the party again: each Zoombini
+	/// still gets one stone.
+	/// </summary>
+	[Fact]
+	public void OnLevelTwoAPartyPairedAgainGetsOneStoneAZoombini() {
+		List<Zoombini> party = Enumerable.Range(0, 6).Select(i => new Zoombini { hair = i % 3, eyes = i / 3, nose = 0, feet = i % 2 }).ToList();
+		party.Add(new Zoombini { hair = 3, eyes = 3, nose = 3, feet = 3 });
+		party.Add(new Zoombini { hair = 4, eyes = 4, nose = 4, feet = 4 });
+		StoneRiseController c = Start(1, PuzzleMode.JOURNEY, party);
+
+		Assert.Equal(8, Stones().Count(n => n is StoneRiseConnectionNode));
+		Assert.Equal(8, Solve(Zoombinis(c)).Count);
 		AssertNoErrors();
 	}
 
