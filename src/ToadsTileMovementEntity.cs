@@ -214,7 +214,10 @@ public class ToadsTileMovementEntity : EntityAnimationController
         Clip.addEventListener(CEvent.CHANGED, OnEnterFrame);
 
         DisableAllToadParts();
-        EnableToadPart(_tileType);
+        if (_tileType != ToadsTileType.NONE)
+        {
+            EnableToadPart(_tileType);
+        }
 
         UpdateLayerSorting();
 
