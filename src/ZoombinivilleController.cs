@@ -83,6 +83,7 @@ public class ZoombinivilleController : ModuleControllerBase {
 	private FireworksSize _fireworksSize;
 	[SerializeField]
 	private FireworksAnimationController _fireworks;
+	private Coroutine _fireworksRoutine;
 	
 	
 	/// <summary>
@@ -321,7 +322,10 @@ public class ZoombinivilleController : ModuleControllerBase {
 	private void DisplayDirectionalView() {
 		// Stops fireworks from the last view so two loops never run at once.
 		_fireworks.StopFireworks();
-		StopCoroutine("DoFireworks");
+		if(_fireworksRoutine != null) {
+			StopCoroutine(_fireworksRoutine);
+			_fireworksRoutine = null;
+		}
 
 		bool hasNew = false;
 		Zoombiniville_Direction curDirection = _directions[_currentDirectionIndex];
@@ -338,7 +342,7 @@ public class ZoombinivilleController : ModuleControllerBase {
 			// A view with a new building gets fireworks after a fixed 10 s delay. Otherwise the
 			// delay is random by size.
 			if(hasNew) {
-				StartCoroutine(DoFireworks(10f));
+				_fireworksRoutine = StartCoroutine(DoFireworks(10f));
 			}
 			else {
 				BeginFireworksAfterRandomDelay();
@@ -481,7 +485,7 @@ public class ZoombinivilleController : ModuleControllerBase {
 		}
 
 		float delay = UnityEngine.Random.Range(minDelay, maxDelay);
-		StartCoroutine(DoFireworks(delay));
+		_fireworksRoutine = StartCoroutine(DoFireworks(delay));
 	}
 	
 	private IEnumerator DoFireworks(float startDelay) {
