@@ -51,6 +51,7 @@ public class HotelDimensiaController : ModuleControllerBase
 	int _timeOfDay;
 	
 	bool _exitMusicInProgress;
+	bool _puzzleExited;
 	Dictionary<string, string> _solutionAttributes;
 	
 	public enum GAME_MODE
@@ -280,6 +281,11 @@ public class HotelDimensiaController : ModuleControllerBase
 	
 	private void ExitPuzzle()
 	{
+		if(_puzzleExited)
+		{
+			return;
+		}
+		_puzzleExited = true;
 		List<int> leftBehindIDs = _mainDestinationGroup.GetIdsForAll();
 		
 		ZMBLogData data = new ZMBLogData(ZMBLogEventType.PUZZLE_EXIT);

@@ -54,6 +54,7 @@ public class LionsLairController : ModuleControllerBase
   private int _mistakeCount;
   
   private bool _exitAnimationInProgress;
+  private bool _puzzleExited;
   
   [SerializeField]
   private SortedEntityAnimationController _fireAnimation;
@@ -859,6 +860,11 @@ public class LionsLairController : ModuleControllerBase
 
   private void ExitPuzzle()
   {
+    if(_puzzleExited)
+    {
+      return;
+    }
+    _puzzleExited = true;
     // Zoombinis still on the rope are the ones left behind.
     List<int> leftBehindIDs = _introDestinationGroup.GetIdsForAll();
     

@@ -91,6 +91,7 @@ public class StoneColdCavesController : ModuleControllerBase
     private bool _zoombiniSuccessPlayed;
     private bool _caveCollapsed;
     private bool _zoombinisLeaving;
+    private bool _puzzleExited;
 
     /// <summary>
     /// Attempt counts, indexed by puzzle level, at which the cave-in warning plays; each is four
@@ -1002,6 +1003,11 @@ public class StoneColdCavesController : ModuleControllerBase
     /// </summary>
     private void ExitPuzzle()
     {
+        if(_puzzleExited)
+        {
+            return;
+        }
+        _puzzleExited = true;
         // figure out how many Zoombinis left in puzzle ("leftBehindCount")
         List<int> zoombinisLeftIDs = new List<int>();
         foreach(ZoombiniController zoombini in _introGroup.Occupants)
