@@ -1627,6 +1627,7 @@ public class FleensController : ModuleControllerBase
 		else
 		{
 			CelebrationController.Instance.HaltCelebration();
+			_mainEventSequencer.DestroySequencer();
 
 			//immediately release user from puzzle as they can only get here once the puzzle is already complete
 			LogPuzzleExit();

@@ -331,6 +331,7 @@ public class MirrorMachineController : ModuleControllerBase
 		}
 		else
 		{
+			_mainEventSequencer.DestroySequencer();
 			LogPuzzleExit();
 			
 			if(DataManager.Instance.CurrentPuzzleMode == PuzzleMode.PRACTICE)

@@ -790,6 +790,7 @@ public class PizzaPassController : ModuleControllerBase {
 			_mainEventSequencer.StartQueue();
 		} else {
 			CelebrationController.Instance.HaltCelebration();
+			_mainEventSequencer.DestroySequencer();
 			LogPuzzleExit();
 
 			if (DataManager.Instance.CurrentPuzzleMode == PuzzleMode.PRACTICE)

@@ -1156,6 +1156,7 @@ public class ToadsController : ModuleControllerBase {
 			_mainEventSequencer.StartQueue();
 		}
 		else {
+			_mainEventSequencer.DestroySequencer();
 			LogPuzzleExit();
 			
 			if(DataManager.Instance.CurrentPuzzleMode == PuzzleMode.PRACTICE) {
