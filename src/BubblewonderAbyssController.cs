@@ -1914,7 +1914,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
         exitLog.eventData["instanceID"] = Zoombini.CountDuplicates(zb.zc.Data, _instance._zoombinis).ToString();
         exitLog.eventData["previousLocation"] = BubblewonderAbyssGrid.ConvertTileToDataArcadeCell((int)zb.coord.x, (int)zb.coord.y).ToString();
         // Fixed location code logged for arrival in the exit group.
-        exitLog.eventData["location"] = 171.ToString();
+        exitLog.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_EXIT_AREA).ToString();
         exitLog.eventData["cohortID"] = zb.zc.Data.GetCohortID();
 
         MainController.Instance.DataArcadeLog(exitLog);
@@ -1933,7 +1933,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
         upperLeftLog.eventData["objectID"] = zb.zc.Data.ToDataArcadeString();
         upperLeftLog.eventData["instanceID"] = Zoombini.CountDuplicates(zb.zc.Data, _instance._zoombinis).ToString();
         upperLeftLog.eventData["previousLocation"] = BubblewonderAbyssGrid.ConvertTileToDataArcadeCell((int)zb.coord.x, (int)zb.coord.y).ToString();
-        upperLeftLog.eventData["location"] = 209.ToString();
+        upperLeftLog.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIS_WAIT_AREA1).ToString();
         upperLeftLog.eventData["cohortID"] = zb.zc.Data.GetCohortID();
 
         MainController.Instance.DataArcadeLog(upperLeftLog);
@@ -1952,7 +1952,7 @@ public class BubblewonderAbyssController : ModuleControllerBase {
         lowerRightLog.eventData["objectID"] = zb.zc.Data.ToDataArcadeString();
         lowerRightLog.eventData["instanceID"] = Zoombini.CountDuplicates(zb.zc.Data, _instance._zoombinis).ToString();
         lowerRightLog.eventData["previousLocation"] = BubblewonderAbyssGrid.ConvertTileToDataArcadeCell((int)zb.coord.x, (int)zb.coord.y).ToString();
-        lowerRightLog.eventData["location"] = 210.ToString();
+        lowerRightLog.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIS_WAIT_AREA2).ToString();
         lowerRightLog.eventData["cohortID"] = zb.zc.Data.GetCohortID();
 
         MainController.Instance.DataArcadeLog(lowerRightLog);

@@ -282,7 +282,7 @@ public class CreatorController : ModuleControllerBase
 		eventData["previousObjectID"] = _currentZoombiniData.ToDataArcadeString();
 		// Logged as 1 for a Zoombini not yet in the rail and 2 for one that is.
 		eventData["previousInstanceID"] = (CountDuplicates(_currentZoombiniData) + 1).ToString();
-		eventData["location"] = 173.ToString();
+		eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE).ToString();
 		
 		ZMBLogData newZLD = new ZMBLogData(type, eventData);
 		return newZLD;
@@ -505,7 +505,7 @@ public class CreatorController : ModuleControllerBase
 		zld.eventData["objectID"] = newZoombini.ToDataArcadeString();
 		zld.eventData["instanceID"] = "1";
 		zld.eventData["cohortID"] = newZoombini.GetCohortID();
-		zld.eventData["location"] = 174.ToString();
+		zld.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE_CAVE_DOOR).ToString();
 		MainController.Instance.DataArcadeLog(zld);
 	}
 
@@ -573,7 +573,7 @@ public class CreatorController : ModuleControllerBase
 
 		zld.eventData["objectID"] = _currentZoombiniData.ToDataArcadeString();
 		zld.eventData["instanceID"] = "1";
-		zld.eventData["location"] = 173.ToString();
+		zld.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE).ToString();
 		MainController.Instance.DataArcadeLog(zld);
 	}
 
@@ -638,7 +638,7 @@ public class CreatorController : ModuleControllerBase
 			zld.eventData["objectID"] = newZoombini.ToDataArcadeString();
 			zld.eventData["instanceID"] = "1";
 			zld.eventData["cohortID"] = newZoombini.GetCohortID();
-			zld.eventData["location"] = 174.ToString();
+			zld.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE_CAVE_DOOR).ToString();
 			MainController.Instance.DataArcadeLog(zld);
 			
 			yield return new WaitForSeconds(1.45f);
@@ -793,8 +793,8 @@ public class CreatorController : ModuleControllerBase
 		Dictionary<string, object> eventData = new Dictionary<string, object>();
 		eventData["objectID"] = zc.Data.ToDataArcadeString();
 		eventData["instanceID"] = "1";
-		eventData["previousLocation"] = 173.ToString();
-		eventData["location"] = 173.ToString();
+		eventData["previousLocation"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE).ToString();
+		eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE).ToString();
 		eventData["cohortID"] = zc.Data.GetCohortID();
 		MainController.Instance.DataArcadeLog(ZMBLogEventType.LIFT_OBJECT, eventData);
 	}
@@ -804,15 +804,15 @@ public class CreatorController : ModuleControllerBase
 		ZMBLogData zld = new ZMBLogData(ZMBLogEventType.DROP_OBJECT, null);
 		zld.eventData["objectID"] = zc.Data.ToDataArcadeString();
 		zld.eventData["instanceID"] = "1";
-		zld.eventData["previousLocation"] = 173.ToString();
+		zld.eventData["previousLocation"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE).ToString();
 		// A drop with no target sends it home; any target means it was dropped back in the cave.
 		if (dt == null)
 		{
-			zld.eventData["location"] = 173.ToString();
+			zld.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE).ToString();
 		}
 		else
 		{
-			zld.eventData["location"] = 174.ToString();
+			zld.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE_CAVE_DOOR).ToString();
 		}
 		zld.eventData["cohortID"] = zc.Data.GetCohortID();
 		Vector2 position = zc.GetPreciseLocation();
@@ -860,7 +860,7 @@ public class CreatorController : ModuleControllerBase
 		ZMBLogData zld = new ZMBLogData(ZMBLogEventType.RETURN_ZOOMBINI_CAVE, null);
 		zld.eventData["objectID"] = oldData.ToDataArcadeString();
 		zld.eventData["instanceID"] = "1";
-		zld.eventData["location"] = 173.ToString();
+		zld.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINI_ISLE).ToString();
 		zld.eventData["cohortID"] = oldData.GetCohortID();
 		MainController.Instance.DataArcadeLog(zld);
 

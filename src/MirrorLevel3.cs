@@ -844,7 +844,7 @@ public class MirrorLevel3 : MirrorLevel2
 						// this run.
 						int zmbInstance = Zoombini.CountDuplicates(zmb1.Data, MirrorMachineController.PuzzleZoombinis) + Zoombini.CountDuplicates(zmb1.Data, allLastOutputZoombinis);
 						logData.eventData["instanceID"] = zmbInstance.ToString();
-						logData.eventData["location"] = 203.ToString();
+						logData.eventData["location"] = ((int)ZMBLogLocation.LEVER).ToString();
 					}
 
 					if (_zoombinisInRun.Count > 1)
@@ -854,7 +854,7 @@ public class MirrorLevel3 : MirrorLevel2
 						logData.eventData["objectID2"] = zmb2.Data.ToDataArcadeString();
 						int zmbInstance2 = Zoombini.CountDuplicates(zmb2.Data, MirrorMachineController.PuzzleZoombinis) + Zoombini.CountDuplicates(zmb2.Data, allLastOutputZoombinis);
 						logData.eventData["instanceID2"] = zmbInstance2.ToString();
-						logData.eventData["location2"] = 203.ToString();
+						logData.eventData["location2"] = ((int)ZMBLogLocation.LEVER).ToString();
 					}
 					MainController.Instance.DataArcadeLog(logData);
 				}

@@ -476,21 +476,21 @@ public class MudballWallController : ModuleControllerBase
 				eventData.eventData["objectID"] = zc.Data.ToDataArcadeString();
 				// instanceID is the number of zoombinis in the party with identical data.
 				eventData.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
-				eventData.eventData["location"] = 195.ToString();
+				eventData.eventData["location"] = ((int)ZMBLogLocation.MUDBALL_MACHINE).ToString();
 			}
 			if(zoombinis.Count > 1)
 			{
 				ZoombiniController zc = zoombinis[1] as ZoombiniController;
 				eventData.eventData["objectID2"] = zc.Data.ToDataArcadeString();
 				eventData.eventData["instanceID2"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
-				eventData.eventData["location2"] = 195.ToString();
+				eventData.eventData["location2"] = ((int)ZMBLogLocation.MUDBALL_MACHINE).ToString();
 			}
 			if(zoombinis.Count > 2)
 			{
 				ZoombiniController zc = zoombinis[2] as ZoombiniController;
 				eventData.eventData["objectID3"] = zc.Data.ToDataArcadeString();
 				eventData.eventData["instanceID3"] = Zoombini.CountDuplicates(zc.Data, _zoombinis).ToString();
-				eventData.eventData["location3"] = 195.ToString();
+				eventData.eventData["location3"] = ((int)ZMBLogLocation.MUDBALL_MACHINE).ToString();
 			}
 
 			MainController.Instance.DataArcadeLog(eventData);
@@ -540,7 +540,7 @@ public class MudballWallController : ModuleControllerBase
 		eventData.eventData["objectID"] = ballID;
 		// Counted before this ball is added, so the first ball with a given ID logs instance 1.
 		eventData.eventData["instanceID"] = (CountMatchingMudballs(ballID)+1).ToString();
-		eventData.eventData["location"] = 195.ToString();
+		eventData.eventData["location"] = ((int)ZMBLogLocation.MUDBALL_MACHINE).ToString();
 		MainController.Instance.DataArcadeLog(eventData);
 		
 		_instance._firedMudballIDs.Add(ballID);
@@ -556,7 +556,7 @@ public class MudballWallController : ModuleControllerBase
 		_instance._mudballMachineController.ChangeBallColor(color);
 		eventData.eventData["objectID"] = _instance._mudballMachineController.BallToDataArcadeID();
 		eventData.eventData["instanceID"] = (CountMatchingMudballs(eventData.eventData["objectID"].ToString())+1).ToString();
-		eventData.eventData["location"] = 195.ToString();
+		eventData.eventData["location"] = ((int)ZMBLogLocation.MUDBALL_MACHINE).ToString();
 		eventData.eventData["attributeType"] = MudballAttributes.Color.ToString();
 		eventData.eventData["attributeValue"] = color.ToString();
 		if(_instance._isInitialized)
@@ -572,7 +572,7 @@ public class MudballWallController : ModuleControllerBase
 		_instance._mudballMachineController.ChangeShape(shape);
 		eventData.eventData["objectID"] = _instance._mudballMachineController.BallToDataArcadeID();
 		eventData.eventData["instanceID"] = (CountMatchingMudballs(eventData.eventData["objectID"].ToString())+1).ToString();
-		eventData.eventData["location"] = 195.ToString();
+		eventData.eventData["location"] = ((int)ZMBLogLocation.MUDBALL_MACHINE).ToString();
 		eventData.eventData["attributeType"] = MudballAttributes.Shape.ToString();
 		eventData.eventData["attributeValue"] = shape.ToString();
 		if(_instance._isInitialized)
@@ -588,7 +588,7 @@ public class MudballWallController : ModuleControllerBase
 		_instance._mudballMachineController.ChangeShapeColor(color);
 		eventData.eventData["objectID"] = _instance._mudballMachineController.BallToDataArcadeID();
 		eventData.eventData["instanceID"] = (CountMatchingMudballs(eventData.eventData["objectID"].ToString())+1).ToString();
-		eventData.eventData["location"] = 195.ToString();
+		eventData.eventData["location"] = ((int)ZMBLogLocation.MUDBALL_MACHINE).ToString();
 		eventData.eventData["attributeType"] = MudballAttributes.FillColor.ToString();
 		eventData.eventData["attributeValue"] = color.ToString();
 		if(_instance._isInitialized)

@@ -982,7 +982,7 @@ public class PizzaPassController : ModuleControllerBase {
 			}
 			data.eventData["objectID"] = entreeID;
 			data.eventData["instanceID"] = izis;
-			data.eventData["location"] = "187";
+			data.eventData["location"] = ((int)ZMBLogLocation.MEAL_DELIVERY).ToString();
 			/*
 			 * TROLL ACCEPTS
 			 *  Troll will continuously ask for the entree until 2+ trolls have the right one
@@ -1101,13 +1101,13 @@ public class PizzaPassController : ModuleControllerBase {
 			}
 			tossData.eventData["objectID"] = entreeID;
 			tossData.eventData["instanceID"] = izis;
-			tossData.eventData["location"] = "191";
+			tossData.eventData["location"] = ((int)ZMBLogLocation.MEAL_PIT).ToString();
 			if (!goingToPit) {
-				tossData.eventData["location"] = "188";
+				tossData.eventData["location"] = ((int)ZMBLogLocation.ARNO_ROCK).ToString();
 				if (rejectedTroll is PizzaPassTrollWilla) {
-					tossData.eventData["location"] = "189";
+					tossData.eventData["location"] = ((int)ZMBLogLocation.WILLA_ROCK).ToString();
 				} else if (rejectedTroll is PizzaPassTrollShyler) {
-					tossData.eventData["location"] = "190";
+					tossData.eventData["location"] = ((int)ZMBLogLocation.SHYLER_ROCK).ToString();
 				}
 			}
 			EventSequence_Action logAction = EventSequence_Action.GetNewAction();
@@ -1162,7 +1162,7 @@ public class PizzaPassController : ModuleControllerBase {
 			allZoombiniData.Add(_currentZoombini.Data);
 			eject.eventData["instanceID"] = Zoombini.CountDuplicates (_currentZoombini.Data, allZoombiniData).ToString();
 
-			eject.eventData["location"] = "187";
+			eject.eventData["location"] = ((int)ZMBLogLocation.MEAL_DELIVERY).ToString();
 			eject.eventData["reason"] = "Incorrect_" + _currentTries.ToString();
 			eject.eventData["cohortID"] = _currentZoombini.Data.GetCohortID();
 

@@ -188,8 +188,8 @@ public class PizzaPassEntreeMachineController : MonoBehaviour {
       string objectID = CurrentlyConfiguredEntree.ToDataArcadeString();
       data.eventData["objectID"] = objectID;
       data.eventData["instanceID"] = (GetInstanceIDOfEntree(objectID) + 1).ToString();
-      data.eventData["previousLocation"] = 186.ToString();
-      data.eventData["location"] = 186.ToString();
+      data.eventData["previousLocation"] = ((int)ZMBLogLocation.PIZZA_MACHINE).ToString();
+      data.eventData["location"] = ((int)ZMBLogLocation.PIZZA_MACHINE).ToString();
       data.eventData["topping"] = ((PizzaPass_PizzaToppings)topping).ToString();
       MainController.Instance.DataArcadeLog(data);
     }
@@ -213,8 +213,8 @@ public class PizzaPassEntreeMachineController : MonoBehaviour {
       string objectID = CurrentlyConfiguredEntree.ToDataArcadeString();
       data.eventData["objectID"] = objectID;
       data.eventData["instanceID"] = (GetInstanceIDOfEntree(objectID) + 1).ToString();
-      data.eventData["previousLocation"] = 186.ToString();
-      data.eventData["location"] = 186.ToString();
+      data.eventData["previousLocation"] = ((int)ZMBLogLocation.PIZZA_MACHINE).ToString();
+      data.eventData["location"] = ((int)ZMBLogLocation.PIZZA_MACHINE).ToString();
       data.eventData["topping"] = ((PizzaPass_SundaeToppings)topping).ToString();
       MainController.Instance.DataArcadeLog(data);
     }
@@ -243,7 +243,7 @@ public class PizzaPassEntreeMachineController : MonoBehaviour {
     ZMBLogData data = new ZMBLogData(ZMBLogEventType.DELIVER_PIZZA_ICE_CREAM);
     data.eventData["objectID"] = previousObjectID;
     data.eventData["instanceID"] = (GetInstanceIDOfEntree(previousObjectID) + 1).ToString();
-    data.eventData["location"] = 187.ToString();
+    data.eventData["location"] = ((int)ZMBLogLocation.MEAL_DELIVERY).ToString();
     MainController.Instance.DataArcadeLog(data);
     _previousEntrees.Add(previousObjectID);
 

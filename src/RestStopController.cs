@@ -1006,11 +1006,11 @@ public class RestStopController : ModuleControllerBase
 					logData.eventData["objectID"] = "3";
 					if(_thisRestStop == Module.ShelterRock)
 					{
-						logData.eventData["location"] = "175";
+						logData.eventData["location"] = ((int)ZMBLogLocation.SHELTER_ROCK).ToString();
 					}
 					else
 					{
-						logData.eventData["location"] = "176";
+						logData.eventData["location"] = ((int)ZMBLogLocation.SHADE_TREE).ToString();
 					}
 					logData.eventData["achievementName"] = _dm.AchievementData.GetAchievement(achievementKey).name_en;
 					//Calculate how many eggs earned for both stops.
@@ -1050,10 +1050,10 @@ public class RestStopController : ModuleControllerBase
 			logData.eventType = ZMBLogEventType.EASTER_EGG_END;
 		}
 		logData.eventData["objectID"] = id.ToString().PadLeft(2, '0');
-		logData.eventData["location"] = "175";
+		logData.eventData["location"] = ((int)ZMBLogLocation.SHELTER_ROCK).ToString();
 		if(_thisRestStop == Module.ShadeTree)
 		{
-			logData.eventData["location"] = "176";
+			logData.eventData["location"] = ((int)ZMBLogLocation.SHADE_TREE).ToString();
 		}
 		
 		MainController.Instance.DataArcadeLog(logData);

@@ -513,7 +513,7 @@ public class StoneRiseController : ModuleControllerBase
         {
             // "170" is the location logged for a drop on nothing, or on an object with no
             // StoneRiseTile.
-            dropData.eventData["location"] = "170";
+            dropData.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
             MainController.Instance.DataArcadeLog(dropData);
         }
 

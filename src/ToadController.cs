@@ -254,7 +254,7 @@ public class ToadController : ToadsTileMovementEntity {
 								ZMBLogData endLogData = new ZMBLogData(ZMBLogEventType.ANIMATION_END);
 								endLogData.eventData["objectID"] = ToDataArcadeObjectID();
 								endLogData.eventData["instanceID"] = ToDataArcadeInstanceID().ToString();
-								endLogData.eventData["location"] = 170.ToString();
+								endLogData.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
 								MainController.Instance.DataArcadeLog(endLogData);
 							});
 						});
@@ -264,7 +264,7 @@ public class ToadController : ToadsTileMovementEntity {
 					ZMBLogData logData = new ZMBLogData(ZMBLogEventType.TOAD_SWIM_BACK);
 					logData.eventData["objectID"] = ToDataArcadeObjectID();
 					logData.eventData["instanceID"] = ToDataArcadeInstanceID().ToString();
-					logData.eventData["previousLocation"] = 171.ToString();
+					logData.eventData["previousLocation"] = ((int)ZMBLogLocation.PUZZLE_EXIT_AREA).ToString();
 					MainController.Instance.DataArcadeLog(logData);
 				} else {
 					MoveTo(ToadsController.ToadJumpToWater.transform.position, JumpDirection.DOWN, () => {
@@ -277,7 +277,7 @@ public class ToadController : ToadsTileMovementEntity {
 					ZMBLogData logData = new ZMBLogData(ZMBLogEventType.TOAD_SWIM_AWAY);
 					logData.eventData["objectID"] = ToDataArcadeObjectID();
 					logData.eventData["instanceID"] = ToDataArcadeInstanceID().ToString();
-					logData.eventData["previousLocation"] = 171.ToString();
+					logData.eventData["previousLocation"] = ((int)ZMBLogLocation.PUZZLE_EXIT_AREA).ToString();
 					MainController.Instance.DataArcadeLog(logData);
 				}
 				

@@ -874,7 +874,7 @@ public class ToadsController : ModuleControllerBase {
 		// value.
 		data.eventData["instanceID"] = (tc.ToDataArcadeInstanceID() + 1).ToString();
 		// A fixed location code, outside the 1 to 144 range of grid location strings.
-		data.eventData["location"] = 170.ToString();
+		data.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
 		MainController.Instance.DataArcadeLog(data);
 	}
 	
@@ -882,7 +882,7 @@ public class ToadsController : ModuleControllerBase {
 		ZMBLogData data = new ZMBLogData(ZMBLogEventType.DROP_OBJECT);
 		data.eventData["objectID"] = tc.ToDataArcadeObjectID();
 		data.eventData["instanceID"] = (tc.ToDataArcadeInstanceID() + 1).ToString();
-		data.eventData["previousLocation"] = 170.ToString();
+		data.eventData["previousLocation"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
 		data.eventData["location"] = data.eventData["previousLocation"];
 		
 		// Toads always enter on column 0; the drop target picks the row.
@@ -926,7 +926,7 @@ public class ToadsController : ModuleControllerBase {
 						if(tc.AmIStuck()){
 							ZMBLogData data3 = new ZMBLogData(ZMBLogEventType.OBJECT_STUCK);
 							data3.eventData["objectID"] = tc.ToDataArcadeObjectID();
-							data3.eventData["previousLocation"] = 170.ToString();
+							data3.eventData["previousLocation"] = ((int)ZMBLogLocation.PUZZLE_START_AREA).ToString();
 							data3.eventData["location"] = location;
 							data3.eventData["instanceID"] = tc.ToDataArcadeInstanceID().ToString();
 							data3.eventData["zoombiniObjectID"] = currentRider.Data.ToDataArcadeString();
@@ -969,7 +969,7 @@ public class ToadsController : ModuleControllerBase {
 		data.eventData["toadInstanceID"] = tc.ToDataArcadeInstanceID().ToString();
 		data.eventData["previousLocation"] = currentLocation;
 		// A fixed code that is not a grid location, since the Zoombini is now off the grid.
-		data.eventData["location"] = 171.ToString();//this one is goofy cause it doesn't really have a location
+		data.eventData["location"] = ((int)ZMBLogLocation.PUZZLE_EXIT_AREA).ToString();//this one is goofy cause it doesn't really have a location
 		data.eventData["location2"] = data.eventData["previousLocation"];
 		MainController.Instance.DataArcadeLog(data);
 		

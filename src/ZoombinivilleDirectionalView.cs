@@ -103,7 +103,7 @@ public class ZoombinivilleDirectionalView : MonoBehaviour {
 		d.eventData["objectID"] = zc.Data.ToDataArcadeString();
 		d.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, ZoombinivilleController.ZoombiniControllers).ToString();
 		d.eventData["cohortID"] = zc.Data.GetCohortID();
-		d.eventData["location"] = 177.ToString();
+		d.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIVILLE).ToString();
 		Vector2 preciseLocation = zc.GetPreciseLocation();
 		d.eventData["Zoombini_X"] = preciseLocation.x.ToString();
 		d.eventData["Zoombini_Y"] = preciseLocation.y.ToString();
@@ -130,8 +130,8 @@ public class ZoombinivilleDirectionalView : MonoBehaviour {
 		d.eventData["objectID"] = zc.Data.ToDataArcadeString();
 		d.eventData["instanceID"] = Zoombini.CountDuplicates(zc.Data, ZoombinivilleController.ZoombiniControllers).ToString();
 		d.eventData["cohortID"] = zc.Data.GetCohortID();
-		d.eventData["previousLocation"] = 177.ToString();
-		d.eventData["location"] = 177.ToString();
+		d.eventData["previousLocation"] = ((int)ZMBLogLocation.ZOOMBINIVILLE).ToString();
+		d.eventData["location"] = ((int)ZMBLogLocation.ZOOMBINIVILLE).ToString();
 		Vector2 preciseLocation = zc.GetPreciseLocation();
 		d.eventData["Zoombini_X"] = preciseLocation.x.ToString();
 		d.eventData["Zoombini_Y"] = preciseLocation.y.ToString();
