@@ -965,8 +965,7 @@ public class PizzaPassController : ModuleControllerBase {
 		PizzaPassTroll acceptingTroll = null; 
 
 		string entreeID = _workingEntree.Entree.ToDataArcadeString();
-		int izi = _entreeMachineController.GetInstanceIDOfEntree(entreeID);
-		string izis = izi.ToString();
+		string entreeInstanceID = _entreeMachineController.GetInstanceIDOfEntree(entreeID).ToString();
 
 		for (int i = 0; i < _activeTrolls; ++i) {
 			if (_trolls[i].hasCorrectPizza) {
@@ -981,7 +980,7 @@ public class PizzaPassController : ModuleControllerBase {
 				data.eventData["troll"] = "Shyler";
 			}
 			data.eventData["objectID"] = entreeID;
-			data.eventData["instanceID"] = izis;
+			data.eventData["instanceID"] = entreeInstanceID;
 			data.eventData["location"] = ((int)ZMBLogLocation.MEAL_DELIVERY).ToString();
 			/*
 			 * TROLL ACCEPTS
@@ -1100,7 +1099,7 @@ public class PizzaPassController : ModuleControllerBase {
 				tossData.eventData["troll"] = "Shyler";
 			}
 			tossData.eventData["objectID"] = entreeID;
-			tossData.eventData["instanceID"] = izis;
+			tossData.eventData["instanceID"] = entreeInstanceID;
 			tossData.eventData["location"] = ((int)ZMBLogLocation.MEAL_PIT).ToString();
 			if (!goingToPit) {
 				tossData.eventData["location"] = ((int)ZMBLogLocation.ARNO_ROCK).ToString();
