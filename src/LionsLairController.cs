@@ -314,10 +314,10 @@ public class LionsLairController : ModuleControllerBase
   	// The third value corresponds to a list of Zmbs that have
   	// matching traits in those indexes.
   	List<List<List<int>>> buckets = new List<List<List<int>>>();
-  	for(int aaa = 0; aaa < 5; aaa++)
+  	for(int primaryIndex = 0; primaryIndex < 5; primaryIndex++)
   	{
   		List<List<int>> level1list = new List<List<int>>(); 
-  		for(int bbb = 0; bbb < 5; bbb++)
+  		for(int secondaryIndex = 0; secondaryIndex < 5; secondaryIndex++)
   		{
   			List<int> level2list = new List<int>();
   			level1list.Add(level2list);
