@@ -213,11 +213,7 @@ public class ToadsTileMovementEntity : EntityAnimationController
         Clip.addEventListener(CEvent.ENTER_FRAME, OnEnterFrame);
         Clip.addEventListener(CEvent.CHANGED, OnEnterFrame);
 
-        DisableAllToadParts();
-        if (_tileType != ToadsTileType.NONE)
-        {
-            EnableToadPart(_tileType);
-        }
+        UpdateToadParts();
 
         UpdateLayerSorting();
 
