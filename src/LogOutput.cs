@@ -68,7 +68,6 @@ public class LogOutput : MonoBehaviour
 		// The lists are created in OnEnable, which runs first, before logging is hooked up,
 		// so a log arriving before Start is kept.
 		_instance = this;
-		if (_logs == null || _errors == null) ClearAll();
 	}
 	
 	void OnEnable()
