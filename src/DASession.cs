@@ -494,6 +494,10 @@ public class DASession : MonoBehaviour {
 		
 		//must be set to null, or everything will break, but must be set AFTER failure function
 		_activeRequest = null;
+		// A request held for retry waits for the error panel; after any other, the queue goes on.
+		if(!_inErrorState) {
+			ProcessRequestQueue();
+		}
 	}
 
 	public void OnErrorRetry()

@@ -131,6 +131,19 @@ public class DataArcadeTests : GameTest {
 	}
 
 	[Fact]
+	public void ARequestRefusedForGoodLetsTheEventsQueuedBehindItGo() {
+		StartToZoombiniIsle();
+		CreatePlayer("Tester");
+		Settle();
+		DASession.Instance.LogIn(Host.User, "wrong");
+		ToggleCaptions();
+
+		Assert.False(ErrorPanelShown);
+		Assert.Equal(ZMBLogEventType.CAPTIONS_ON, Host.Logged.Last().eventType);
+		AssertNoErrors();
+	}
+
+	[Fact]
 	public void AbortingAServerErrorEndsTheSessionAndShowsTheLoginAgain() {
 		StartToZoombiniIsle();
 		CreatePlayer("Tester");
