@@ -65,7 +65,8 @@ public class BubblewonderAbyssTileDirectional : BubblewonderAbyssTile
             ZMBLogData logData = null;
 
             // Vector2.Angle is unsigned (0 to 180), so the cross product sign folds it into 0 to
-            // 360; a positive z turns a 90 degree left turn into 270.
+            // 360. Grid y grows downward (Up is (0, -1)), so a positive z is a clockwise, right
+            // turn, folded from 90 to 270.
             float angle = Vector2.Angle(prevDirection, curDirection);
             if (Vector3.Cross(prevDirection, curDirection).z > 0)
             {
